@@ -1,0 +1,131 @@
+using Avaya.ClientServices;
+using AuraPlugin.SocketHandling.IncomingHandlers;
+using AuraPlugin.Types;
+using AuraPlugin.Types.Cls;
+using AuraPlugin.Types.Cls.sdk_classes;
+using AuraPlugin.Types.Cls.sdk_classes.CLAN.Call_Objects;
+using AuraPlugin.Types.Interfaces;
+using AuraPlugin.UT.UT.Helper;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Moq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+
+namespace AuraPlugin.UT.SocketMessages.CallActions
+{
+    [TestClass]
+    public class UnHoldCallHandler_Test
+    {
+        private static Mock<ISdkCallFeature> sdkCallFeatureMock;
+        private static IRequestTypeHandler instance;
+        private static WebSocketRequest request;
+
+        [ClassInitialize]
+        public static void Setup(TestContext context)
+        {
+            sdkCallFeatureMock = new Mock<ISdkCallFeature>();
+            sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns<int>(id => id == 55?null:new AppCall() { 
+                    CallHoldStatus = HoldStatus.Unknown,
+                    CallObj = new Mock<Call>().Object
+                });
+
+            instance = new UnHoldCallHandler() { sdkCallHandling = sdkCallFeatureMock.Object };
+
+            request = new WebSocketRequest()
+            {
+                type = RequestTypes.UnholdCall,
+                data = new {callId = 1}
+            };
+        }
+
+        [TestMethod("Is Matching Request Type")]
+        public void MatchingRequestType()
+        {
+            Assert.IsTrue(instance.IsMatchingHandler(request));
+        }
+
+        [TestMethod("Call not found with ID")]
+        public void CallNotFound()
+        {
+            string reqId = "not-found";
+            Action<WebSocketResponse> verification = res =>
+            {
+                Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
+            {
+                r.requestId = reqId;
+                r.data.callId = 1;
+            }));
+
+        }
+
+        [TestMethod("Call found but not allowed")]
+        public void NotAllowed()
+        {
+            string reqId = "request-number";
+
+            Action<WebSocketResponse> verification = res =>
+            {
+                Assert.AreEqual("Unhold is not allowed: InsufficientPermission", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
+            {
+                r.requestId = reqId;
+                r.data.callId = 2;
+            }));
+
+        }
+
+        [TestMethod("Allowed but failed")]
+        public void ButFailed()
+        {
+            string reqId = "req-56";
+
+            Action<WebSocketResponse> verification = res =>
+            {
+                Assert.AreEqual("Call Unhold Failed", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
+            {
+                r.requestId = reqId;
+                r.data.callId = 3;
+            }));
+
+        }
+
+        [TestMethod("Allowed and succeeded")]
+        public void Success()
+        {
+            string reqId = "unmuted-succes";
+
+            Action<WebSocketResponse> verification = res =>
+            {
+                Assert.AreEqual("Call unholded.", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
+            {
+                r.requestId = reqId;
+                r.data.callId = 4;
+            }));
+
+        }
+    }
+}

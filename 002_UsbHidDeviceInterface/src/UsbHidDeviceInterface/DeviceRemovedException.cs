@@ -1,0 +1,11 @@
+using System;
+
+namespace UsbHidDeviceInterface
+{
+    public class DeviceRemovedException : ApplicationException
+    {
+        public DeviceRemovedException()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace UsbHidDeviceInterface
+{
+    public enum ReportType
+    {
+        InputReport,
+        OutputReport,
+        FeatureReport
+    }
+}

@@ -1,0 +1,9 @@
+namespace UsbHidDeviceInterface
+{
+    public enum UsageType
+    {
+        UsageButton,
+        UsageValue,
+        UsageValueArray
+    }
+}

@@ -1,0 +1,99 @@
+using Avaya.ClientServices;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+
+#pragma warning disable
+namespace AuraPlugin.Shared.Classes
+{
+    [ExcludeFromCodeCoverage]
+    internal class CallLogManager
+    {
+        public static CallLogService CallLogServiceInstance;
+        public static CallLogOperationStatusArgs CallLogStatus;
+        public static IEnumerable<CallLogItem> CallLogItem;
+        public static CallLogManager CallLogManagerInstance;
+
+        public event EventHandler<CallLogServiceEventArgs> CallLogAdded;
+        public event EventHandler<CallLogServiceEventArgs> CallLogLoaded;
+        public event EventHandler<CallLogServiceEventArgs> CallLogRemoved;
+        public event EventHandler<CallLogServiceEventArgs> CallLogUpdated;
+        public event EventHandler CallLogServiceCapabilitiesChanged;
+
+        public static CallLogManager GetInstance()
+        {
+            if (CallLogManagerInstance == null)
+            {
+                CallLogManagerInstance = new CallLogManager();
+            }
+
+            return CallLogManagerInstance;
+        }
+
+        public void AddCallLogServiceEvents(CallLogService callLogservice)
+        {
+            callLogservice.CallLogsAdded += new EventHandler<CallLogServiceEventArgs>(CallLogsAdded);
+            callLogservice.CallLogsLoaded += new EventHandler<CallLogServiceEventArgs>(CallLogsLoaded);
+            callLogservice.CallLogsRemoved += new EventHandler<CallLogServiceEventArgs>(CallLogsRemoved);
+            callLogservice.CallLogsUpdated += new EventHandler<CallLogServiceEventArgs>(CallLogsUpdated);
+            callLogservice.CallLogServiceCapabilitiesChanged += new EventHandler(CallLogservice_CallLogServiceCapabilitiesChanged);
+        }
+
+        public void RemoveCallLogServiceEvents(CallLogService callLogservice)
+        {
+            callLogservice.CallLogsAdded -= new EventHandler<CallLogServiceEventArgs>(CallLogsAdded);
+            callLogservice.CallLogsLoaded -= new EventHandler<CallLogServiceEventArgs>(CallLogsLoaded);
+            callLogservice.CallLogsRemoved -= new EventHandler<CallLogServiceEventArgs>(CallLogsRemoved);
+            callLogservice.CallLogsUpdated -= new EventHandler<CallLogServiceEventArgs>(CallLogsUpdated);
+            callLogservice.CallLogServiceCapabilitiesChanged -= new EventHandler(CallLogservice_CallLogServiceCapabilitiesChanged);
+
+        }
+
+        public void CallLogsAdded(object sender, CallLogServiceEventArgs e)
+        {
+            CallLogAdded?.Invoke(sender, e);
+           
+              CallLogManager CLM = GetInstance();
+              CLM.GetCallLog();
+
+
+        }
+        public void CallLogsLoaded(object sender, CallLogServiceEventArgs e)
+        {
+            CallLogLoaded?.Invoke(sender, e);
+
+            CallLogManager CLM = GetInstance();
+            CLM.GetCallLog();
+        }
+        public void CallLogsRemoved(object sender, CallLogServiceEventArgs e)
+        {
+            CallLogRemoved?.Invoke(sender, e);
+
+            CallLogManager CLM = GetInstance();
+            CLM.GetCallLog();
+        }
+        public void CallLogsUpdated(object sender, CallLogServiceEventArgs e)
+        {
+            CallLogUpdated?.Invoke(sender, e);
+
+            CallLogManager CLM = GetInstance();
+            CLM.GetCallLog();
+        }
+
+        private void CallLogservice_CallLogServiceCapabilitiesChanged(object sender, EventArgs e)
+        {
+            CallLogServiceCapabilitiesChanged?.Invoke(sender, e);
+        }
+
+
+        public void GetCallLog()
+        {
+            CallLogServiceInstance.ResynchronizeCallLogItems(delegate (CallLogOperationStatusArgs logStatus)
+            {
+                CallLogStatus = logStatus;
+            });
+            CallLogItem = CallLogServiceInstance.CallLogs.Reverse();
+        }
+    }
+}

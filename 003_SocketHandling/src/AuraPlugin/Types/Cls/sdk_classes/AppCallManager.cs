@@ -1,0 +1,16 @@
+using AuraPlugin.Helper;
+using AuraPlugin.Shared.Classes;
+
+namespace AuraPlugin.Types.Cls.sdk_classes
+{
+    public class AppCallManager : IAppCallManager
+    {
+        public AppCall CreateAndStartAudioCall(string toNumber)
+        {
+            CallManager c = CallManager.GetInstance();
+            c.CreateAudioCall(toNumber);
+            c.StartCall(CallManager.OutgoingCall);
+            return AppCall.FromSDK(CallManager.CurrentCall);
+        }
+    }
+}

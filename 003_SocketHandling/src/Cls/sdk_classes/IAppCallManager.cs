@@ -1,0 +1,9 @@
+using Avaya.ClientServices.Call;
+
+namespace AuraPlugin.Types.Cls.sdk_classes
+{
+    public interface IAppCallManager
+    {
+        AppCall CreateAndStartAudioCall(string toNumber);
+    }
+}

@@ -1,0 +1,70 @@
+using AuraPlugin.Helper;
+using AuraPlugin.Types.Cls;
+using AuraPlugin.Types.Interfaces;
+using System;
+using System.Linq;
+using Enums = AuraPlugin.Types.Enums;
+
+namespace AuraPlugin.SocketHandling.IncomingHandlers
+{
+    public class GetCallCapabilitiesHandler : IRequestTypeHandler
+    {
+        /// <summary>
+        /// Request Type
+        /// </summary>
+        public string RequestType { get; } = RequestTypes.GetCallCapabilities;
+
+        /// <summary>
+        /// Call handling SDK feature
+        /// </summary>
+        public ISdkCallFeature sdkCallHandling { get; set; }
+
+        /// <summary>
+        /// Check if the request is to get call capabilities.
+        /// return true if so
+        /// </summary>
+        /// <param name="request">WebSocketRequest</param>
+        /// <returns>bool</returns>
+        public bool IsMatchingHandler(WebSocketRequest request)
+        {
+            return request.type == RequestType; 
+        }
+
+        /// <summary>
+        /// Handle webSocket request.
+        /// </summary>
+        /// <param name="reply"></param>
+        /// <param name="request"></param>
+        public void HandleRequest(Action<WebSocketResponse> reply, WebSocketRequest request)
+        { 
+            int callIdRef = (int)request.data.callId;
+            int? toCallIdRef = (int?)request.data.toCallId;
+
+            // Get the call object based on the call id from request
+            var callObj = sdkCallHandling.GetCallFromCallId(callIdRef);
+            if(callObj != null)
+            {
+                var callCapabilities = callObj.GetCallCapabilities(
+                    sdkCallHandling.GetCallFromCallId(toCallIdRef));
+
+                reply(WebSocketResponse.WithDynamicDataAndOK(
+                    request.requestId,
+                    new {
+                        success = true,
+                        message = "Call capabilities.",
+                        capabilities = callCapabilities
+                    }
+                ));
+            }
+            else
+            {
+                reply(
+                    WebSocketResponse.WithSuccessAndMessage(
+                        request.requestId, false, $"No call found with id: {callIdRef}",
+                        Enums.WebSocketResponseStatusCode.OK
+                    ).WithCode(Enums.WebSocketResponseStatusCode.NotFound)
+                );
+            }
+        }
+    }
+}

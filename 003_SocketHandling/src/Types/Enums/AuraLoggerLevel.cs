@@ -1,0 +1,10 @@
+namespace AuraPlugin.Types.Enums
+{
+    public enum AuraLoggerLevel
+    {
+        Info,
+        Warning,
+        Error,
+        Success
+    }
+}

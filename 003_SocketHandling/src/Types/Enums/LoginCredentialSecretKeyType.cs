@@ -1,0 +1,9 @@
+namespace AuraPlugin.Types.Enums
+{
+    public enum LoginCredentialSecretKeyType
+    {
+        None,
+        HA1,
+        Password
+    }
+}

@@ -1,0 +1,9 @@
+namespace AuraPlugin.Types.Enums
+{
+    public enum MuteStatus
+    {
+        Unknown,
+        Muted,
+        Unmuted
+    }
+}

@@ -1,0 +1,11 @@
+using AuraPlugin.SocketHandling.IncomingHandlers;
+
+namespace AuraPlugin.Types.Interfaces
+{
+    public interface ISdkLoginFeature
+    {
+        void RestartClient();
+        void StartClient();
+        void ClearClientAndUserInstance();
+    }
+}

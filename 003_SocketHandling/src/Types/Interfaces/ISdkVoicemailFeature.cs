@@ -1,0 +1,8 @@
+namespace AuraPlugin.Types.Interfaces
+{
+    public interface ISdkVoicemailFeature
+    {
+        string GetVoicemailNumber();
+        object GetVoiceMessagingStatus();
+    }
+}
