@@ -214,7 +214,7 @@ namespace AuraPlugin.Helper
         ///}</code>
         /// </example>
         /// </remarks>
-        public static dynamic GetCallCapabilities(this AppCall call, AppCall toCall)
+        public static dynamic GetCallCapabilities(this AppCall call, AppCall toCall = null)
         {
             string tf = null;
             if (toCall != null)

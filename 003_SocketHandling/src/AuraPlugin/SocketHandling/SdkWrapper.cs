@@ -4,14 +4,12 @@ using System.Linq;
 using System.Windows.Forms;
 using AuraPlugin.Helper;
 using AuraPlugin.Shared.Classes;
-using AuraPlugin.Shared.Utils;
 using AuraPlugin.Types.Cls.sdk_classes;
 using AuraPlugin.Types.Interfaces;
 using Avaya.ClientServices.Media;
 using Avaya.ClientServices;
 using NAudio.CoreAudioApi.Interfaces;
 using NAudio.CoreAudioApi;
-using AuraPlugin.Helper.Utility;
 
 namespace AuraPlugin.SocketHandling
 {

@@ -1,5 +1,4 @@
 using AuraPlugin.Helper;
-using AuraPlugin.Resources.Properties;
 using AuraPlugin.SocketHandling.IncomingHandlers;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Enums;

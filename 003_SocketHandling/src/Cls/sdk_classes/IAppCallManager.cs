@@ -1,4 +1,3 @@
-using Avaya.ClientServices.Call;
 
 namespace AuraPlugin.Types.Cls.sdk_classes
 {

@@ -1,7 +1,6 @@
 using Avaya.ClientServices;
 using Avaya.ClientServices.Capabilities;
 using Avaya.ClientServices.Media;
-using AuraPlugin.BL;
 using AuraPlugin.Properties;
 using NAudio.Wave;
 using System;

@@ -370,6 +370,35 @@ namespace AuraPlugin.Shared.Classes
         }
 
         /// <summary>
+        /// Builds the user configuration from the saved SIP details and creates the user on the Client.
+        /// </summary>
+        public void SetUserConfiguration()
+        {
+            SharedFactoryObject.logger.LogInfo("Setting user configuration.");
+
+            sipUserConfig = new SipUserConfiguration
+            {
+                Enabled = true,
+                UserName = Configuration.SipUserName,
+                Domain = Configuration.SipDomain,
+                CredentialProvider = new CredentialProvider(Configuration.SipUserName, Configuration.SipSecretKey, Configuration.SipDomain, Configuration.SipSecretKeyType),
+                ConnectionPolicy = GetConnectionPolicy()
+            };
+            userConfiguration = new UserConfiguration { SipUserConfiguration = sipUserConfig };
+
+            if (isConfiguredForIPOffice)
+            {
+                setUpIPOSpecificConfiguration();
+            }
+            else
+            {
+                setUpAuraSpecificConfiguration();
+            }
+
+            ClientInstance.CreateUser(userConfiguration, OnUserCreated);
+        }
+
+        /// <summary>
         /// Subscribe to necessary event, as required.
         /// </summary>
         /// <param name="user"></param>

@@ -1,4 +1,3 @@
-using AuraPlugin.BackUpWatcher;
 using AuraPlugin.Helper;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Interfaces;

@@ -1,4 +1,3 @@
-using AuraPlugin.SocketHandling.Utils;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Enums;
 using AuraPlugin.Types.Interfaces;

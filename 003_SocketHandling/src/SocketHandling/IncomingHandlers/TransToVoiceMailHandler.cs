@@ -1,5 +1,4 @@
 using System;
-using AuraPlugin.SocketHandling.Utils;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Enums;
 using AuraPlugin.Types.Interfaces;

@@ -261,7 +261,7 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
             Call activeCall = SDKManager.GetUser().CallService.ActiveCall;
 
             if (activeCall != null)
-                onCallMute?.Invoke(sender, activeCall.AudioMuted == true ? MuteStatus.MICON : MuteStatus.MICOFF);
+                onCallMute?.Invoke(sender, activeCall.AudioMuted == true ? MuteStatus.Muted : MuteStatus.Unmuted);
             else
                 onCallMute?.Invoke(sender, MuteStatus.Unknown);
         }
