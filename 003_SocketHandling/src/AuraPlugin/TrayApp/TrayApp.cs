@@ -94,7 +94,10 @@ namespace AuraPlugin
             notifyIcon.ContextMenuStrip = menuStrip;
 
             MethodInfo mi = typeof(System.Windows.Forms.NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic);
-            mi.Invoke(notifyIcon, null);
+            if (mi != null)
+                mi.Invoke(notifyIcon, null);
+            else
+                menuStrip.Show(Cursor.Position);
         } 
 
         private void AddDebugMenuItems(ContextMenuStrip menuStrip)
