@@ -332,10 +332,34 @@ namespace Avaya.ClientServices
             }
         }
 
-        /// <summary>The server takes a credential for this user that has a password or an HA1 digest.</summary>
-        private bool Accepts(UserCredential credential) =>
-            string.Equals(credential.UserName?.Trim(), Sip.UserName.Trim(), StringComparison.OrdinalIgnoreCase)
-            && (!string.IsNullOrEmpty(credential.Password) || !string.IsNullOrEmpty(credential.HA1));
+        /// <summary>
+        /// The server takes a credential for this user that has a password or an HA1 digest; where server.json gives
+        /// the user's password, only that password or its digest.
+        /// </summary>
+        private bool Accepts(UserCredential credential)
+        {
+            if (!string.Equals(credential.UserName?.Trim(), Sip.UserName.Trim(), StringComparison.OrdinalIgnoreCase)
+                || (string.IsNullOrEmpty(credential.Password) && string.IsNullOrEmpty(credential.HA1)))
+            {
+                return false;
+            }
+            string password = null;
+            lock (Switch.Gate)
+            {
+                data.Passwords?.TryGetValue(Sip.UserName.Trim(), out password);
+            }
+            return password == null
+                || credential.Password == password
+                || string.Equals(credential.HA1, Digest($"{credential.UserName}:{credential.Domain}:{password}"), StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static string Digest(string text)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                return string.Concat(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+            }
+        }
 
         private void Succeed(int current)
         {

@@ -10,6 +10,8 @@
 //   "voicemailNumber": "8000",   // the voice messaging service is enabled only when this is given
 //   "messageWaiting": true,      // message-waiting indicator
 //   "messageCount": 2,           // new messages waiting
+//   "passwords": { "2001": "1234" }, // where a user's password is given, the SIP server takes only that
+//                                    // password or its HA1 digest (MD5 of "user:domain:password")
 //   "contacts": [
 //     {
 //       "firstName": "Ann", "middleName": "", "lastName": "Lee",
@@ -37,6 +39,7 @@ namespace Avaya.ClientServices
         public string VoicemailNumber { get; set; }
         public bool MessageWaiting { get; set; }
         public int MessageCount { get; set; }
+        public Dictionary<string, string> Passwords { get; set; } = new Dictionary<string, string>();
         public List<ContactData> Contacts { get; set; } = new List<ContactData>();
 
         public static ServerData Load(string dataDirectory)

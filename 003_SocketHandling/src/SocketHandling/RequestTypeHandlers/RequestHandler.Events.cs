@@ -340,6 +340,8 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
 
             if (shouldRetry == true)
                 DigestEvent(ResponseTypes.LoginStatusUpdate, new LoginStatusEventArgs(LoginStatus.Retrying));
+            else
+                DigestEvent(ResponseTypes.LoginStatusUpdate, new LoginStatusEventArgs(LoginStatus.LoginFailed));
         }
 
         private void SdkManager_RegistrationFailed(object sender, RegistrationFailureEventArgs e)
