@@ -1,5 +1,6 @@
 // Stand-in for the Avaya Client SDK and the Aura servers behind it: the call log service. Every call
-// that was placed or rang leaves an item in the user's journal on the server (kept for the process).
+// that was placed or rang leaves an item in the user's journal on the server (kept for the process); an
+// item's remote party takes its name from the contact directory, again when the directory changes.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -96,10 +97,7 @@ namespace Avaya.ClientServices
         public event EventHandler<CallLogServiceEventArgs> CallLogsAdded;
         public event EventHandler<CallLogServiceEventArgs> CallLogsLoaded;
         public event EventHandler<CallLogServiceEventArgs> CallLogsRemoved;
-        // Events that callers subscribe to but that this server never has cause to raise (no video, no presence server).
-#pragma warning disable CS0067
         public event EventHandler<CallLogServiceEventArgs> CallLogsUpdated;
-#pragma warning restore CS0067
         public event EventHandler CallLogServiceCapabilitiesChanged;
 
         /// <summary>The user's call log items, oldest first.</summary>
@@ -172,6 +170,37 @@ namespace Avaya.ClientServices
         {
             Journal.Add(item);
             notifier.Add(() => CallLogsAdded?.Invoke(this, new CallLogServiceEventArgs(new List<CallLogItem> { item })));
+        }
+
+        /// <summary>The directory changed: items whose remote party now has another name in it are updated.</summary>
+        internal void ResolveNames(Notifier notifier)
+        {
+            var updated = new List<CallLogItem>();
+            lock (Switch.Gate)
+            {
+                foreach (CallLogItem item in Journal)
+                {
+                    bool renamed = false;
+                    foreach (CallLogParticipant participant in item.RemoteParticipants ?? Enumerable.Empty<CallLogParticipant>())
+                    {
+                        string name = user.FindContactName(participant.RemoteAddress);
+                        if ((name ?? participant.RemoteNumber) != participant.DisplayName)
+                        {
+                            participant.DisplayName = name ?? participant.RemoteNumber;
+                            participant.SourceType = name != null ? CallLogAddressSourceType.Contact : CallLogAddressSourceType.Unknown;
+                            renamed = true;
+                        }
+                    }
+                    if (renamed)
+                    {
+                        updated.Add(item);
+                    }
+                }
+            }
+            if (updated.Count > 0)
+            {
+                notifier.Add(() => CallLogsUpdated?.Invoke(this, new CallLogServiceEventArgs(updated)));
+            }
         }
 
         /// <summary>On registration: the journal is loaded from the server.</summary>

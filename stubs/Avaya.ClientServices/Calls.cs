@@ -1152,8 +1152,8 @@ namespace Avaya.ClientServices
                     }
                     added.Add(other.RemoteActiveParticipant());
                     participants.AddRange(added);
-                    call.BecomeConference(notifier);
                     other.MergeInto(notifier);
+                    call.BecomeConference(notifier);
                     if (first)
                     {
                         notifier.Add(() => Started?.Invoke(this, EventArgs.Empty));

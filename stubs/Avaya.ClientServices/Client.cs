@@ -111,6 +111,7 @@ namespace Avaya.ClientServices
         private Phase phase = Phase.Created;
         private int generation;
         private ServerData data;
+        private ServerFile serverFile;
 
         internal User(Client client, UserConfiguration configuration)
         {
@@ -197,6 +198,21 @@ namespace Avaya.ClientServices
             }
         }
 
+        /// <summary>server.json changed: the user takes the new data; the data before, or null when not registered.</summary>
+        internal ServerData Swap(ServerData loaded)
+        {
+            lock (Switch.Gate)
+            {
+                if (phase != Phase.Registered)
+                {
+                    return null;
+                }
+                ServerData before = data;
+                data = loaded;
+                return before;
+            }
+        }
+
         /// <summary>Voice messaging is there while the user is registered and the server has a voicemail number.</summary>
         internal bool VoicemailEnabled => IsRegistered && !string.IsNullOrWhiteSpace(Data.VoicemailNumber);
 
@@ -235,6 +251,7 @@ namespace Avaya.ClientServices
                 phase = Phase.Stopped;
                 generation++;
             }
+            serverFile?.Dispose();
             CallService.EndAll();
             var notifier = new Notifier();
             if (wasRegistered)
@@ -370,6 +387,7 @@ namespace Avaya.ClientServices
                     return;
                 }
                 phase = Phase.Registered;
+                serverFile = new ServerFile(this, client.DataDirectory, data.Text);
             }
             Client.Log(LogLevel.Info, "[User]", $"{UserName} registered.");
             var notifier = new Notifier();
@@ -482,6 +500,35 @@ namespace Avaya.ClientServices
         internal void Withdraw(Notifier notifier)
         {
             notifier.Add(() => ServiceUnavailable?.Invoke(this, EventArgs.Empty));
+        }
+
+        /// <summary>server.json changed while registered: the voicemail server notifies what changed.</summary>
+        internal void Changed(ServerData before, Notifier notifier)
+        {
+            ServerData now = user.Data;
+            bool had = !string.IsNullOrWhiteSpace(before.VoicemailNumber);
+            if (had != user.VoicemailEnabled)
+            {
+                if (had)
+                {
+                    Withdraw(notifier);
+                }
+                else
+                {
+                    Announce(notifier);
+                }
+                return;
+            }
+            string number = VoicemailNumber;
+            VoiceMessagingStatus status = VoiceMessagingStatus;
+            if (had && number != before.VoicemailNumber.Trim())
+            {
+                notifier.Add(() => VoicemailNumberChanged?.Invoke(this, new StringEventArgs(number)));
+            }
+            if (had && (before.MessageWaiting != now.MessageWaiting || before.MessageCount != now.MessageCount))
+            {
+                notifier.Add(() => VoiceMessagingStatusChanged?.Invoke(this, new VoiceMessagingStatusEventArgs(status.MessageWaiting, status.MessageAccount)));
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Avaya Client SDK and the Aura servers behind it: the contact service. The PPM server's
-// contacts are those of server.json (see Server.cs), loaded when the user registers; contacts added,
-// updated or deleted through the service change that list until the next registration.
+// contacts are those of server.json (see Server.cs), loaded when the user registers and again when the
+// file changes while the user is registered; contacts added, updated or deleted through the service change
+// that list until then.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -304,14 +305,14 @@ namespace Avaya.ClientServices
             notifier.Add(() => DataRetrievalDone?.Invoke(this, EventArgs.Empty));
         }
 
-        /// <summary>A contact was added, updated or deleted on the server (under the lock).</summary>
-        internal void Apply(DataCollectionChangeType change, Contact contact, Notifier notifier)
+        /// <summary>A contact was added, updated (in place, or instead of another) or deleted on the server (under the lock).</summary>
+        internal void Apply(DataCollectionChangeType change, Contact contact, Notifier notifier, Contact replaced = null)
         {
             if (!snapshot.Delivered)
             {
                 return;
             }
-            snapshot.Items.Remove(contact);
+            snapshot.Items.Remove(replaced ?? contact);
             if (change != DataCollectionChangeType.Deleted)
             {
                 snapshot.Items.Add(contact);
@@ -546,6 +547,30 @@ namespace Avaya.ClientServices
             {
                 contacts.Clear();
                 contacts.AddRange(loaded);
+            }
+        }
+
+        /// <summary>server.json changed: its contacts replace the server's; the watchers hear each one deleted, added or changed.</summary>
+        internal void Reload(IEnumerable<ContactData> data, Notifier notifier)
+        {
+            List<Contact> loaded = data.Select(d => new Contact(d)).ToList();
+            lock (Switch.Gate)
+            {
+                foreach (Contact old in contacts.Where(c => !loaded.Any(n => n.UniqueAddressForMatching == c.UniqueAddressForMatching)).ToList())
+                {
+                    contacts.Remove(old);
+                    watchers.ForEach(w => w.Apply(DataCollectionChangeType.Deleted, old, notifier));
+                }
+                foreach (Contact contact in loaded)
+                {
+                    Contact old = contacts.FirstOrDefault(c => c.UniqueAddressForMatching == contact.UniqueAddressForMatching);
+                    if (old == null || old.Signature != contact.Signature)
+                    {
+                        contacts.Remove(old);
+                        contacts.Add(contact);
+                        watchers.ForEach(w => w.Apply(old == null ? DataCollectionChangeType.Added : DataCollectionChangeType.Changed, contact, notifier, old));
+                    }
+                }
             }
         }
 

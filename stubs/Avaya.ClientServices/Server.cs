@@ -6,6 +6,12 @@
 // Configuration.DataDirectory, "DataDirectory" under the working directory), so the path is
 // <data directory>/server.json. It is read when a user is created and each time the user registers.
 // Every field is optional; a missing file is an empty server (no contacts, no voicemail).
+// While the user is registered the file is read again every second (ServerFile); when its text has changed
+// and reads as JSON, the servers report what changed, as they notify a registered client: contacts added,
+// changed or removed (a contact is known by its first e-mail address, else its first phone number) go to
+// the contact watchers; call log items whose remote party now has another name in the directory are
+// updated; the voicemail server reports a new number, message-waiting state or count, and the service
+// coming or going with the number.
 // {
 //   "voicemailNumber": "8000",   // the voice messaging service is enabled only when this is given
 //   "messageWaiting": true,      // message-waiting indicator
@@ -42,23 +48,80 @@ namespace Avaya.ClientServices
         public Dictionary<string, string> Passwords { get; set; } = new Dictionary<string, string>();
         public List<ContactData> Contacts { get; set; } = new List<ContactData>();
 
+        /// <summary>The text that this data was read from: "{}" for a missing file, null when it could not be read.</summary>
+        [JsonIgnore]
+        public string Text { get; private set; }
+
         public static ServerData Load(string dataDirectory)
         {
             string path = Path.Combine(dataDirectory ?? string.Empty, FileName);
             if (!File.Exists(path))
             {
-                return new ServerData();
+                return new ServerData { Text = "{}" };
             }
             try
             {
-                ServerData data = JsonConvert.DeserializeObject<ServerData>(File.ReadAllText(path)) ?? new ServerData();
+                string text = File.ReadAllText(path);
+                ServerData data = JsonConvert.DeserializeObject<ServerData>(text) ?? new ServerData();
                 data.Contacts = data.Contacts?.Where(c => c != null).ToList() ?? new List<ContactData>();
+                data.Text = string.IsNullOrWhiteSpace(text) ? null : text;
                 return data;
             }
             catch (Exception ex) when (ex is IOException || ex is JsonException || ex is UnauthorizedAccessException)
             {
                 Client.Log(LogLevel.Error, "[Server]", $"Cannot read {path}: {ex.Message}");
                 return new ServerData();
+            }
+        }
+    }
+
+    /// <summary>Reads server.json again every second while the user is registered, and reports a changed file.</summary>
+    internal sealed class ServerFile : IDisposable
+    {
+        private const int PollMilliseconds = 1000;
+
+        private readonly User user;
+        private readonly string dataDirectory;
+        private readonly Timer timer;
+        private string text;
+
+        public ServerFile(User user, string dataDirectory, string text)
+        {
+            this.user = user;
+            this.dataDirectory = dataDirectory;
+            this.text = text;
+            timer = new Timer(c => Poll(), null, PollMilliseconds, PollMilliseconds);
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+
+        private void Poll()
+        {
+            if (!Monitor.TryEnter(timer))
+            {
+                return;
+            }
+            try
+            {
+                ServerData loaded = ServerData.Load(dataDirectory);
+                ServerData before;
+                if (loaded.Text == null || loaded.Text == text || (before = user.Swap(loaded)) == null)
+                {
+                    return;
+                }
+                text = loaded.Text;
+                var notifier = new Notifier();
+                user.ContactService.Reload(loaded.Contacts, notifier);
+                user.CallLogService.ResolveNames(notifier);
+                user.VoiceMessagingService.Changed(before, notifier);
+                notifier.Raise();
+            }
+            finally
+            {
+                Monitor.Exit(timer);
             }
         }
     }

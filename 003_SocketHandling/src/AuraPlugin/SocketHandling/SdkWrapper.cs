@@ -267,6 +267,7 @@ namespace AuraPlugin.SocketHandling
 
         public void StartClient()
         {
+            lastSelectedMic = lastSelectedSpeaker = null;
             uIThreadExecutor.RunInMainThread(() =>
             {
                 SDKManager.GetInstance().StartClient();

@@ -94,7 +94,6 @@ namespace AuraPlugin.Shared.Classes
             if (CallServiceInstance != null)
             {
                   OutgoingCall = CallServiceInstance.CreateCall();
-                AddCall(OutgoingCall);
                 OutgoingCall.RemoteAddress = number;
                 CurrentCall = OutgoingCall;
             }
@@ -517,14 +516,15 @@ namespace AuraPlugin.Shared.Classes
         private void CallEnded(object sender, CallEndedEventArgs e)
         {
             StopRinging();
-            if (IncomingCall != null)
+            Call call = sender as Call;
+            if (call != null)
             {
-                RemoveCall(IncomingCall);
+                RemoveCall(call);
             }
 
             if (CallEndedEvent != null)
             {
-                CallEndedEvent(this, IncomingCall);
+                CallEndedEvent(this, call);
             }
         }
 

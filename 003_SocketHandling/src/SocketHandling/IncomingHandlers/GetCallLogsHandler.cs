@@ -35,7 +35,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                 {
                     success = true,
                     message = "All Call Logs.",
-                    data = logs
+                    callLogs = logs
                 }, WebSocketResponseStatusCode.OK));
 
             }
