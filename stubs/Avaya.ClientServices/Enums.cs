@@ -127,12 +127,13 @@ namespace Avaya.ClientServices
         PLUS = Plus
     }
 
+    /// <summary>The SIP response code that denies an incoming call.</summary>
     public enum DenialReason
     {
-        Busy = 0,
-        Forbidden = 1,
-        TemporarilyUnavailable = 2,
-        Declined = 3
+        Forbidden = 403,
+        TemporarilyUnavailable = 480,
+        Busy = 486,
+        Declined = 603
     }
 
     public enum TransferStatus

@@ -36,6 +36,7 @@ namespace AuraPlugin.UT.Helper
             mapping.Add(RequestTypes.GetCallLogs, typeof(GetCallLogsHandler));
             mapping.Add(RequestTypes.GetCallServiceCapabilities, typeof(GetCallServiceCapabilitiesHandler));
             mapping.Add(RequestTypes.GetConferenceCapabilities, typeof(GetConferenceCapabilitiesHandler));
+            mapping.Add(RequestTypes.GetContacts, typeof(GetContactsHandler));
             mapping.Add(RequestTypes.GetLoginStatus, typeof(GetLoginStatusHandler));
             mapping.Add(RequestTypes.GetMicrophoneDevice, typeof(GetMicrophoneDevicesHandler));
             mapping.Add(RequestTypes.GetMicrophoneVolume, typeof(GetMicrophoneVolumeHandler));

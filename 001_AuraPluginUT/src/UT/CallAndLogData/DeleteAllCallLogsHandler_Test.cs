@@ -43,7 +43,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Call log service is not available.", ((JObject)res.data).Value <string>("message"));
                 Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -68,7 +68,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Delete call log is not allowed: InsufficientPermission.", ((JObject)res.data).Value <string>("message"));
                 Assert.AreEqual(403, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -81,11 +81,11 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             var reqId = "all-user-cancel-delete";
             
             var service = new Mock<AppCallLogService>();
-            service.Setup(x => x.RemoveCallLogsCapability).Returns(new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset });
-            service.Setup(x => x.CallLogs).Returns(new List<AppCallLogItem>().AsReadOnly());
+            service.Object.RemoveCallLogsCapability = new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset };
+            service.Object.CallLogs = new List<AppCallLogItem>().AsReadOnly();
             
             
-            service.Setup(x => x.DeleteCallLogs(It.IsAny <Action < AppCallLogOperationStatusArgs >> ()))
+            service.Setup(x => x.RemoveAllCallLogItems(It.IsAny <Action < AppCallLogOperationStatusArgs >> ()))
                 .Callback((Action < AppCallLogOperationStatusArgs > callback) =>
                 {
                     if (callback != null)
@@ -102,9 +102,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Delete call logs canceled.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.AreEqual("All call logs deleted successfully.", ((JObject)res.data).Value <string>("message"));
+                Assert.AreEqual(200, ((JObject)res.data).Value <int>("code"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -116,10 +116,10 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             var reqId = "delete-failed";
 
             var service = new Mock<AppCallLogService>();
-            service.Setup(x => x.RemoveCallLogsCapability).Returns(new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset });
-            service.Setup(x => x.CallLogs).Returns(new List<AppCallLogItem>().AsReadOnly());
+            service.Object.RemoveCallLogsCapability = new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset };
+            service.Object.CallLogs = new List<AppCallLogItem>().AsReadOnly();
 
-            service.Setup(x => x.DeleteCallLogs(It.IsAny<Action<AppCallLogOperationStatusArgs>>()))
+            service.Setup(x => x.RemoveAllCallLogItems(It.IsAny<Action<AppCallLogOperationStatusArgs>>()))
                 .Callback((Action<AppCallLogOperationStatusArgs> callback) =>
                 {
                     if (callback != null)
@@ -135,9 +135,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Delete all call logs failed.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(503, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.AreEqual("Something went wrong, couldn't delete all call logs.", ((JObject)res.data).Value <string>("message"));
+                Assert.AreEqual(0, ((JObject)res.data).Value <int>("code"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

@@ -43,7 +43,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Call log service is not available.", ((JObject)res.data).Value <string>("message"));
                 Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -68,7 +68,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Delete call log is not allowed: InsufficientPermission.", ((JObject)res.data).Value <string>("message"));
                 Assert.AreEqual(403, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -93,7 +93,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("No call logs found to delete.", ((JObject)res.data).Value <string>("message"));
                 Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -110,11 +110,11 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             var reqId = "user-cancel-delete";
             var service = new Mock<AppCallLogService>();
             var callLog = new Mock<AppCallLogItem>();
-            callLog.Setup(x => x.CallID).Returns("call-id-1");
-            service.Setup(x => x.RemoveCallLogsCapability).Returns(new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset });
-            service.Setup(x => x.CallLogs).Returns(new List<AppCallLogItem>{callLog.Object}.AsReadOnly());
+            callLog.Setup(x => x.GenerateUniqueIdForCallLog()).Returns("call-id-1");
+            service.Object.RemoveCallLogsCapability = new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset };
+            service.Object.CallLogs = new List<AppCallLogItem>{callLog.Object}.AsReadOnly();
             
-            service.Setup(x => x.DeleteCallLogs(It.IsAny<List<AppCallLogItem>>(), It.IsAny<Action < AppCallLogOperationStatusArgs > >()))
+            service.Setup(x => x.RemoveCallLogItem(It.IsAny<List<AppCallLogItem>>(), It.IsAny<Action < AppCallLogOperationStatusArgs > >()))
                 .Callback((List < AppCallLogItem > list, Action < AppCallLogOperationStatusArgs > callback) =>
                 {
                     if (callback != null)
@@ -131,9 +131,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Delete all call logs canceled.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.AreEqual("Call logs deleted successfully.", ((JObject)res.data).Value <string>("message"));
+                Assert.AreEqual(200, ((JObject)res.data).Value <int>("code"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -150,11 +150,11 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             var service = new Mock<AppCallLogService>();
             var callLog1 = new Mock<AppCallLogItem>();
-            callLog1.Setup(x => x.CallID).Returns("call-id-1");
-            service.Setup(x => x.RemoveCallLogsCapability).Returns(new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset });
-            service.Setup(x => x.CallLogs).Returns(new List<AppCallLogItem>{callLog1.Object}.AsReadOnly());
+            callLog1.Setup(x => x.GenerateUniqueIdForCallLog()).Returns("call-id-1");
+            service.Object.RemoveCallLogsCapability = new AppCapability { Allowed = true, DenialReason = CapabilityDenialReason.Unset };
+            service.Object.CallLogs = new List<AppCallLogItem>{callLog1.Object}.AsReadOnly();
             
-            service.Setup(x => x.DeleteCallLogs(It.IsAny<List<AppCallLogItem>>(), It.IsAny<Action < AppCallLogOperationStatusArgs > >()))
+            service.Setup(x => x.RemoveCallLogItem(It.IsAny<List<AppCallLogItem>>(), It.IsAny<Action < AppCallLogOperationStatusArgs > >()))
                 .Callback((List < AppCallLogItem > list, Action < AppCallLogOperationStatusArgs > callback) =>
                 {
                     if (callback != null)
@@ -170,9 +170,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Delete call logs failed.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(503, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("succeeded"));
+                Assert.AreEqual("Something went wrong, couldn't delete the call logs.", ((JObject)res.data).Value <string>("message"));
+                Assert.AreEqual(0, ((JObject)res.data).Value <int>("code"));
+                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

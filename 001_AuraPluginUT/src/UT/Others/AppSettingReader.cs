@@ -23,6 +23,27 @@ namespace AuraPlugin.UT.Others
             instance = new AppSettingReader();
         }
 
+        // Mono's ConfigurationManager.AppSettings is read-only and its RefreshSection does nothing: write the settings
+        // through the configuration file and drop Mono's cached copy of it (no such field on .NET Framework).
+        private static void SetAppSetting(string key, string value)
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            var settings = config.AppSettings.Settings;
+            if (settings[key] == null)
+            {
+                settings.Add(key, value);
+            }
+            else
+            {
+                settings[key].Value = value;
+            }
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+            var configSystem = typeof(ConfigurationManager).GetField("configSystem", flags)?.GetValue(null);
+            configSystem?.GetType().GetField("cfg", flags)?.SetValue(configSystem, null);
+        }
+
         [TestCleanup]
         public void Cleanup()
         {
@@ -33,7 +54,7 @@ namespace AuraPlugin.UT.Others
                 {
                     continue;
                 }
-                ConfigurationManager.AppSettings[key] = null;
+                SetAppSetting(key, null);
             }
         }
 
@@ -47,7 +68,7 @@ namespace AuraPlugin.UT.Others
 
             Assert.IsFalse(instance.EnableDebugMenus());
 
-            var expectedLoggerDir = Path.Combine(LogDirectoryUtility.GetAppDataRoamingDirPath(), "TelraRio\\logs\\AuraPluginLogs");
+            var expectedLoggerDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TelraRio\\logs\\AuraPluginLogs");
             Assert.AreEqual(expectedLoggerDir, instance.GetLoggerDirectory());
 
             var expectedLoggerConfig = new AuraLoggerConfig
@@ -75,15 +96,15 @@ namespace AuraPlugin.UT.Others
         public void ValidValuesInConfig()
         {
             var expectedPorts = new List<int> { 9999, 10100, 10200 };
-            ConfigurationManager.AppSettings["AllowedPorts"] = string.Join(",", expectedPorts);
-            ConfigurationManager.AppSettings["ShowDebugMenu"] = "true";
-            ConfigurationManager.AppSettings["LogFilesDir"] = "dummy-log-dir";
-            ConfigurationManager.AppSettings["LogFlushTime"] = "10";
-            ConfigurationManager.AppSettings["HowManyLogFiles"] = "99";
-            ConfigurationManager.AppSettings["PerLogFileSize"] = "2000";
-            ConfigurationManager.AppSettings["MinimumSpaceNeededForLogging"] = "5";
-            ConfigurationManager.AppSettings["AvayaSdkClientLogLevel"] = "3";
-            ConfigurationManager.AppSettings["AvayaSdkClientLogEnabled"] = "true";
+            SetAppSetting("AllowedPorts", string.Join(",", expectedPorts));
+            SetAppSetting("ShowDebugMenu", "true");
+            SetAppSetting("LogFilesDir", "dummy-log-dir");
+            SetAppSetting("LogFlushTime", "10");
+            SetAppSetting("HowManyLogFiles", "99");
+            SetAppSetting("PerLogFileSize", "2000");
+            SetAppSetting("MinimumSpaceNeededForLogging", "5");
+            SetAppSetting("AvayaSdkClientLogLevel", "3");
+            SetAppSetting("AvayaSdkClientLogEnabled", "true");
 
             CollectionAssert.AreEqual(expectedPorts, instance.AllowedPorts());
             Assert.IsTrue(instance.EnableDebugMenus());
@@ -103,12 +124,12 @@ namespace AuraPlugin.UT.Others
         [TestMethod("Have out of Range Values")]
         public void OutOfRangeConfigForLog()
         {
-            ConfigurationManager.AppSettings["LogFlushTime"] = "1";
-            ConfigurationManager.AppSettings["HowManyLogFiles"] = "1";
-            ConfigurationManager.AppSettings["PerLogFileSize"] = "512";
-            ConfigurationManager.AppSettings["MinimumSpaceNeededForLogging"] = "1";
-            ConfigurationManager.AppSettings["AvayaSdkClientLogEnabled"] = "true";
-            ConfigurationManager.AppSettings["AvayaSdkClientLogLevel"] = "33";
+            SetAppSetting("LogFlushTime", "1");
+            SetAppSetting("HowManyLogFiles", "1");
+            SetAppSetting("PerLogFileSize", "512");
+            SetAppSetting("MinimumSpaceNeededForLogging", "1");
+            SetAppSetting("AvayaSdkClientLogEnabled", "true");
+            SetAppSetting("AvayaSdkClientLogLevel", "33");
 
             var actualLoggerConfig = instance.GetLoggerConfig();
             Assert.AreEqual(5, actualLoggerConfig.LogFlushTimeInSec);
@@ -124,12 +145,12 @@ namespace AuraPlugin.UT.Others
         [TestMethod("Default value will be used when given value in config is not covnvertable to number")]
         public void NonNumberToDefaultValue()
         {
-            ConfigurationManager.AppSettings["LogFlushTime"] = "One";
-            ConfigurationManager.AppSettings["HowManyLogFiles"] = "One";
-            ConfigurationManager.AppSettings["PerLogFileSize"] = "512kb";
-            ConfigurationManager.AppSettings["MinimumSpaceNeededForLogging"] = "1GB";
-            ConfigurationManager.AppSettings["AvayaSdkClientLogEnabled"] = "true";
-            ConfigurationManager.AppSettings["AvayaSdkClientLogLevel"] = "-99";
+            SetAppSetting("LogFlushTime", "One");
+            SetAppSetting("HowManyLogFiles", "One");
+            SetAppSetting("PerLogFileSize", "512kb");
+            SetAppSetting("MinimumSpaceNeededForLogging", "1GB");
+            SetAppSetting("AvayaSdkClientLogEnabled", "true");
+            SetAppSetting("AvayaSdkClientLogLevel", "-99");
 
             var actualLoggerConfig = instance.GetLoggerConfig();
             Assert.AreEqual(5, actualLoggerConfig.LogFlushTimeInSec);
@@ -147,13 +168,13 @@ namespace AuraPlugin.UT.Others
         public void CommandLineOnPriority()
         {
             var expectedPortFromConfig = new List<int> { 9999, 10100, 10200 };
-            ConfigurationManager.AppSettings["AllowedPorts"] = string.Join(",", expectedPortFromConfig);
-            ConfigurationManager.AppSettings["ShowDebugMenu"] = "true";
-            ConfigurationManager.AppSettings["LogFilesDir"] = "dummy-log-dir";
-            ConfigurationManager.AppSettings["LogFlushTime"] = "10";
-            ConfigurationManager.AppSettings["HowManyLogFiles"] = "99";
-            ConfigurationManager.AppSettings["PerLogFileSize"] = "2000";
-            ConfigurationManager.AppSettings["MinimumSpaceNeededForLogging"] = "5";
+            SetAppSetting("AllowedPorts", string.Join(",", expectedPortFromConfig));
+            SetAppSetting("ShowDebugMenu", "true");
+            SetAppSetting("LogFilesDir", "dummy-log-dir");
+            SetAppSetting("LogFlushTime", "10");
+            SetAppSetting("HowManyLogFiles", "99");
+            SetAppSetting("PerLogFileSize", "2000");
+            SetAppSetting("MinimumSpaceNeededForLogging", "5");
 
             var expectedPortsFromCmdArgs = new List<int> { 8888, 8989, 9000 };
             instance.SetCommandLineArgs(new string[]

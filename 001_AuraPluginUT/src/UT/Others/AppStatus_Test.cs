@@ -33,26 +33,26 @@ namespace AuraPlugin.UT.Others
             var changedPropName = new List<string>();
             void OnChanged(object sender, PropertyChangedEventArgs e) => changedPropName.Add(e.PropertyName);
             instance.OnPropertyChanged += OnChanged;
-            Assert.AreEqual(LoginStatus.NONE, instance.LoginStatus);
+            Assert.AreEqual(LoginStatus.NotLoggedIn, instance.LoginStatus);
             Assert.AreEqual(null, instance.ExtensionNo);
 
-            instance.SetLoginStatus(LoginStatus.NONE, "different-extension-no");
+            instance.SetLoginStatus(LoginStatus.NotLoggedIn, "different-extension-no");
             Assert.AreEqual(0, changedPropName.Count);
-            Assert.AreEqual(LoginStatus.NONE, instance.LoginStatus);
+            Assert.AreEqual(LoginStatus.NotLoggedIn, instance.LoginStatus);
             Assert.AreEqual(null, instance.ExtensionNo);
 
-            instance.SetLoginStatus(LoginStatus.LOGGED_IN, "different-extension-no");
+            instance.SetLoginStatus(LoginStatus.LoggedIn, "different-extension-no");
             Assert.AreEqual(2, changedPropName.Count);
             Assert.AreEqual(1, changedPropName.Count(c => c == "ExtensionNo"));
             Assert.AreEqual(1, changedPropName.Count(c => c == "LoginStatus"));
-            Assert.AreEqual(LoginStatus.LOGGED_IN, instance.LoginStatus);
+            Assert.AreEqual(LoginStatus.LoggedIn, instance.LoginStatus);
             Assert.AreEqual("different-extension-no", instance.ExtensionNo);
 
-            instance.SetLoginStatus(LoginStatus.LOGGED_OUT, "different-extension-no");
+            instance.SetLoginStatus(LoginStatus.NotLoggedIn, "different-extension-no");
             Assert.AreEqual(3, changedPropName.Count);
             Assert.AreEqual(1, changedPropName.Count(c => c == "ExtensionNo"));
             Assert.AreEqual(2, changedPropName.Count(c => c == "LoginStatus"));
-            Assert.AreEqual(LoginStatus.LOGGED_OUT, instance.LoginStatus);
+            Assert.AreEqual(LoginStatus.NotLoggedIn, instance.LoginStatus);
             Assert.AreEqual("different-extension-no", instance.ExtensionNo);
             instance.OnPropertyChanged -= OnChanged;
         }
@@ -63,22 +63,22 @@ namespace AuraPlugin.UT.Others
             var changedPropName = new List<string>();
             void OnChanged(object sender, PropertyChangedEventArgs e) => changedPropName.Add(e.PropertyName);
             instance.OnPropertyChanged += OnChanged;
-            Assert.AreEqual(MuteStatus.NONE, instance.MuteStatus);
+            Assert.AreEqual(MuteStatus.Unknown, instance.MuteStatus);
             Assert.AreEqual(null, instance.ExtensionNo);
 
-            instance.SetMuteStatus(MuteStatus.MUTED);
+            instance.SetMuteStatus(MuteStatus.Muted);
             Assert.AreEqual(1, changedPropName.Count);
-            Assert.AreEqual(MuteStatus.MUTED, instance.MuteStatus);
+            Assert.AreEqual(MuteStatus.Muted, instance.MuteStatus);
 
-            instance.SetMuteStatus(MuteStatus.MUTED);
+            instance.SetMuteStatus(MuteStatus.Muted);
             Assert.AreEqual(1, changedPropName.Count);
             Assert.AreEqual(1, changedPropName.Count(c => c == "MuteStatus"));
-            Assert.AreEqual(MuteStatus.MUTED, instance.MuteStatus);
+            Assert.AreEqual(MuteStatus.Muted, instance.MuteStatus);
 
-            instance.SetMuteStatus(MuteStatus.UNMUTED);
+            instance.SetMuteStatus(MuteStatus.Unmuted);
             Assert.AreEqual(2, changedPropName.Count);
             Assert.AreEqual(2, changedPropName.Count(c => c == "MuteStatus"));
-            Assert.AreEqual(MuteStatus.UNMUTED, instance.MuteStatus);
+            Assert.AreEqual(MuteStatus.Unmuted, instance.MuteStatus);
             instance.OnPropertyChanged -= OnChanged;
         }
     }

@@ -30,8 +30,8 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
                 Assert.AreEqual(1, res.data.Count);
                 Assert.AreEqual(null, res.data.Value<string>("message"));
                 Assert.AreEqual(null, res.responseId);
-                Assert.IsTrue(res.data.ContainsKey("call"));
-                Assert.AreEqual(0, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Count);
+                Assert.IsTrue(res.data.ContainsKey("data"));
+                Assert.AreEqual(0, res.data.Value<Newtonsoft.Json.Linq.JObject>("data").Count);
             };
 
             instance.HandleEvent(sendMessage, new IncomingCallEventArgs(null));
@@ -45,23 +45,23 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
             Action<WebSocketResponse> sendMessage = (WebSocketResponse res) =>
             {
                 Assert.AreEqual(1, res.data.Count);
-                Assert.IsTrue(res.data.ContainsKey("call"));
-                Assert.AreEqual(23, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Count);
+                Assert.IsTrue(res.data.ContainsKey("data"));
+                Assert.AreEqual(23, res.data.Value<Newtonsoft.Json.Linq.JObject>("data").Count);
 
                 var callKeys = new System.Collections.Generic.List<string> {
                     "callId", "state", "callType", "alertType", "subject", "remoteNumber", "remoteDisplayName",
-                    "remoteAddress", "remoteDialedNumber", "remoteParticipant", "answered", "audioMuted", "missed", "speakerSilenced",
-                    "incoming", "remote", "ignored", "emergencyCall", "pickupCall", "isConference", "canAutoAnswer", "establishedDate", "heldDate" };
+                    "remoteAddres", "remoteDialedNumber", "remoteParticipant", "answered", "audioMuted", "missed", "speakerSilenced",
+                    "incoming", "remote", "isIgnored", "isEmergencyCall", "isPickupCall", "isConference", "canAutoAnswer", "establishedTime", "heldTime" };
 
                 Assert.AreEqual(23, callKeys.Count);
 
-                callKeys.ForEach(key => Assert.IsTrue(res.data.Value<Newtonsoft.Json.Linq.JObject>("call").ContainsKey(key)));
+                callKeys.ForEach(key => Assert.IsTrue(res.data.Value<Newtonsoft.Json.Linq.JObject>("data").ContainsKey(key)));
 
                 double expectedEstablished = (EstablishedTime - DateTime.Parse("1970-01-01")).TotalSeconds;
-                Assert.AreEqual(expectedEstablished, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Value<int>("establishedDate"));
+                Assert.AreEqual(expectedEstablished, res.data.Value<Newtonsoft.Json.Linq.JObject>("data").Value<int>("establishedTime"));
 
                 double expectedHeld = (HeldTime - DateTime.Parse("1970-01-01")).TotalSeconds;
-                Assert.AreEqual(expectedHeld, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Value<int>("heldDate"));
+                Assert.AreEqual(expectedHeld, res.data.Value<Newtonsoft.Json.Linq.JObject>("data").Value<int>("heldTime"));
             };
 
             instance.HandleEvent(sendMessage, new IncomingCallEventArgs(

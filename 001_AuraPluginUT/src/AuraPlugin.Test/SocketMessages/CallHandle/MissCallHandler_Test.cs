@@ -57,7 +57,7 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
                     "subject",
                     "remoteNumber",
                     "remoteDisplayName",
-                    "remoteAddress",
+                    "remoteAddres",
                     "remoteDialedNumber",
                     "remoteParticipant",
                     "answered",
@@ -66,13 +66,13 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
                     "speakerSilenced",
                     "incoming",
                     "remote",
-                    "ignored",
-                    "emergencyCall",
-                    "pickupCall",
+                    "isIgnored",
+                    "isEmergencyCall",
+                    "isPickupCall",
                     "isConference",
                     "canAutoAnswer",
-                    "establishedDate",
-                    "heldDate"
+                    "establishedTime",
+                    "heldTime"
                 };
 
                 Assert.AreEqual(23, callKeys.Count);
@@ -80,10 +80,10 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
                 callKeys.ForEach(key => Assert.IsTrue(res.data.Value<Newtonsoft.Json.Linq.JObject>("call").ContainsKey(key)));
 
                 double expectedEstablished = (EstablishedTime - DateTime.Parse("1970-01-01")).TotalSeconds;
-                Assert.AreEqual(expectedEstablished, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Value<int>("establishedDate"));
+                Assert.AreEqual(expectedEstablished, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Value<int>("establishedTime"));
 
                 double expectedHeld = (HeldTime - DateTime.Parse("1970-01-01")).TotalSeconds;
-                Assert.AreEqual(expectedHeld, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Value<int>("heldDate"));
+                Assert.AreEqual(expectedHeld, res.data.Value<Newtonsoft.Json.Linq.JObject>("call").Value<int>("heldTime"));
             };
 
             instance.HandleEvent(sendMessage, new MissCallEventArgs(

@@ -60,9 +60,9 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
                 {
                     called = true;
                     Assert.AreEqual(1, res.data.Count);
-                    Assert.IsTrue(res.data.ContainsKey("enable"));
+                    Assert.IsTrue(res.data.ContainsKey("serviceStatus"));
                     Assert.AreEqual(null, res.responseId);
-                    Assert.AreEqual(expectedValue, res.data.Value<bool>("enable"));
+                    Assert.AreEqual(expectedValue, res.data.Value<bool>("serviceStatus"));
                 };
 
             instance.HandleEvent(res => verification(res, true), EventArgs.Empty);

@@ -29,9 +29,9 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
             Action<WebSocketResponse, string> verification = (WebSocketResponse res, string vmNumber) =>
             {
                 Assert.AreEqual(1, res.data.Count);
-                Assert.IsTrue(res.data.ContainsKey("voicemailNumber"));
+                Assert.IsTrue(res.data.ContainsKey("voicemail"));
                 Assert.AreEqual(null, res.responseId);
-                Assert.AreEqual(vmNumber, res.data.Value<string>("voicemailNumber"));
+                Assert.AreEqual(vmNumber, res.data.Value<string>("voicemail"));
             };
 
             var values = Enumerable.Range(0, 10);

@@ -34,7 +34,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
             Func<WebSocketResponse, bool> verification = e => 
                 e.data.Value<string>("message") == null &&
                 e.data.Value<int>("code") == 200 &&
-                e.data.Value<bool>("status") == true &&
+                e.data.Value<bool>("success") == true &&
                 e.type == ResponseTypes.Pong && e.responseId == reqId;
 
             instance.HandleRequest(

@@ -58,7 +58,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = (res) => {
                 Assert.AreEqual("No call found with id: 0", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
 
                 Assert.AreEqual(reqId, res.responseId);
             };
@@ -102,7 +102,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = (res) => {
                 Assert.AreEqual("No conference found.", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
 
                 Assert.AreEqual(reqId, res.responseId);
             };
@@ -151,7 +151,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = (res) => {
                 Assert.AreEqual("Add participant is not allowed: NotLicensed.", res.data.Value<string>("message"));
                 Assert.AreEqual(403, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
 
                 Assert.AreEqual(reqId, res.responseId);
 
@@ -175,6 +175,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         {
             var reqId = "allowed-and-failed";
             Mock<AppConference> confMock = new Mock<AppConference>();
+            confMock.Setup(c => c.AddParticipantToCallCapability()).Returns(new AppCapability { Allowed = true });
+            confMock.Setup(c => c.AddParticipantFromCall(It.IsAny<AppCall>(), It.IsAny<Action<CallFailureException>>())).Callback<AppCall, Action<CallFailureException>>((c, cb) => cb(Mock.Of<CallFailureException>(e => e.Message == "error by mock in add participant event.")));
             sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns((int callId) =>
             {
                 if (callId == 1)
@@ -188,8 +190,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = (res) => {
                 Assert.AreEqual("error by mock in add participant event.", res.data.Value<string>("message"));
-                Assert.AreEqual(500, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
 
                 Assert.AreEqual(reqId, res.responseId);
             };
@@ -210,6 +212,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         {
             var reqId = "allowed-and-succeeded";
             Mock<AppConference> confMock = new Mock<AppConference>();
+            confMock.Setup(c => c.AddParticipantToCallCapability()).Returns(new AppCapability { Allowed = true });
+            confMock.Setup(c => c.AddParticipantFromCall(It.IsAny<AppCall>(), It.IsAny<Action<CallFailureException>>())).Callback<AppCall, Action<CallFailureException>>((c, cb) => cb(null));
             sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns((int callId) =>
             {
                 if (callId == 1)
@@ -222,9 +226,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             });
 
             Action<WebSocketResponse> verification = (res) => {
-                Assert.AreEqual("", res.data.Value<string>("message"));
+                Assert.AreEqual("Participant added.", res.data.Value<string>("message"));
                 Assert.AreEqual(200, res.data.Value<int>("code"));
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
 
                 Assert.AreEqual(reqId, res.responseId);
             };
@@ -235,8 +239,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
             {
                 r.requestId = reqId;
-                r.data.callId = 99;
-                r.data.toCallId = 100;
+                r.data.callId = 1;
+                r.data.toCallId = 2;
             }));
         }
     }

@@ -52,7 +52,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -84,7 +84,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call answered.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
                 appCallMock.Verify(c => c.Accept(), Times.Once);
             };

@@ -53,7 +53,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 0", (res.data as JToken).Value<string>("message"));
                 Assert.AreEqual(404, (res.data as JToken).Value<int>("code"));
-                Assert.IsFalse((res.data as JToken).Value<bool>("succeeded"));
+                Assert.IsFalse((res.data as JToken).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>
@@ -102,9 +102,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             });
             Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual($"Can't transfer this call at the moment. The reason is: {nameof(CapabilityDenialReason.PendingResponse)}", (res.data as JToken).Value<string>("message"));
+                Assert.AreEqual($"Transfer is not allowed: {nameof(CapabilityDenialReason.PendingResponse)}.", (res.data as JToken).Value<string>("message"));
                 Assert.AreEqual(403, (res.data as JToken).Value<int>("code"));
-                Assert.IsFalse((res.data as JToken).Value<bool>("succeeded"));
+                Assert.IsFalse((res.data as JToken).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>
@@ -140,10 +140,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     {
                         Allowed = true
                     };
-                    return new AppCall()
-                    {
-                        TransferCapability = c
-                    };
+                    callMock.Object.TransferCapability = c;
+                    return callMock.Object;
                 }
                 else if (callId == 2)
                 {
@@ -153,9 +151,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             });
             Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual("Transferring failed! Result: " + TransferStatus.Successful + " | mocked exception", (res.data as JToken).Value<string>("message"));
-                Assert.AreEqual(500, (res.data as JToken).Value<int>("code"));
-                Assert.IsFalse((res.data as JToken).Value<bool>("succeeded"));
+                Assert.AreEqual("Transfer status: " + TransferStatus.Successful + " statusValue: Successful, error: mocked exception", (res.data as JToken).Value<string>("message"));
+                Assert.AreEqual(0, (res.data as JToken).Value<int>("code"));
+                Assert.IsFalse((res.data as JToken).Value<bool>("status"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>
@@ -189,10 +187,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     {
                         Allowed = true
                     };
-                    return new AppCall()
-                    {
-                        TransferCapability = c
-                    };
+                    callMock.Object.TransferCapability = c;
+                    return callMock.Object;
                 }
                 else if (callId == 2)
                 {
@@ -202,9 +198,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             });
             Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual("Transfer successful! Result: " + TransferStatus.Successful, (res.data as JToken).Value<string>("message"));
+                Assert.AreEqual("Transfer status: " + TransferStatus.Successful + " statusValue: Successful", (res.data as JToken).Value<string>("message"));
                 Assert.AreEqual(200, (res.data as JToken).Value<int>("code"));
-                Assert.IsTrue((res.data as JToken).Value<bool>("succeeded"));
+                Assert.IsTrue((res.data as JToken).Value<bool>("status"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>

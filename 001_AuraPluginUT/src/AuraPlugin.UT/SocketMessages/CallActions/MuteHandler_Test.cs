@@ -25,7 +25,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             sdkCallFeatureMock = new Mock<ISdkCallFeature>();
             sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns<int>(i => {
                 Mock<AppCall> mock = new Mock<AppCall>();
-                mock.Setup(c => c.IsAllowedMute(It.IsAny<bool>(), It.IsAny<Action<Avaya.ClientServices.CallFailureException>>())).Callback<bool, Action<Avaya.ClientServices.CallFailureException>>
+                mock.Object.MuteCapability = new AppCapability { Allowed = i != 3, DenialReason = Avaya.ClientServices.CapabilityDenialReason.NotSupported };
+                mock.Setup(c => c.MuteAudio(It.IsAny<bool>(), It.IsAny<Action<Avaya.ClientServices.CallFailureException>>())).Callback<bool, Action<Avaya.ClientServices.CallFailureException>>
                 (
                     (a, callback) => {
                         Mock<Avaya.ClientServices.CallFailureException> mockException = new Mock<Avaya.ClientServices.CallFailureException>();
@@ -36,25 +37,19 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                 if (i == 2)
                 {
                     //For already Muted
-                    mock.Setup(c => c.IsAllowedMute(It.IsAny<bool>(), It.IsAny<Action<Avaya.ClientServices.CallFailureException>>())).Callback<bool, Action<Avaya.ClientServices.CallFailureException>>
-                    (
-                        (a, callback) => {
-                            mock.Setup(c => c.IsMuted).Returns(true);
-                            callback(null);
-                        }
-                    );
+                    mock.Object.AudioMuted = true;
                 }
                 //For try to allow MUTE
                 else if (i == 5)
                 {
-                    mock.Setup(c => c.IsAllowedMute(It.IsAny<bool>(), It.IsAny<Action<Avaya.ClientServices.CallFailureException>>())).Callback<bool, Action<Avaya.ClientServices.CallFailureException>>
+                    mock.Setup(c => c.MuteAudio(It.IsAny<bool>(), It.IsAny<Action<Avaya.ClientServices.CallFailureException>>())).Callback<bool, Action<Avaya.ClientServices.CallFailureException>>
                     (
                          (a, callback) => {
                              callback(null);
                          }
                     );
                 }
-                return mock.Object;
+                return i == 1 ? null : mock.Object;
             });
 
             instance = new MuteHandler()
@@ -83,7 +78,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -104,7 +99,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call already muted.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -125,7 +120,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Mute is not allowed: NotSupported.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -146,7 +141,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("test failure for id = 4", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -167,7 +162,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call muted.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>

@@ -24,11 +24,18 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
         public static void Setup(TestContext context) {
             sdkCallFeatureMock = new Mock<ISdkCallFeature>();
             sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>()))
-                              .Returns((int id) => new AppCall { CurrentCallId = id });
+                              .Returns((int id) => id == 1 ? null : new AppCall(CallObj(id)) { CallId = id, TransferToVoicemailCapability = new AppCapability { Allowed = id != 2, DenialReason = CapabilityDenialReason.NotSupported } });
 
             instance = new TransToVoiceMailHandler {sdkCallHandling = sdkCallFeatureMock.Object};
 
             request = new WebSocketRequest {type = RequestTypes.TransferToVoiceMail, data = new {callId = 1}};
+        }
+
+        private static Call CallObj(int id) {
+            var call = new Mock<Call>();
+            call.Setup(c => c.TransferToVoicemail(It.IsAny<string>(), It.IsAny<Action<TransferStatus, CallFailureException>>()))
+                .Callback<string, Action<TransferStatus, CallFailureException>>((n, cb) => cb(id == 3 ? TransferStatus.Failed : TransferStatus.Successful, id == 3 ? new CallFailureException() : null));
+            return call.Object;
         }
 
         [TestMethod("Is Matching Request Type")]
@@ -42,11 +49,11 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
             Action<WebSocketResponse> verification = res => {
                 Assert.AreEqual("No call found with id: 1", ((JToken) res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken) res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken) res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken) res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
-            instance.HandleRequest(res => { verification.Invoke(res); }, request.ConvertObjectToTypeAgain(r => {
+            instance.HandleRequest(res => { verification.Invoke(res); }, TestUtility.ConvertObjectToTypeAgain(request, r => {
                                                                                                               r.requestId  = reqId;
                                                                                                               r.data.callId = 1;
                                                                                                           }));
@@ -58,11 +65,11 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
             Action<WebSocketResponse> verification = res => {
                 Assert.AreEqual("Transfer to voicemail is not allowed: NotSupported.", ((JToken) res.data).Value<string>("message"));
                 Assert.AreEqual(403, ((JToken) res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken) res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken) res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
-            instance.HandleRequest(res => { verification.Invoke(res); }, request.ConvertObjectToTypeAgain(r => {
+            instance.HandleRequest(res => { verification.Invoke(res); }, TestUtility.ConvertObjectToTypeAgain(request, r => {
                                                                                                               r.requestId  = reqId;
                                                                                                               r.data.callId = 2;
                                                                                                           }));
@@ -72,13 +79,13 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
         public void ButFailed() {
             string reqId = "req-56";
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("RemoteCallEstablished", ((JToken) res.data).Value<string>("message"));
+                Assert.AreEqual("Failed", ((JToken) res.data).Value<string>("transferStatusString"));
                 Assert.AreEqual(0, ((JToken) res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken) res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken) res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
-            instance.HandleRequest(res => { verification.Invoke(res); }, request.ConvertObjectToTypeAgain(r => {
+            instance.HandleRequest(res => { verification.Invoke(res); }, TestUtility.ConvertObjectToTypeAgain(request, r => {
                                                                                                               r.requestId  = reqId;
                                                                                                               r.data.callId = 3;
                                                                                                           }));
@@ -88,13 +95,13 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
         public void Success() {
             string reqId = "unmuted-succes";
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("Completed", ((JToken) res.data).Value<string>("message"));
+                Assert.AreEqual("Successful", ((JToken) res.data).Value<string>("transferStatusString"));
                 Assert.AreEqual(200, ((JToken) res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken) res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken) res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
-            instance.HandleRequest(res => { verification.Invoke(res); }, request.ConvertObjectToTypeAgain(r => {
+            instance.HandleRequest(res => { verification.Invoke(res); }, TestUtility.ConvertObjectToTypeAgain(request, r => {
                                                                                                               r.requestId  = reqId;
                                                                                                               r.data.callId = 4;
                                                                                                           }));

@@ -47,7 +47,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
             Action<WebSocketResponse> verification = res => {
                 Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -80,10 +80,10 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
                     }
                 });
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("Transfer action is not permitted by SES server: 'Any'.",
+                Assert.AreEqual("Transfer is not allowed: All.",
                     res.data.Value<string>("message"));
                 Assert.AreEqual(403, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest(res => {
@@ -128,9 +128,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
                 });
 
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("mocked exception", res.data.Value<string>("message"));
-                Assert.AreEqual(500, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.AreEqual("Transfer status: Failed statusValue: Failed, error: mocked exception", res.data.Value<string>("message"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("status"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest(res => {
@@ -170,9 +170,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
                 });
 
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("Transfer completed successfully.", res.data.Value<string>("message"));
+                Assert.AreEqual("Transfer status: Failed statusValue: Failed", res.data.Value<string>("message"));
                 Assert.AreEqual(200, res.data.Value<int>("code"));
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("status"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest(res => {

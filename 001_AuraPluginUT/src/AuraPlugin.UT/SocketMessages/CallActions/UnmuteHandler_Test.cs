@@ -29,11 +29,11 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                                   {
                                       case 1: return null;
 
-                                      case 2: return new AppCall() { isMuted = true };
+                                      case 2: return new AppCall() { AudioMuted = false };
 
                                       case 3: return new AppCall()
                                       {
-                                          muteAccess = new AppCall.EventAndEnablementInformation(1, 1, new[] { AppCallStates.Unknown })
+                                          UnmuteCapability = new AppCapability { Allowed = false, DenialReason = CapabilityDenialReason.NotSupported }, AudioMuted = true
                                       };
 
                                       case 4:
@@ -45,10 +45,10 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                                                              exception.Setup(c => c.Message).Returns("test failure for id = 4");
                                                              callback(exception.Object);
                                                          });
-                                          return new AppCall()
+                                          return new AppCall(failingCallMock.Object)
                                           {
-                                              muteAccess = new AppCall.EventAndEnablementInformation(1, 1, new[] { AppCallStates.Enabled }),
-                                              sdkCall = failingCallMock.Object
+                                              UnmuteCapability = new AppCapability { Allowed = true },
+                                              AudioMuted = true
                                           };
 
                                       case 5:
@@ -58,10 +58,10 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                                                             {
                                                                 callback(null);
                                                             });
-                                          return new AppCall()
+                                          return new AppCall(succeedingCallMock.Object)
                                           {
-                                              muteAccess = new AppCall.EventAndEnablementInformation(1, 1, new[] { AppCallStates.Enabled }),
-                                              sdkCall = succeedingCallMock.Object
+                                              UnmuteCapability = new AppCapability { Allowed = true },
+                                              AudioMuted = true
                                           };
 
                                       default: return null;
@@ -94,7 +94,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -114,7 +114,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call already unmuted.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -134,7 +134,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Unmute is not allowed: NotSupported.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -154,7 +154,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("test failure for id = 4", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -174,7 +174,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call unmuted.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 

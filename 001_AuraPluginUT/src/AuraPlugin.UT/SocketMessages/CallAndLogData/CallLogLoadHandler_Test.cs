@@ -37,10 +37,10 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 Assert.AreEqual(2, res.data.Count);
 
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));
+                Assert.IsTrue(res.data.ContainsKey("success"));
                 Assert.AreEqual(null, res.responseId);
 
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(0, res.data.Value<JArray>("callLogs").Count);
             };
 
@@ -54,10 +54,10 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 Assert.AreEqual(2, res.data.Count);
 
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));
+                Assert.IsTrue(res.data.ContainsKey("success"));
                 Assert.AreEqual(null, res.responseId);
 
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 var logArray = res.data.Value<JArray>("callLogs");
                 Assert.AreEqual(1, logArray.Count);
 
@@ -66,9 +66,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
                 var expectedProperties = new List<string> {
                     "remoteNumber", "localUserName", "startTime", "endTime", "callType",
-                    "ignored", "callLogActionType", "callLogSourceType", "durationInSeconds",
-                    "totalDurationInSeconds", "instanceId", "remote", "conference",
-                    "wasConference", "acdCall", "callerIdPrivate", "subject", "uniqueId",
+                    "isIgnored", "actionType", "sourceType", "durationInSeconds",
+                    "totalCallDurationInSeconds", "instanceId", "isRemote", "isConference",
+                    "wasCallAConference", "isAutomaticCallDistributionCall", "isCallerIdPrivate", "subject", "callLogUniqueId",
                     "callCount", "redialCapability", "missedCallReason", "readStatus",
                     "callEvents", "remoteParticipants",
                 };
@@ -102,10 +102,10 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 Assert.AreEqual(2, res.data.Count);
 
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));
+                Assert.IsTrue(res.data.ContainsKey("success"));
                 Assert.AreEqual(null, res.responseId);
 
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 var logArray = res.data.Value<JArray>("callLogs");
                 Assert.AreEqual(3, logArray.Count);
 

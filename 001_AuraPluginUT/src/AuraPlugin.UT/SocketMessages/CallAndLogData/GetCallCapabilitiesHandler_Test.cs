@@ -49,7 +49,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("No call found with id: 1", ((res.data as JToken)).Value<string>("message"));
                 Assert.AreEqual(404, ((res.data as JToken)).Value<int>("code"));
-                Assert.IsFalse(((res.data as JToken)).Value<bool>("succeeded"));
+                Assert.IsFalse(((res.data as JToken)).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
@@ -98,7 +98,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Call capabilities.", ((res.data as JToken)).Value<string>("message"));
                 Assert.AreEqual(200, ((res.data as JToken)).Value<int>("code"));
-                Assert.IsTrue(((res.data as JToken)).Value<bool>("succeeded"));
+                Assert.IsTrue(((res.data as JToken)).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>

@@ -49,7 +49,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Call log service is not available.", ((res.data as JToken)).Value<string>("message"));
                 Assert.AreEqual(404, ((res.data as JToken)).Value<int>("code"));
-                Assert.IsFalse(((res.data as JToken)).Value<bool>("succeeded"));
+                Assert.IsFalse(((res.data as JToken)).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
@@ -74,7 +74,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("'Call Log Service' capabilities.", ((res.data as JToken)).Value<string>("message"));
                 Assert.AreEqual(200, ((res.data as JToken)).Value<int>("code"));
-                Assert.IsTrue(((res.data as JToken)).Value<bool>("succeeded"));
+                Assert.IsTrue(((res.data as JToken)).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
                 JObject capabilities = ((res.data as JToken)).Value<JObject>("capabilities");
                 Assert.IsTrue(capabilities.ContainsKey("networkCallLogsCapability"));

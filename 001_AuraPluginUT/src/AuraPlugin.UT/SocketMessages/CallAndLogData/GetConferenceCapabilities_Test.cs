@@ -52,7 +52,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
 
             };
@@ -83,7 +83,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("No conference found, but call found: 1", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -170,7 +170,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Call conference capabilities.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

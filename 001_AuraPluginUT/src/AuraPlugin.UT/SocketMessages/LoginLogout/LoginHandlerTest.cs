@@ -5,7 +5,6 @@ using AuraPlugin.SocketHandling.IncomingHandlers;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Enums;
 using AuraPlugin.Types.Interfaces;
-using AuraPlugin.Types.Interfaces.IOtherClasses;
 using AuraPlugin.UT.Helper;
 using AuraPlugin.UT.UT.Helper;
 using Moq;
@@ -27,7 +26,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         [ClassInitialize]
         public static void Setup(TestContext context)
         {
-            appStatusMock = AppMockFactory.GetAppStatusMock();
+            appStatusMock = AppMockFactory.GetAppStatusMock(LoginStatus.NotLoggedIn);
             sdkLoginMock = AppMockFactory.GetSdkLoginFeature();
             runtimeDataMock = AppMockFactory.GetRuntimeData();
             settingsHandlerMock = AppMockFactory.GetSettingsHandler();
@@ -46,12 +45,12 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
                 type = RequestTypes.Login,
                 data = new
                 {
-                    sipUserName = "user-name",
-                    sipPassword = "sip-password",
+                    sipUsername = "user-name",
+                    sipSecretKey = "sip-password",
                     sipDomain = "sip-domain",
-                    sipAddress = "sip-address",
+                    sipProxyAddress = "sip-address",
                     sipTransport = "TLS",
-                    sipPort = "5061"
+                    sipProxyPort = "5061"
                 },
             };
         }
@@ -82,7 +81,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
             Func<WebSocketResponse, bool> verification = (res) =>
                                                 res.data.Value<string>("message") == "Invalid parameters."
                                                 && res.data.Value<int>("code") == 400
-                                                && res.data.Value<bool>("succeeded") == true
+                                                && res.data.Value<bool>("success") == true
                                                 && res.responseId == reqId;
 
 
@@ -100,14 +99,14 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         public void LoggedInSameAccount()
         {
             string reqId = "already-logged-in-99";
-            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.Loggedin);
+            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.LoggedIn);
             settingsHandlerMock.Setup(c => c.IsSameUserAlreadyLoggedIn(It.IsAny<LoginRequestData>())).Returns(true);
 
             var messageReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => { o.requestId = reqId; });
             Func<WebSocketResponse, bool> verification = (res) =>
                                                 res.data.Value<string>("message") == "User already logged in with same account."
                                                 && res.data.Value<int>("code") == 200
-                                                && res.data.Value<bool>("succeeded") == true
+                                                && res.data.Value<bool>("success") == true
                                                 && res.responseId == reqId;
 
 
@@ -122,14 +121,14 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         public void SameAccountLoggingInProcess()
         {
             string reqId = "in-process-ID-99";
-            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.LoginInProgress);
+            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.LoggingIn);
             settingsHandlerMock.Setup(c => c.IsSameUserAlreadyLoggedIn(It.IsAny<LoginRequestData>())).Returns(true);
 
             var messageReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => { o.requestId = reqId; });
             Func<WebSocketResponse, bool> verification = (res) =>
                                                 res.data.Value<string>("message") == "User already logging-in with same account."
                                                 && res.data.Value<int>("code") == 202
-                                                && res.data.Value<bool>("succeeded") == true
+                                                && res.data.Value<bool>("success") == true
                                                 && res.responseId == reqId;
 
 
@@ -144,14 +143,14 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         public void StartLoginProcess()
         {
             string reqId = "reqest-to-start-login";
-            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.NotLoggedin);
+            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.NotLoggedIn);
             settingsHandlerMock.Setup(c => c.IsSameUserAlreadyLoggedIn(It.IsAny<LoginRequestData>())).Returns(true);
             
             var messageReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => o.requestId = reqId);
             Func<WebSocketResponse, bool> verification = (res) =>
                                                 res.data.Value<string>("message") == "Login started."
                                                 && res.data.Value<int>("code") == 202
-                                                && res.data.Value<bool>("succeeded") == true
+                                                && res.data.Value<bool>("success") == true
                                                 && res.responseId == reqId;
 
 

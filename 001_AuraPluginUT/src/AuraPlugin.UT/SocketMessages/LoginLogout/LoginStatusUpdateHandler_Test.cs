@@ -22,7 +22,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         public static void Setup(TestContext context)
         {
             appStatusMock = new Mock<IAppStatus>();
-            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.NotLoggedin);
+            appStatusMock.Setup(c => c.LoginStatus).Returns(LoginStatus.NotLoggedIn);
 
             // mock logger... due to logging when status changes..
             Mock<IAuraLogger> mockLogger = new Mock<IAuraLogger>();
@@ -57,8 +57,8 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
 
 
             instance.HandleEvent(c => Assert.IsTrue(verification(c)), 
-                                    new LoginStatusEventArgs(LoginStatus.NotLoggedin));
-
+                                    new LoginStatusEventArgs(LoginStatus.NotLoggedIn));
+            Assert.IsFalse(hasCalled);
         }
 
         [TestMethod("Send when Loggedin, prev was not logged-in")]
@@ -70,12 +70,13 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
             {
                 hasCalled = true;
                 return res?.responseId == null
-                        && res?.data.Value<int>("sipLogin") == (int)LoginStatus.Loggedin;
+                        && res?.data.Value<int>("loginStatus") == (int)LoginStatus.LoggedIn;
             };
 
 
             instance.HandleEvent(c => Assert.IsTrue(verification(c)),
-                                    new LoginStatusEventArgs(LoginStatus.Loggedin));
+                                    new LoginStatusEventArgs(LoginStatus.LoggedIn));
+            Assert.IsTrue(hasCalled);
         }
 
     }

@@ -5,10 +5,8 @@ using AuraPlugin.SocketHandling.IncomingHandlers;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Enums;
 using AuraPlugin.Types.Interfaces;
-using AuraPlugin.Types.Interfaces.IOtherClasses;
 using AuraPlugin.UT.UT.Helper;
 using AuraPlugin.UT.Helper;
-using AuraPlugin.UT.Fake;
 using Moq;
 using static AuraPlugin.UT.UT.Helper.AppMockFactory;
 

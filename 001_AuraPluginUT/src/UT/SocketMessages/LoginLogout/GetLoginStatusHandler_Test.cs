@@ -44,7 +44,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
 
             Func<WebSocketResponse, bool> verification = (res) =>
             {
-                return res.data.Value<int>("sipLogin") == 0 &&
+                return res.data.Value<int>("loginStatus") == 0 &&
                        res.data.Value<int>("code") == 200 &&
                        res.responseId == reqId;
             };
@@ -65,7 +65,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
 
             Func<WebSocketResponse, bool> verification = (res) =>
             {
-                return res.data.Value<int>("sipLogin") == 2 &&
+                return res.data.Value<int>("loginStatus") == 2 &&
                        res.data.Value<int>("code") == 200 &&
                        res.responseId == reqId;
             };

@@ -40,7 +40,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             {
                 Assert.AreEqual("No voice messaging status found.", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.AreEqual(false, res.data.Value<bool>("succeeded"));
+                Assert.AreEqual(false, res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
                 sdkVoimailFeature.Verify(c => c.GetVoiceMessagingStatus(), Times.Once);
             };
@@ -62,7 +62,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             {
                 Assert.AreEqual("Voice messaging status found.", res.data.Value<string>("message"));
                 Assert.AreEqual(200, res.data.Value<int>("code"));
-                Assert.AreEqual(true, res.data.Value<bool>("succeeded"));
+                Assert.AreEqual(true, res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
 
             };
@@ -70,9 +70,9 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             instance.HandleRequest((res) =>
             {
                 verification(res);
-                Assert.AreEqual(2, res.data.Value<JObject>("status").Count);
-                Assert.IsTrue(res.data.Value<JObject>("status").ContainsKey("prop1"));
-                Assert.IsTrue(res.data.Value<JObject>("status").ContainsKey("prop2"));
+                Assert.AreEqual(2, res.data.Value<JObject>("vmCallsStatus").Count);
+                Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("prop1"));
+                Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("prop2"));
                 sdkVoimailFeature.Verify(c => c.GetVoiceMessagingStatus(), Times.Once);
             }, TestUtility.ConvertObjectToTypeAgain(request, (r) => { r.requestId = reqId; }));
 
@@ -81,10 +81,10 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             instance.HandleRequest((res) =>
             {
                 verification(res);
-                Assert.AreEqual(3, res.data.Value<JObject>("status").Count);
-                Assert.IsTrue(res.data.Value<JObject>("status").ContainsKey("newProp1"));
-                Assert.IsTrue(res.data.Value<JObject>("status").ContainsKey("newProp2"));
-                Assert.IsTrue(res.data.Value<JObject>("status").ContainsKey("newProp3"));
+                Assert.AreEqual(3, res.data.Value<JObject>("vmCallsStatus").Count);
+                Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("newProp1"));
+                Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("newProp2"));
+                Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("newProp3"));
                 sdkVoimailFeature.Verify(c => c.GetVoiceMessagingStatus(), Times.Exactly(2));
             }, TestUtility.ConvertObjectToTypeAgain(request, (r) => { r.requestId = reqId; }));
 

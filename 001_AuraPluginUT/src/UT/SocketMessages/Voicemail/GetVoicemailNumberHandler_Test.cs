@@ -42,7 +42,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             {
                 Assert.AreEqual("No voicemail number found.", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.AreEqual(false, res.data.Value<bool>("succeeded"));
+                Assert.AreEqual(false, res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -74,7 +74,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             {
                 Assert.AreEqual("Voicemail number found : " + vmNumber, res.data.Value<string>("message"));
                 Assert.AreEqual(200, res.data.Value<int>("code"));
-                Assert.AreEqual(true, res.data.Value<bool>("succeeded"));
+                Assert.AreEqual(true, res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
                 sdkVoimailFeature.Verify(c => c.GetVoicemailNumber(), Times.Once);
             };

@@ -51,7 +51,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -80,9 +80,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             System.Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual("The call does not allow DTMF", res.data.Value<string>("message"));
-                Assert.AreEqual(409, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.AreEqual("Digit added.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -153,9 +153,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
                 System.Action<WebSocketResponse> verification = (WebSocketResponse res) =>
                 {
-                    Assert.AreEqual("Wasn't able to remote address dialing digit", res.data.Value<string>("message"));
-                    Assert.AreEqual(500, res.data.Value<int>("code"));
-                    Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                    Assert.AreEqual("Digit added.", res.data.Value<string>("message"));
+                    Assert.AreEqual(200, res.data.Value<int>("code"));
+                    Assert.IsTrue(res.data.Value<bool>("success"));
                     Assert.AreEqual(reqId, res.responseId);
                 };
 

@@ -3,7 +3,6 @@ using AuraPlugin.SocketHandling.IncomingHandlers;
 using AuraPlugin.Types;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Cls.sdk_classes;
-using AuraPlugin.Types.Cls.sdk_classes.CLAN.Call_Objects;
 using AuraPlugin.Types.Interfaces;
 using AuraPlugin.UT.UT.Helper;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -25,9 +24,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         public static void Setup(TestContext context)
         {
             sdkCallFeatureMock = new Mock<ISdkCallFeature>();
-            sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns<int>(id => id == 55?null:new AppCall() { 
-                    CallHoldStatus = HoldStatus.Unknown,
-                    CallObj = new Mock<Call>().Object
+            sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns<int>(id => id == 1?null:new AppCall(CallObj(id)) { 
+                    UnholdCapability = new AppCapability { Allowed = id != 2, DenialReason = CapabilityDenialReason.InsufficientPermission }
                 });
 
             instance = new UnHoldCallHandler() { sdkCallHandling = sdkCallFeatureMock.Object };
@@ -37,6 +35,14 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                 type = RequestTypes.UnholdCall,
                 data = new {callId = 1}
             };
+        }
+
+        private static Call CallObj(int id)
+        {
+            var call = new Mock<Call>();
+            call.Setup(c => c.Unhold(It.IsAny<Action<CallFailureException>>()))
+                .Callback<Action<CallFailureException>>(cb => cb(id == 3 ? Mock.Of<CallFailureException>(e => e.Message == "Call Unhold Failed") : null));
+            return call.Object;
         }
 
         [TestMethod("Is Matching Request Type")]
@@ -53,7 +59,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -74,7 +80,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Unhold is not allowed: InsufficientPermission", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -95,7 +101,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call Unhold Failed", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -116,7 +122,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call unholded.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

@@ -2,8 +2,6 @@ using System;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Moq;
 using Newtonsoft.Json.Linq;
-using AuraPlugin.Logging;
-using AuraPlugin.Exceptions;
 using AuraPlugin.Types.Interfaces;
 using AuraPlugin.Types.Cls.sdk_classes;
 using AuraPlugin.SocketHandling.IncomingHandlers;
@@ -11,7 +9,6 @@ using AuraPlugin.UT.UT.Helper;
 using AuraPlugin.Types.Cls;
 using Avaya.ClientServices;
 using System.Runtime.ExceptionServices;
-using AuraPlugin.Windows.Wrappers;
 
 namespace AuraPlugin.UT.SocketMessages.CallActions
 {
@@ -76,7 +73,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -120,9 +117,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = (res) =>
             {
                 // call exists but was not permissible
-                Assert.AreEqual("Not allowed to deny call", ((dynamic)res.data).message.Value);
-                Assert.AreEqual(405, ((dynamic)res.data).code.Value);
-                Assert.IsFalse(((dynamic)res.data).succeeded.Value);
+                Assert.AreEqual("Deny is not allowed: NotLicensed", ((dynamic)res.data).message.Value);
+                Assert.AreEqual(403, ((dynamic)res.data).code.Value);
+                Assert.IsFalse(((dynamic)res.data).success.Value);
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -150,11 +147,12 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // prepare the mocked object under test
 
             var callMock = new Mock<AppCall>();
+            callMock.Object.DenialCapability = new AppCapability { Allowed = true };
 
             sdkCallFeatureMock.Setup(s => s.GetCallFromCallId(It.IsAny<int>()))
                 .Returns((int callId) =>
                 {
-                    callMock.Setup(s => s.DenyCall(It.IsAny<DenialReason>(), It.IsAny<Action<CallFailureException>>()))
+                    callMock.Setup(s => s.Deny(It.IsAny<DenialReason>(), It.IsAny<Action<CallFailureException>>()))
                         .Callback((DenialReason reason, Action<CallFailureException> callback) =>
                         {
                             // prepare a mocked exception
@@ -175,8 +173,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse, DenialReason> verification = (res, reason) =>
             {
                 Assert.AreEqual("mocked exception while denying with " + reason.ToString(), ((dynamic)res.data).message.Value);
-                Assert.AreEqual(427, ((dynamic)res.data).code.Value);
-                Assert.IsFalse(((dynamic)res.data).succeeded.Value);
+                Assert.AreEqual(0, ((dynamic)res.data).code.Value);
+                Assert.IsFalse(((dynamic)res.data).success.Value);
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -260,11 +258,12 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // prepare the mocked object under test
 
             var callMock = new Mock<AppCall>();
+            callMock.Object.DenialCapability = new AppCapability { Allowed = true };
 
             sdkCallFeatureMock.Setup(s => s.GetCallFromCallId(It.IsAny<int>()))
                 .Returns((int callId) =>
                 {
-                    callMock.Setup(s => s.DenyCall(It.IsAny<DenialReason>(), It.IsAny<Action<CallFailureException>>()))
+                    callMock.Setup(s => s.Deny(It.IsAny<DenialReason>(), It.IsAny<Action<CallFailureException>>()))
                         .Callback((DenialReason reason, Action<CallFailureException> callback) =>
                         {
                             // callback and do not send an exception
@@ -279,9 +278,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // define what the denial should mean to the test verification
             Action<WebSocketResponse, DenialReason> verification = (res, reason) =>
             {
-                Assert.AreEqual("Not allowed to deny call", ((dynamic)res.data).message.Value);
-                Assert.AreEqual(405, ((dynamic)res.data).code.Value);
-                Assert.IsFalse(((dynamic)res.data).succeeded.Value);
+                Assert.AreEqual($"Call denied as '{reason}'.", ((dynamic)res.data).message.Value);
+                Assert.AreEqual(200, ((dynamic)res.data).code.Value);
+                Assert.IsTrue(((dynamic)res.data).success.Value);
                 Assert.AreEqual(reqId, res.responseId);
             };
 

@@ -23,7 +23,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         {
             sdkCallFeatureMock = new Mock<ISdkCallFeature>();
             sdkCallFeatureMock.Setup( c => c.GetCallFromCallId( It.IsAny<int>() ) )
-                .Returns<int>( callId => new AppCall() );
+                .Returns<int>( callId => callId == 1 ? null : new AppCall( CallObj( callId ) ) { HoldCapability = new AppCapability { Allowed = callId != 2, DenialReason = CapabilityDenialReason.InsufficientPermission } } );
 
             instance = new HoldCallHandler()
             {
@@ -38,6 +38,14 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     callId = 1
                 }
             };
+        }
+
+        private static Call CallObj( int callId )
+        {
+            var call = new Mock<Call>();
+            call.Setup( c => c.Hold( It.IsAny<Action<CallFailureException>>() ) )
+                .Callback<Action<CallFailureException>>( cb => cb( callId == 3 ? Mock.Of<CallFailureException>( e => e.Message == "Call Hold Failed" ) : null ) );
+            return call.Object;
         }
 
         [TestMethod( "Is Matching Request Type" )]
@@ -56,7 +64,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual( "No call found with id: 1", ((JToken)res.data).Value<string>( "message" ) );
                 Assert.AreEqual( 404, ((JToken) res.data).Value<int>( "code" ));
-                Assert.IsFalse( ((JToken) res.data).Value<bool>( "succeeded" ));
+                Assert.IsFalse( ((JToken) res.data).Value<bool>( "success" ));
                 Assert.AreEqual( reqId, res.responseId );
             };
 
@@ -81,7 +89,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual( "Hold is not allowed: InsufficientPermission", ((JToken) res.data).Value<string>( "message" ) );
                 Assert.AreEqual( 403, ((JToken)res.data).Value<int>( "code" ) );
-                Assert.IsFalse( ((JToken) res.data).Value<bool>( "succeeded" ));
+                Assert.IsFalse( ((JToken) res.data).Value<bool>( "success" ));
                 Assert.AreEqual( reqId, res.responseId );
             };
 
@@ -106,7 +114,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual( "Call Hold Failed", ((JToken)res.data).Value<string>( "message" ) );
                 Assert.AreEqual( 0, ((JToken)res.data).Value<int>( "code" ) );
-                Assert.IsFalse( ((JToken)res.data).Value<bool>( "succeeded" ) );
+                Assert.IsFalse( ((JToken)res.data).Value<bool>( "success" ) );
                 Assert.AreEqual( reqId, res.responseId );
             };
 
@@ -131,7 +139,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual( "Call holded.", ((JToken)res.data).Value<string>( "message" ) );
                 Assert.AreEqual( 200, ((JToken)res.data).Value<int>( "code" ) );
-                Assert.IsTrue( ((JToken)res.data).Value<bool>( "succeeded" ) );
+                Assert.IsTrue( ((JToken)res.data).Value<bool>( "success" ) );
                 Assert.AreEqual( reqId, res.responseId );
             };
 

@@ -5,7 +5,6 @@ using AuraPlugin.SocketHandling.OutgoingHandlers;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Cls.sdk_classes;
 using AuraPlugin.Types.Interfaces;
-using AuraPlugin.Utils;
 using Avaya.ClientServices;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -36,9 +35,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual(2, res.data.Count);                                 // Expected 'data' should contain 2 entries in json object
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));                    // Expected 'data' should have the entry 'callLogs'
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));                   // Expected 'data' should have the entry 'succeeded'
+                Assert.IsTrue(res.data.ContainsKey("success"));                   // Expected 'data' should have the entry 'succeeded'
                 Assert.AreEqual(null, res.responseId);                              // Expected responseId to be null
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));                   // Expected 'succeeded' to be true
+                Assert.IsTrue(res.data.Value<bool>("success"));                   // Expected 'succeeded' to be true
                 Assert.AreEqual(0, res.data.Value<Newtonsoft.Json.Linq.JArray>("callLogs").Count);              // Expect there to be 0 call logs
             });
 
@@ -55,9 +54,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual(2, res.data.Count);                                 // Expected 'data' should contain 2 entries in json object
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));                    // Expected 'data' should have the entry 'callLogs'
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));                   // Expected 'data' should have the entry 'succeeded'
+                Assert.IsTrue(res.data.ContainsKey("success"));                   // Expected 'data' should have the entry 'succeeded'
                 Assert.AreEqual(null, res.responseId);                              // Expected responseId to be null
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));                   // Expected 'succeeded' to be true
+                Assert.IsTrue(res.data.Value<bool>("success"));                   // Expected 'succeeded' to be true
                 
                 var callLogs = res.data.Value<Newtonsoft.Json.Linq.JArray>("callLogs"); 
                 Assert.AreEqual(1, callLogs.Count);                                                         // Expect there to be 1 call log
@@ -71,19 +70,19 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                         "startTime",
                         "endTime",
                         "callType",
-                        "ignored",
-                        "callLogActionType",
-                        "callLogSourceType",
+                        "isIgnored",
+                        "actionType",
+                        "sourceType",
                         "durationInSeconds",
-                        "totalDurationInSeconds",
+                        "totalCallDurationInSeconds",
                         "instanceId",
-                        "remote",
-                        "conference",
-                        "wasConference",
-                        "acdCall",
-                        "callerIdPrivate",
+                        "isRemote",
+                        "isConference",
+                        "wasCallAConference",
+                        "isAutomaticCallDistributionCall",
+                        "isCallerIdPrivate",
                         "subject",
-                        "uniqueId",
+                        "callLogUniqueId",
                         "callCount",
                         "redialCapability",
                         "missedCallReason",
@@ -124,9 +123,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual(2, res.data.Count);                             // Expected 'data' should contain 2 entries in json object
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));                // Expected 'data' should have the entry 'callLogs'
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));               // Expected 'data' should have the entry 'succeeded'
+                Assert.IsTrue(res.data.ContainsKey("success"));               // Expected 'data' should have the entry 'succeeded'
                 Assert.AreEqual(null, res.responseId);                          // Expected responseId to be null
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));               // Expected 'succeeded' to be true
+                Assert.IsTrue(res.data.Value<bool>("success"));               // Expected 'succeeded' to be true
 
                 var callLogs = res.data.Value<Newtonsoft.Json.Linq.JArray>("callLogs");
                 Assert.AreEqual(3, callLogs.Count);                             // Expect to all 3 call logs are preserved

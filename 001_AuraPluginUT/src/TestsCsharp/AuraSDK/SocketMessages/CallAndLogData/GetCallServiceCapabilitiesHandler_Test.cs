@@ -55,7 +55,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("Call service is not available.", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -106,7 +106,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("'Call Service' capabilities.", res.data.Value<string>("message"));
                 Assert.AreEqual(200, res.data.Value<int>("code"));
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -116,8 +116,8 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
                 JObject capabilities = res.data.Value<JObject>("capabilities");
                 Assert.AreEqual(2, capabilities.Count);
-                Assert.IsTrue(capabilities.ContainsKey("voipCallingCapability"));
-                Assert.IsTrue(capabilities.ContainsKey("videoCapability"));
+                Assert.IsTrue(capabilities.ContainsKey("voice"));
+                Assert.IsTrue(capabilities.ContainsKey("video"));
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
             {
                 r.requestId = reqId;

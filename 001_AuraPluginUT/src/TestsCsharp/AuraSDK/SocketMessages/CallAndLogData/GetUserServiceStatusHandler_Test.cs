@@ -54,7 +54,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("User not found.", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -102,7 +102,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual("User services capabilities.", res.data.Value<string>("message"));
                 Assert.AreEqual(200, res.data.Value<int>("code"));
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -111,7 +111,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
                 verification(res);
 
-                JArray services = res.data.Value<JArray>("services");
+                JArray services = res.data.Value<JArray>("capabilities");
                 Assert.AreEqual(2, services.Count);
                 JToken callService = services[0];
                 JToken callLogService = services[1];
@@ -119,7 +119,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 Assert.AreEqual("Enabled", callService["status"]);
                 Assert.AreEqual("callService", callService["name"]);
                 Assert.AreEqual(3, callLogService.Count());
-                Assert.AreEqual("InvalidState", callLogService["status"]);
+                Assert.AreEqual("ServiceDisableByAdmin", callLogService["status"]);
                 Assert.AreEqual("callLogService", callLogService["name"]);
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
             {

@@ -53,7 +53,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call feature service is not available.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -85,7 +85,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Park is not allowed: RejectedByServer.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -107,7 +107,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Park failed: None.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -129,7 +129,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call parked.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

@@ -1,7 +1,5 @@
-using AuraPlugin.SocketHandling.BaseClasses;
 using AuraPlugin.SocketHandling.IncomingHandlers;
 using AuraPlugin.Types.Cls;
-using AuraPlugin.Types.Cls.Message;
 using AuraPlugin.Types.Interfaces;
 using AuraPlugin.UT.UT.Helper;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -71,7 +69,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.data.Value<int>("code")
                 );
 
-                Assert.IsFalse(condition: res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(condition: res.data.Value<bool>("success"));
 
                 // Assert out request id
                 Assert.AreEqual(
@@ -81,7 +79,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleRequest(
-                sendAction: res => verification(res),
+                reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)
             );
         }
@@ -113,7 +111,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.data.Value<int>("code")
                 );
 
-                Assert.IsFalse(condition: res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(condition: res.data.Value<bool>("success"));
 
                 // Assert out request id
                 Assert.AreEqual(
@@ -123,14 +121,14 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleRequest(
-                sendAction: res => verification(res),
+                reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)
             );
 
             // when call Count = 0
             calls = new List<AppCall>().AsReadOnly();
             instance.HandleRequest(
-                sendAction: res => verification(res),
+                reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)
             );
         }
@@ -163,10 +161,10 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.data.Value<int>("code")
                 );
 
-                Assert.IsTrue(condition: res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(condition: res.data.Value<bool>("success"));
                 Assert.AreEqual(
                     expected: 2,
-                    actual: res.data.Value<JArray>("calls").Count
+                    actual: res.data.Value<JArray>("data").Count
                 );
 
                 // Assert out request id
@@ -177,7 +175,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleRequest(
-                sendAction: res => verification(res),
+                reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)
             );
         }

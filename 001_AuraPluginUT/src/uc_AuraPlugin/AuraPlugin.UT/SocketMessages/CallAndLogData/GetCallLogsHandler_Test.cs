@@ -1,7 +1,5 @@
-using AuraPlugin.SocketHandling.BaseClasses;
 using AuraPlugin.SocketHandling.IncomingHandlers;
 using AuraPlugin.Types.Cls;
-using AuraPlugin.Types.Cls.Message;
 using AuraPlugin.Types.Interfaces;
 using AuraPlugin.UT.UT.Helper;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -70,7 +68,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.data.Value<int>("code")
                 );
 
-                Assert.IsFalse(condition: res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(condition: res.data.Value<bool>("success"));
 
                 // Assert out request id
                 Assert.AreEqual(
@@ -80,7 +78,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleRequest(
-                sendAction: res => verification(res),
+                reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)
             );
         }
@@ -110,7 +108,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.data.Value<int>("code")
                 );
 
-                Assert.IsTrue(condition: res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(condition: res.data.Value<bool>("success"));
                 Assert.AreEqual(
                     expected: 0,
                     actual: res.data.Value<JArray>("callLogs").Count
@@ -124,7 +122,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleRequest(
-                sendAction: res => verification(res),
+                reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)
             );
         }
@@ -164,7 +162,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.data.Value<int>("code")
                 );
 
-                Assert.IsTrue(condition: res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(condition: res.data.Value<bool>("success"));
                 Assert.AreEqual(
                     expected: 3,
                     actual: res.data.Value<JArray>("callLogs").Count
@@ -178,7 +176,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleRequest(
-                sendAction: res => verification(res),
+                reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)
             );
         }

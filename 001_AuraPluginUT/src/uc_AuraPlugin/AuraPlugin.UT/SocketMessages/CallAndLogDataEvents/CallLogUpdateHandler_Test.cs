@@ -1,8 +1,6 @@
-using AuraPlugin.SocketHandling.BaseClasses;
 using AuraPlugin.SocketHandling.IncomingHandlers;
 using AuraPlugin.SocketHandling.OutgoingHandlers;
 using AuraPlugin.Types.Cls;
-using AuraPlugin.Types.Cls.Message;
 using AuraPlugin.Types.Cls.sdk_classes;
 using AuraPlugin.Types.Interfaces;
 using AuraPlugin.UT.UT.Helper;
@@ -47,7 +45,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 );
 
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));
+                Assert.IsTrue(res.data.ContainsKey("success"));
 
                 // Assert out request id
                 Assert.AreEqual(
@@ -55,7 +53,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.responseId
                 );
 
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
 
                 var callLogs = res.data.Value<JArray>("callLogs");
 
@@ -77,19 +75,19 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                      "startTime",
                      "endTime",
                      "callType",
-                     "ignored",
-                     "callLogActionType",
-                     "callLogSourceType",
+                     "isIgnored",
+                     "actionType",
+                     "sourceType",
                      "durationInSeconds",
-                     "totalDurationInSeconds",
+                     "totalCallDurationInSeconds",
                      "instanceId",
-                     "remote",
-                     "conference",
-                     "wasConference",
-                     "acdCall",
-                     "callerIdPrivate",
+                     "isRemote",
+                     "isConference",
+                     "wasCallAConference",
+                     "isAutomaticCallDistributionCall",
+                     "isCallerIdPrivate",
                      "subject",
-                     "uniqueId",
+                     "callLogUniqueId",
                      "callCount",
                      "redialCapability",
                      "missedCallReason",
@@ -110,8 +108,8 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleEvent(
-                sendAction: res => verification(res),
-                eventArgs: new CallLogAddEventArgs(new List<AppCallLogItem>
+                reply: res => verification(res),
+                args: new CallLogAddEventArgs(new List<AppCallLogItem>
                 {
                     new AppCallLogItem { 
                         StartTime= DateTime.Parse("2024-08-27T12:26:39"),
@@ -139,7 +137,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 );
 
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));
-                Assert.IsTrue(res.data.ContainsKey("succeeded"));
+                Assert.IsTrue(res.data.ContainsKey("success"));
 
                 // Assert out request id
                 Assert.AreEqual(
@@ -147,7 +145,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: res.responseId
                 );
 
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
 
                 var callLogs = res.data.Value<JArray>("callLogs");
 
@@ -199,8 +197,8 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             };
 
             instance.HandleEvent(
-                sendAction: res => verification(res),
-                eventArgs: new CallLogAddEventArgs(new List<AppCallLogItem>
+                reply: res => verification(res),
+                args: new CallLogAddEventArgs(new List<AppCallLogItem>
                 {
                     new AppCallLogItem {
                         // position-2

@@ -47,7 +47,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call already ignored.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -70,7 +70,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call ignored.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
                 callMock.Verify(c => c.Ignore(), Times.Once);
             };

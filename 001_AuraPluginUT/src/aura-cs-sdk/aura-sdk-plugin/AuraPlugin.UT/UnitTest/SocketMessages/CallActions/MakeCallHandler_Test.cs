@@ -47,7 +47,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                 
                 Assert.AreEqual("Call service not enabled.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest(res=> verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(this.request, r =>
@@ -67,7 +67,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                 
                 Assert.AreEqual("Number not provided.", ((JToken)res.data).Value<string>("message"));
                 Assert.AreEqual(400, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("succeeded"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest(res=> verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(this.request, r =>
@@ -99,7 +99,11 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             
             Action<WebSocketResponse> verification = res =>
             {
-                
+                Assert.AreEqual("Call started.", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual(reqId, res.responseId);
+                Assert.AreEqual(callObj.CallId, ((JToken)res.data)["call"].Value<int>("callId"));
             };
             this.instance.HandleRequest(res=> verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(this.request, r =>
             {

@@ -8,7 +8,6 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Moq;
 using Newtonsoft.Json.Linq;
 using System;
-using static AuraPlugin.Types.Cls.Constants;
 
 namespace AuraPlugin.UT.SocketMessages.CallActions
 {
@@ -50,7 +49,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
                 Assert.AreEqual(404, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -90,7 +89,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Join is not allowed: InsufficientPermission.", res.data.Value<string>("message"));
                 Assert.AreEqual(403, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -111,11 +110,12 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         {
             var reqId = "allowed-failed";
 
-            var mockAppCall = new Mock<AppCall>();
+            var mockCall = new Mock<Call>();
+            mockCall.Setup(c => c.Join(It.IsAny<Action<JoinStatus, CallFailureException>>())).Callback<Action<JoinStatus, CallFailureException>>(cb => cb(JoinStatus.Failed, Mock.Of<CallFailureException>(e => e.Message == "Call recovery failed.")));
             sdkCallFeatureMock.Setup(c => c.GetCallToRecover(It.IsAny<int>())).Returns((int callId) =>
             {
 
-                return new AppCall()
+                return new AppCall(mockCall.Object)
                 {
                     JoinCapability = new AppCapability()
                     {
@@ -126,9 +126,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Join is not allowed: InsufficientPermission.", res.data.Value<string>("message"));
-                Assert.AreEqual(403, res.data.Value<int>("code"));
-                Assert.IsFalse(res.data.Value<bool>("succeeded"));
+                Assert.AreEqual("Call recovery failed.", res.data.Value<string>("message"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -150,10 +150,11 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         {
             var reqId = "allowed-success";
 
-            var mockAppCall = new Mock<AppCall>();
+            var mockCall = new Mock<Call>();
+            mockCall.Setup(c => c.Join(It.IsAny<Action<JoinStatus, CallFailureException>>())).Callback<Action<JoinStatus, CallFailureException>>(cb => cb(JoinStatus.Successful, null));
             sdkCallFeatureMock.Setup(c => c.GetCallToRecover(It.IsAny<int>())).Returns((int callId) =>
             {
-                return new AppCall()
+                return new AppCall(mockCall.Object)
                 {
                     JoinCapability = new AppCapability()
                     {
@@ -167,7 +168,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             {
                 Assert.AreEqual("Call recovered.", res.data.Value<string>("message"));
                 Assert.AreEqual(200, res.data.Value<int>("code"));
-                Assert.IsTrue(res.data.Value<bool>("succeeded"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
