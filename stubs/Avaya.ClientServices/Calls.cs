@@ -1075,6 +1075,18 @@ namespace Avaya.ClientServices
             }
         }
 
+        /// <summary>The conference's participants now.</summary>
+        public List<ActiveParticipant> Participants
+        {
+            get
+            {
+                lock (Switch.Gate)
+                {
+                    return participants.ToList();
+                }
+            }
+        }
+
         // A conference made on the user's own call: it can be moderated, listed, locked and muted;
         // the conferencing server's other features are not there.
         public Capability ModerateConferenceCapability => WhenConference();

@@ -33,7 +33,7 @@ public class RuntimeData : IRuntimeData
             var value = data.Value;
             if (value is JObject j)
             {
-                foreach (var nestedObj in Flatten(j, data.Name))
+                foreach (var nestedObj in Flatten(j, string.IsNullOrEmpty(prevKey) ? data.Name : prevKey + "." + data.Name))
                 {
                     flattenedData.Add(nestedObj.Key, nestedObj.Value);
                 }

@@ -1,6 +1,8 @@
+using AuraPlugin.Shared.Classes;
 using AuraPlugin.Types.Cls;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Newtonsoft.Json.Linq;
+using System;
 using System.Linq;
 
 namespace AuraPlugin.UT.Program
@@ -180,6 +182,12 @@ namespace AuraPlugin.UT.Program
             Updated(second, "Ended");
             client.WaitFor(ResponseTypes.CallUpdated, c => (int)c["call"]["callId"] == first && (bool)c["call"]["isConference"]);
             Assert.AreEqual("Allowed", (string)Ask(RequestTypes.GetConferenceCapabilities, new { callId = first }, 200)["capabilities"]["moderationCapability"]);
+            int seen = 0;
+            EventHandler read = (sender, e) => seen = CallManager.ParticipantsList.Count;
+            CallManager.GetInstance().ParticipantsChangedEvent += read;
+            Ask(RequestTypes.AddParticipant, new { callId = first, toCallId = Call("3003") }, 200, "Participant added.");
+            CallManager.GetInstance().ParticipantsChangedEvent -= read;
+            Assert.AreEqual(3, seen);
 
             Ring(out int ringing);
             Ask(RequestTypes.AddParticipant, new { callId = first, toCallId = ringing }, 0, $"Call {ringing} cannot join the conference of call {first}.");

@@ -1,4 +1,5 @@
 using AuraPlugin.Helper;
+using AuraPlugin.Shared.Classes;
 using AuraPlugin.SocketHandling;
 using AuraPlugin.Types.Cls;
 using AuraPlugin.Types.Interfaces;
@@ -78,6 +79,7 @@ namespace AuraPlugin.UT.Program
         public void Contacts()
         {
             string id = CallLogOfCall("3210");
+            ContactManager.GetInstance().GetContacts();
             string original = ChangeServer(s => ((JArray)s["contacts"]).Add(JObject.FromObject(new { firstName = "Ann", lastName = "Baker", phones = new[] { "3210" } })));
             try
             {
@@ -96,6 +98,20 @@ namespace AuraPlugin.UT.Program
             }
             Assert.AreEqual("3210", (string)client.WaitFor(ResponseTypes.ContactRemove, c => true)["contacts"].Single()["phoneNumbers"][0]);
             Assert.AreEqual(2, client.Request(RequestTypes.GetContacts)["data"].Count());
+        }
+
+        [TestMethod("A contact search keeps its results when the contacts are fetched again, and ends once a search")]
+        public void ContactSearch()
+        {
+            int done = 0;
+            EventHandler counted = (sender, e) => done++;
+            ContactManager.GetInstance().SearchContactDoneEvent += counted;
+            ContactManager.GetInstance().SearchContactWithSearchString("Lee");
+            ContactManager.GetInstance().SearchContactWithSearchString("Lee");
+            ContactManager.GetInstance().GetContacts();
+            ContactManager.GetInstance().SearchContactDoneEvent -= counted;
+            Assert.AreEqual(2, done);
+            Assert.AreEqual("Ann Lee", ContactManager.ContactSearchList.Single().DisplayName.Value);
         }
 
         [TestMethod("Voicemail number and status follow the server; without a voicemail number the service goes and both answer 404")]

@@ -71,7 +71,7 @@ namespace AuraPlugin.Helper
                 {
                     System.IO.Directory.CreateDirectory(dirPath);
                 }
-                catch (Exception )
+                catch (Exception ) when (dirPath != defaultPath)
                 {
                     dirPath = defaultPath;
                     returnDefaultPath = true;

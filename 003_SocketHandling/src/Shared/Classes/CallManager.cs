@@ -578,12 +578,12 @@ namespace AuraPlugin.Shared.Classes
         private void ParticipantsChanged(object sender, DataCollectionChangedEventArgs<ActiveParticipant> participants)
         {
             ConferenceInstance = (Conference)sender;
+            // get the new changed particpants from the available participants list
+            ParticipantsList = ConferenceInstance.Participants;
             if (ParticipantsChangedEvent != null)
             {
                 ParticipantsChangedEvent(this, EventArgs.Empty);
             }
-            // get the new changed particpants from the available participants list
-            ParticipantsList = participants.ChangedItems;
         }
 
         void AllowedVideoDirectionChanged(Object sender, AllowedVideoDirectionChangedEventArgs e)

@@ -77,8 +77,6 @@ namespace AuraPlugin.Shared.Classes
         public void GetContacts()
         {
             ContactServiceInstance.GetContacts(ContactRetrievalWatcherInstance, ContactSourceType.AllDirectories);
-
-            SearchContactWithSearchString("jane");
         }
 
         /**
@@ -149,6 +147,7 @@ namespace AuraPlugin.Shared.Classes
             string message = string.Format("ContactDataRetrievalDone. Have found {0} contacts",
                             ContactList.Count);
             SharedFactoryObject.logger.LogInfo($"{message}");
+            ContactRetrievalWatcherInstance.DataRetrievalCollectionChanged -= ContactDataRetrievalCollectionChanged;
             ContactRetrievalWatcherInstance.DataRetrievalCollectionChanged += ContactDataRetrievalCollectionChanged;
             GetContactDoneEvent?.Invoke(this, EventArgs.Empty);
         }
@@ -517,6 +516,7 @@ namespace AuraPlugin.Shared.Classes
             {
                 searchContactsWatcherRetrival = new SearchContactsWatcher();
             }
+            RemoveSearchContactDataRetrieval();
             AddSearchContactsWatcherRetrival();
 
             ContactServiceInstance.SearchContacts(

@@ -34,7 +34,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             }
             return Avaya.ClientServices.AddressDigit.n_0;
         }
-        private Avaya.ClientServices.DtmfTone GetDtmfTone(string digit)
+        private Avaya.ClientServices.DtmfTone? GetDtmfTone(string digit)
         {
             if (digit == "*") return Avaya.ClientServices.DtmfTone.STAR;
             else if (digit == "#") return Avaya.ClientServices.DtmfTone.POUND;
@@ -46,7 +46,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                     return (Avaya.ClientServices.DtmfTone)number;
                 }
             }
-            return Avaya.ClientServices.DtmfTone.n_1;
+            return null;
         }
         public void HandleRequest(Action<WebSocketResponse> reply, WebSocketRequest request)
         {
@@ -57,9 +57,9 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             if (call != null)
             {
                 call.AddRemoteAddressDigit(GetDigit(digit));
-                if(call.SendDtmfCapability.Allowed)
+                if(call.SendDtmfCapability.Allowed && GetDtmfTone(digit) is Avaya.ClientServices.DtmfTone tone)
                 {
-                    call.SendDtmf(GetDtmfTone(digit));
+                    call.SendDtmf(tone);
                 }
                 reply.Invoke(WebSocketResponse.WithSuccessAndMessage(request.requestId, true,
                 "Digit added.", WebSocketResponseStatusCode.OK));

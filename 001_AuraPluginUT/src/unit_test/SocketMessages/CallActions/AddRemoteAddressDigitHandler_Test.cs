@@ -142,9 +142,6 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                 {"0", DtmfTone.Zero},
                 {"*", DtmfTone.Asterisk},
                 {"#", DtmfTone.Hash},
-                {"+", DtmfTone.One},    // default in cause digit is plus
-                {"@", DtmfTone.One},    // default in cause digit is at
-                {"99", DtmfTone.One},   // default in cause digit is 99
             };
 
             foreach (KeyValuePair<string, AddressDigit> keyVal in digitDict)
@@ -170,6 +167,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     r.data.digit = keyVal.Key;
                 }));
             }
+            callMock.Verify(c => c.SendDtmf(DtmfTone.One), Times.Once());    // no tone for '+', '@' or '99'
         }
     }
 }
