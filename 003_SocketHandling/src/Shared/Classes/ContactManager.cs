@@ -590,6 +590,7 @@ namespace AuraPlugin.Shared.Classes
             foreach (var contact in ContactSearchList)
             {
                 AccessControlBehavior accessControlBehavior = AccessControlBehavior.AutomaticallyAllow;
+                contact.PresenceChanged -= OnContactSearchPresenceChanged;
                 contact.PresenceChanged += OnContactSearchPresenceChanged;
                 contact.StartPresence(accessControlBehavior,
                    presenceFailureEventArgs =>
