@@ -1,0 +1,150 @@
+using Avaya.ClientServices;
+using AuraPlugin.SocketHandling.IncomingHandlers;
+using AuraPlugin.Types.Cls;
+using AuraPlugin.Types.Cls.sdk_classes;
+using AuraPlugin.Types.Interfaces;
+using AuraPlugin.UT.Helper;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Moq;
+using Newtonsoft.Json.Linq;
+using System;
+using static AuraPlugin.UT.Helper.TestUtility;
+
+namespace AuraPlugin.UT.SocketMessages.CallActions
+{
+    [TestClass]
+    public class UnParkHandler_Test
+    {
+        private static Mock<ISdkCallServices> sdkCallServicesMock;
+        private static IRequestTypeHandler instance;
+        private static WebSocketRequest request;
+
+        [ClassInitialize]
+        public static void Setup(TestContext context)
+        {
+            sdkCallServicesMock = new Mock<ISdkCallServices>();
+            instance = new UnParkHandler { sdkCallServices = sdkCallServicesMock.Object };
+
+            request = new WebSocketRequest
+            {
+                type = RequestTypes.UnparkCall,
+                data = new
+                {
+                    extnNumber = "8989898"
+                }
+            };
+        }
+
+        [TestMethod("Is Matching Request Type")]
+        public void MatchingRequestType()
+        {
+            Assert.IsTrue(instance.IsMatchingHandler(request));
+        }
+
+        [TestMethod("Call Feature Service not found")]
+        public void ServiceNotFound()
+        {
+            string reqId = "12345";
+
+            //setting up the feature service
+            sdkCallServicesMock.Setup(c => c.GetCallFeatureService()).Returns(() => null);
+
+            Action<WebSocketResponse> verification = (res) =>
+            {
+                Assert.AreEqual("Call feature service is not available.", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(
+                verification,
+                TestUtility.ConvertObjectToTypeAgain(
+                 request,
+                    (r) =>
+                    {
+                        r.data.extension = "8989898";
+                        r.requestId = reqId;
+                    }));
+        }
+        [TestMethod("Service found, but not allowed")]
+        public void NotAllowed()
+        {
+            string reqId = "not-allowed";
+
+            //setting up the feature service
+            sdkCallServicesMock.Setup(c => c.GetCallFeatureService()).Returns(new AppCallFeatureService
+            {
+                UnparkCallCapability = new AppCapability
+                {
+                    Allowed = false,
+                    DenialReason = CapabilityDenialReason.RejectedByServer
+                }
+            });
+
+            Action<WebSocketResponse> verification = (res) =>
+            {
+                Assert.AreEqual("Unpark is not allowed: RejectedByServer.", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(
+                verification,
+                TestUtility.ConvertObjectToTypeAgain(
+                 request,
+                    (r) =>
+                    {
+                        r.data.extension = "8989898";
+                        r.requestId = reqId;
+                    }));
+        }
+
+        public void TitleUpdateHandlerFail()
+        {
+            string reqId = "12345";
+
+            Action<WebSocketResponse> verification = (res) =>
+            {
+                Assert.AreEqual("Unpark failed: None.", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
+                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(
+                verification,
+                TestUtility.ConvertObjectToTypeAgain(
+                 request,
+                    (r) =>
+                    {
+                        r.data.extension = "8989898";
+                        r.requestId = reqId;
+                    }));
+        }
+
+        public void TitleUpdateHandlerSuccess()
+        {
+            string reqId = "12345";
+
+            Action<WebSocketResponse> verification = (res) =>
+            {
+                Assert.AreEqual("Call unparked.", ((JToken)res.data).Value<string>("message"));
+                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
+                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual(reqId, res.responseId);
+            };
+
+            instance.HandleRequest(
+                verification,
+                TestUtility.ConvertObjectToTypeAgain(
+                 request,
+                    (r) =>
+                    {
+                        r.data.extension = "8989898";
+                        r.requestId = reqId;
+                    }));
+        }
+    }
+}
