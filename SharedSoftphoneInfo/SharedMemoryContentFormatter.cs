@@ -22,7 +22,7 @@ namespace SharedSoftphoneInfo
         /// <param name="sharedMemoryContent"></param>
         public void Serialize(Stream serializationStream, SharedMemoryContent sharedMemoryContent)
         {
-            StreamWriter streamWriter = new StreamWriter(serializationStream, GetEncoder());
+            StreamWriter streamWriter = new StreamWriter(serializationStream, GetEncoding());
 
             // Serialize the content of the memory mapped file
             streamWriter.WriteLine(HEADER_STRING);
@@ -67,7 +67,7 @@ namespace SharedSoftphoneInfo
         /// <returns></returns>
         public SharedMemoryContent Deserialize(Stream serializationStream)
         {
-            StreamReader streamReader = new StreamReader(serializationStream, GetEncoder());
+            StreamReader streamReader = new StreamReader(serializationStream, GetEncoding());
 
             // check header 
             if (streamReader.ReadLine() != HEADER_STRING)
@@ -119,7 +119,7 @@ namespace SharedSoftphoneInfo
             return sharedMemoryContent;
         }
 
-        private static Encoding GetEncoder()
+        private static Encoding GetEncoding()
         {
             return new UnicodeEncoding();
         }

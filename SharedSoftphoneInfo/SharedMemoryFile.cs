@@ -165,7 +165,7 @@ namespace SharedSoftphoneInfo
                     {
                         try
                         {
-                            sharedMemoryContent = formatter.Deserialize(mmfStream) as SharedMemoryContent;
+                            sharedMemoryContent = formatter.Deserialize(mmfStream);
                             if (sharedMemoryContent != null)
                             {
                                 sharedMemoryContent.SharedDataCollection.TryGetValue(ClientId, out sharedData);
@@ -257,7 +257,7 @@ namespace SharedSoftphoneInfo
                     {
                         try
                         {
-                            SharedMemoryContent sharedMemoryContent = formatter.Deserialize(mmfStream) as SharedMemoryContent;
+                            SharedMemoryContent sharedMemoryContent = formatter.Deserialize(mmfStream);
                             SerializedSharedData sharedData;
                             if (sharedMemoryContent != null && sharedMemoryContent.SharedDataCollection.TryGetValue(ClientId, out sharedData))
                             {
@@ -521,7 +521,7 @@ namespace SharedSoftphoneInfo
                         {
                             try
                             {
-                                sharedMemoryContent = formatter.Deserialize(mmfStream) as SharedMemoryContent;
+                                sharedMemoryContent = formatter.Deserialize(mmfStream);
                             }
                             catch (System.Exception e)
                             {
@@ -660,7 +660,7 @@ namespace SharedSoftphoneInfo
                     {
                         try
                         {
-                            sharedMemoryContent = formatter.Deserialize(mmfStream) as SharedMemoryContent;
+                            sharedMemoryContent = formatter.Deserialize(mmfStream);
                             if (sharedMemoryContent != null)
                             {
                                 sharedMemoryContent.SharedDataCollection.TryGetValue(ClientId, out sharedData);
