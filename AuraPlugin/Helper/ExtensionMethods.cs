@@ -29,7 +29,7 @@ namespace AuraPlugin.Helper
             }
         }
 
-        public static string CapabiltityToAllowedDenied(this AppCapability cap)
+        public static string CapabilityToAllowedDenied(this AppCapability cap)
         {
             return cap.Allowed ? "Allowed" : cap.DenialReason.ToString();
         }
@@ -219,25 +219,25 @@ namespace AuraPlugin.Helper
             string tf = null;
             if (toCall != null)
             {
-                tf = call.GetTransferToCapability(toCall).CapabiltityToAllowedDenied();
+                tf = call.GetTransferToCapability(toCall).CapabilityToAllowedDenied();
             }
 
             dynamic caps = new ExpandoObject();
 
-            caps.holdCapability = call.HoldCapability.CapabiltityToAllowedDenied();
-            caps.unholdCapability = call.UnholdCapability.CapabiltityToAllowedDenied();
-            caps.muteCapability = call.MuteCapability.CapabiltityToAllowedDenied();
-            caps.unmuteCapability = call.UnmuteCapability.CapabiltityToAllowedDenied();
-            caps.transferCapability = call.TransferCapability.CapabiltityToAllowedDenied();
-            caps.denialCapability = call.DenialCapability.CapabiltityToAllowedDenied();
-            caps.joinCapability = call.JoinCapability.CapabiltityToAllowedDenied();
-            caps.sendDigitCapability = call.SendDtmfCapability.CapabiltityToAllowedDenied();
-            caps.silenceSpeakerCapability = call.SilenceSpeakerCapability.CapabiltityToAllowedDenied();
-            caps.unsilenceSpeakerCapability = call.UnsilenceSpeakerCapability.CapabiltityToAllowedDenied();
-            caps.transferToVoicemailCapability = call.TransferToVoicemailCapability.CapabiltityToAllowedDenied();
-            caps.updateVideoModeCapability = call.UpdateVideoModeCapability.CapabiltityToAllowedDenied();
-            caps.multiVideoChannelsCapability = call.MultiVideoChannelsCapability.CapabiltityToAllowedDenied();
-            caps.addCollaborationCapability = call.AddCollaborationCapability.CapabiltityToAllowedDenied();
+            caps.holdCapability = call.HoldCapability.CapabilityToAllowedDenied();
+            caps.unholdCapability = call.UnholdCapability.CapabilityToAllowedDenied();
+            caps.muteCapability = call.MuteCapability.CapabilityToAllowedDenied();
+            caps.unmuteCapability = call.UnmuteCapability.CapabilityToAllowedDenied();
+            caps.transferCapability = call.TransferCapability.CapabilityToAllowedDenied();
+            caps.denialCapability = call.DenialCapability.CapabilityToAllowedDenied();
+            caps.joinCapability = call.JoinCapability.CapabilityToAllowedDenied();
+            caps.sendDigitCapability = call.SendDtmfCapability.CapabilityToAllowedDenied();
+            caps.silenceSpeakerCapability = call.SilenceSpeakerCapability.CapabilityToAllowedDenied();
+            caps.unsilenceSpeakerCapability = call.UnsilenceSpeakerCapability.CapabilityToAllowedDenied();
+            caps.transferToVoicemailCapability = call.TransferToVoicemailCapability.CapabilityToAllowedDenied();
+            caps.updateVideoModeCapability = call.UpdateVideoModeCapability.CapabilityToAllowedDenied();
+            caps.multiVideoChannelsCapability = call.MultiVideoChannelsCapability.CapabilityToAllowedDenied();
+            caps.addCollaborationCapability = call.AddCollaborationCapability.CapabilityToAllowedDenied();
             if (!string.IsNullOrEmpty(tf))
             {
                 caps.transferToTheCall = tf;
@@ -297,47 +297,47 @@ namespace AuraPlugin.Helper
             if (toCall != null)
             {
                 pf = conference.GetAddParticipantFromCallCapability(toCall)
-                               .CapabiltityToAllowedDenied();
+                               .CapabilityToAllowedDenied();
             }
 
             dynamic caps = new ExpandoObject();
 
-            caps.moderationCapability = conference.ModerateConferenceCapability.CapabiltityToAllowedDenied();
-            caps.signInCapability = conference.SignInCapability.CapabiltityToAllowedDenied();
-            caps.retrieveParticipantListCapability = conference.ParticipantListRetrievalCapability.CapabiltityToAllowedDenied();
-            caps.inConferenceChatCapability = conference.InConferenceChatCapability.CapabiltityToAllowedDenied();
-            caps.meetingMinutesCapability = conference.MeetingMinutesCapability.CapabiltityToAllowedDenied();
-            caps.mobileLinkCapability = conference.MobileLinkCapability.CapabiltityToAllowedDenied();
-            caps.conferenceSlideViewerCapability = conference.ContentSlideViewerCapability.CapabiltityToAllowedDenied();
-            caps.requestToBecomeModeratorCapability = conference.RequestToBecomeModeratorCapability.CapabiltityToAllowedDenied();
-            caps.activeTalkerCapability = conference.ActiveTalkerCapability.CapabiltityToAllowedDenied();
-            caps.updateLockCapability = conference.SetLockStatusCapability.CapabiltityToAllowedDenied();
-            caps.updateLectureModeCapability = conference.SetLectureModeStatusCapability.CapabiltityToAllowedDenied();
-            caps.updateContinuationStatusCapability = conference.SetContinuationStatusCapability.CapabiltityToAllowedDenied();
-            caps.startRecordingCapability = conference.StartRecordingCapability.CapabiltityToAllowedDenied();
-            caps.stopRecordingCapability = conference.StopRecordingCapability.CapabiltityToAllowedDenied();
-            caps.pauseRecordingCapability = conference.PauseRecordingCapability.CapabiltityToAllowedDenied();
-            caps.resumeRecordingCapability = conference.ResumeRecordingCapability.CapabiltityToAllowedDenied();
-            caps.assignRecordingNameCapability = conference.AssignRecordingNameCapability.CapabiltityToAllowedDenied();
-            caps.updateVideoAllowedCapability = conference.SetVideoAllowedStatusCapability.CapabiltityToAllowedDenied();
-            caps.updateEntryExitToneStatusCapability = conference.SetEntryExitToneStatusCapability.CapabiltityToAllowedDenied();
-            caps.updateMultiplePresentersCapability = conference.MultiplePresentersAllowedCapability.CapabiltityToAllowedDenied();
-            caps.updateVideoSelfSeeCapability = conference.SetVideoSelfSeeCapability.CapabiltityToAllowedDenied();
-            caps.updateDisplayVideoParticipantNameCapability = conference.SetDisplayVideoParticipantNameCapability.CapabiltityToAllowedDenied();
-            caps.updateVideoLayoutCapability = conference.SetVideoLayoutCapability.CapabiltityToAllowedDenied();
-            caps.extendMeetingCapability = conference.ExtendMeetingCapability.CapabiltityToAllowedDenied();
-            caps.endConferenceCapability = conference.EndConferenceCapability.CapabiltityToAllowedDenied();
-            caps.retrieveDialInInformationCapability = conference.RetrieveDialInInformationCapability.CapabiltityToAllowedDenied();
-            caps.videoPinCapability = conference.VideoPinCapability.CapabiltityToAllowedDenied();
-            caps.raiseHandCapability = conference.RaiseHandCapability.CapabiltityToAllowedDenied();
-            caps.lowerHandCapability = conference.LowerHandCapability.CapabiltityToAllowedDenied();
-            caps.muteAllParticipantsCapability = conference.MuteAllParticipantsCapability.CapabiltityToAllowedDenied();
-            caps.unmuteAllParticipantsCapability = conference.UnmuteAllParticipantsCapability.CapabiltityToAllowedDenied();
-            caps.addParticipantViaDialoutCapability = conference.AddParticipantViaDialoutCapability.CapabiltityToAllowedDenied();
-            caps.addTerminalIPAddressViaDialoutCapability = conference.AddTerminalIPAddressViaDialoutCapability.CapabiltityToAllowedDenied();
-            caps.removeParticipantCapability = conference.RemoveParticipantCapability.CapabiltityToAllowedDenied();
-            caps.removeLastParticipantCapability = conference.RemoveLastParticipantCapability.CapabiltityToAllowedDenied();
-            caps.acceptDenyPendingParticipantCapability = conference.AcceptDenyPendingParticipantCapability.CapabiltityToAllowedDenied();
+            caps.moderationCapability = conference.ModerateConferenceCapability.CapabilityToAllowedDenied();
+            caps.signInCapability = conference.SignInCapability.CapabilityToAllowedDenied();
+            caps.retrieveParticipantListCapability = conference.ParticipantListRetrievalCapability.CapabilityToAllowedDenied();
+            caps.inConferenceChatCapability = conference.InConferenceChatCapability.CapabilityToAllowedDenied();
+            caps.meetingMinutesCapability = conference.MeetingMinutesCapability.CapabilityToAllowedDenied();
+            caps.mobileLinkCapability = conference.MobileLinkCapability.CapabilityToAllowedDenied();
+            caps.conferenceSlideViewerCapability = conference.ContentSlideViewerCapability.CapabilityToAllowedDenied();
+            caps.requestToBecomeModeratorCapability = conference.RequestToBecomeModeratorCapability.CapabilityToAllowedDenied();
+            caps.activeTalkerCapability = conference.ActiveTalkerCapability.CapabilityToAllowedDenied();
+            caps.updateLockCapability = conference.SetLockStatusCapability.CapabilityToAllowedDenied();
+            caps.updateLectureModeCapability = conference.SetLectureModeStatusCapability.CapabilityToAllowedDenied();
+            caps.updateContinuationStatusCapability = conference.SetContinuationStatusCapability.CapabilityToAllowedDenied();
+            caps.startRecordingCapability = conference.StartRecordingCapability.CapabilityToAllowedDenied();
+            caps.stopRecordingCapability = conference.StopRecordingCapability.CapabilityToAllowedDenied();
+            caps.pauseRecordingCapability = conference.PauseRecordingCapability.CapabilityToAllowedDenied();
+            caps.resumeRecordingCapability = conference.ResumeRecordingCapability.CapabilityToAllowedDenied();
+            caps.assignRecordingNameCapability = conference.AssignRecordingNameCapability.CapabilityToAllowedDenied();
+            caps.updateVideoAllowedCapability = conference.SetVideoAllowedStatusCapability.CapabilityToAllowedDenied();
+            caps.updateEntryExitToneStatusCapability = conference.SetEntryExitToneStatusCapability.CapabilityToAllowedDenied();
+            caps.updateMultiplePresentersCapability = conference.MultiplePresentersAllowedCapability.CapabilityToAllowedDenied();
+            caps.updateVideoSelfSeeCapability = conference.SetVideoSelfSeeCapability.CapabilityToAllowedDenied();
+            caps.updateDisplayVideoParticipantNameCapability = conference.SetDisplayVideoParticipantNameCapability.CapabilityToAllowedDenied();
+            caps.updateVideoLayoutCapability = conference.SetVideoLayoutCapability.CapabilityToAllowedDenied();
+            caps.extendMeetingCapability = conference.ExtendMeetingCapability.CapabilityToAllowedDenied();
+            caps.endConferenceCapability = conference.EndConferenceCapability.CapabilityToAllowedDenied();
+            caps.retrieveDialInInformationCapability = conference.RetrieveDialInInformationCapability.CapabilityToAllowedDenied();
+            caps.videoPinCapability = conference.VideoPinCapability.CapabilityToAllowedDenied();
+            caps.raiseHandCapability = conference.RaiseHandCapability.CapabilityToAllowedDenied();
+            caps.lowerHandCapability = conference.LowerHandCapability.CapabilityToAllowedDenied();
+            caps.muteAllParticipantsCapability = conference.MuteAllParticipantsCapability.CapabilityToAllowedDenied();
+            caps.unmuteAllParticipantsCapability = conference.UnmuteAllParticipantsCapability.CapabilityToAllowedDenied();
+            caps.addParticipantViaDialoutCapability = conference.AddParticipantViaDialoutCapability.CapabilityToAllowedDenied();
+            caps.addTerminalIPAddressViaDialoutCapability = conference.AddTerminalIPAddressViaDialoutCapability.CapabilityToAllowedDenied();
+            caps.removeParticipantCapability = conference.RemoveParticipantCapability.CapabilityToAllowedDenied();
+            caps.removeLastParticipantCapability = conference.RemoveLastParticipantCapability.CapabilityToAllowedDenied();
+            caps.acceptDenyPendingParticipantCapability = conference.AcceptDenyPendingParticipantCapability.CapabilityToAllowedDenied();
             if (!string.IsNullOrEmpty(pf))
             {
                 caps.addParticipantFromCallCapability = pf;

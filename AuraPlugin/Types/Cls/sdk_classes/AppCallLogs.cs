@@ -213,10 +213,10 @@ namespace AuraPlugin.Types.Cls.sdk_classes
         {
             return new
             {
-                networkCallLogsCapability = NetworkCallLogsCapability.CapabiltityToAllowedDenied(),
-                addCallLogsCapability = AddCallLogsCapability.CapabiltityToAllowedDenied(),
-                removeCallLogsCapability = RemoveCallLogsCapability.CapabiltityToAllowedDenied(),
-                markCallLogsAsReadCapability = MarkCallLogsAsReadCapability.CapabiltityToAllowedDenied(),
+                networkCallLogsCapability = NetworkCallLogsCapability.CapabilityToAllowedDenied(),
+                addCallLogsCapability = AddCallLogsCapability.CapabilityToAllowedDenied(),
+                removeCallLogsCapability = RemoveCallLogsCapability.CapabilityToAllowedDenied(),
+                markCallLogsAsReadCapability = MarkCallLogsAsReadCapability.CapabilityToAllowedDenied(),
             };
         }
     }

@@ -37,8 +37,8 @@ namespace AuraPlugin.Types.Cls.sdk_classes
         #region Methods
         public virtual object GetCallServiceCapabilities()
         {
-            var voice = VoIPCallingCapability.CapabiltityToAllowedDenied();
-            var video = VideoCapability.CapabiltityToAllowedDenied();
+            var voice = VoIPCallingCapability.CapabilityToAllowedDenied();
+            var video = VideoCapability.CapabilityToAllowedDenied();
 
             return new { voice = voice, video = video };
         }
