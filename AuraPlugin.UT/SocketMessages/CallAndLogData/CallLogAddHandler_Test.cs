@@ -43,7 +43,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             instance.HandleEvent(
                 callback, 
-                new CallLogAddEventArgs(new List<AppCallLogItem>())
+                new CallLogEventArgs(new List<AppCallLogItem>())
             );
         }
 
@@ -99,7 +99,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             instance.HandleEvent(
                 callback, 
-                new CallLogAddEventArgs(new List<AppCallLogItem>()
+                new CallLogEventArgs(new List<AppCallLogItem>()
                 {
                     new AppCallLogItem()
                     {
@@ -143,7 +143,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             instance.HandleEvent(
                 callback,
-                new CallLogAddEventArgs(new List<AppCallLogItem>()
+                new CallLogEventArgs(new List<AppCallLogItem>()
                 {
                     new AppCallLogItem()                                // Second Oldest
                     {

@@ -44,7 +44,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 Assert.AreEqual(0, res.data.Value<JArray>("callLogs").Count);
             };
 
-            instance.HandleEvent(callback, new CallLogAddEventArgs(new List<AppCallLogItem>()));
+            instance.HandleEvent(callback, new CallLogEventArgs(new List<AppCallLogItem>()));
         }
 
         [TestMethod("Log loaded with X records")]
@@ -79,7 +79,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 });
             };
 
-            var eventArgs = new CallLogAddEventArgs(new List<AppCallLogItem> {
+            var eventArgs = new CallLogEventArgs(new List<AppCallLogItem> {
                 new AppCallLogItem {
                     StartTime = DateTime.Parse("2024-08-27T12:26:39"),
                     EndTime = DateTime.Parse("2024-08-27T12:23:57"),
@@ -122,7 +122,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 Assert.AreEqual("should-be-3", thirdItem.Value<String>("subject"));
             };
 
-            var eventArgs = new CallLogAddEventArgs(new List<AppCallLogItem> {
+            var eventArgs = new CallLogEventArgs(new List<AppCallLogItem> {
                 new AppCallLogItem {
                     Subject = "should-be-2",
                     StartTime = DateTime.Parse("2024-08-27T12:26:39"),

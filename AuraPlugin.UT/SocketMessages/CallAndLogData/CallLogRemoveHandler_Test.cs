@@ -80,7 +80,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             instance.HandleEvent(
                 callback, 
-                new CallLogAddEventArgs(new List<AppCallLogItem>()
+                new CallLogEventArgs(new List<AppCallLogItem>()
                 {
                     new AppCallLogItem()
                     {
@@ -124,7 +124,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             instance.HandleEvent(
                 callback,
-                new CallLogAddEventArgs(new List<AppCallLogItem>()
+                new CallLogEventArgs(new List<AppCallLogItem>()
                 {
                     new AppCallLogItem()                                // Second Oldest
                     {

@@ -109,7 +109,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             instance.HandleEvent(
                 reply: res => verification(res),
-                args: new CallLogAddEventArgs(new List<AppCallLogItem>
+                args: new CallLogEventArgs(new List<AppCallLogItem>
                 {
                     new AppCallLogItem { 
                         StartTime= DateTime.Parse("2024-08-27T12:26:39"),
@@ -198,7 +198,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             instance.HandleEvent(
                 reply: res => verification(res),
-                args: new CallLogAddEventArgs(new List<AppCallLogItem>
+                args: new CallLogEventArgs(new List<AppCallLogItem>
                 {
                     new AppCallLogItem {
                         // position-2

@@ -29,16 +29,16 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             {
                 call.Transfer(toCall, (success, err) =>
                 {
-                    var completeErr = $"Transfer status: {success.ToString()} statusValue: {success}";
+                    var resultMessage = $"Transfer status: {success.ToString()} statusValue: {success}";
                     if (err != null)
-                        completeErr += $", error: {err.Message}";
+                        resultMessage += $", error: {err.Message}";
 
                     reply(
                             WebSocketResponse.WithDynamicDataAndOK(request.requestId, new
                             {
                                 status = err == null,
                                 success,
-                                message = completeErr
+                                message = resultMessage
                             }, WebSocketResponseStatusCode.OK).WithCodeIfError(err)
                     );
                 });
@@ -53,9 +53,9 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         }
         else
         {
-            var callNotFoundMsg = call == null ? callId : toCallId;
+            var notFoundCallId = call == null ? callId : toCallId;
             reply(WebSocketResponse.WithSuccessAndMessage(request.requestId,
-                        false, $"No call found with id: {callNotFoundMsg}",
+                        false, $"No call found with id: {notFoundCallId}",
                         WebSocketResponseStatusCode.OK).WithCode(WebSocketResponseStatusCode.NotFound));
         }
 

@@ -55,12 +55,12 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                     var denyReason = ClientCodeToDenyReason(reason);
                     call.Deny(denyReason, error =>
                     {
-                        var completeErr = $"Call denied as '{denyReason.ToString()}'.";
+                        var resultMessage = $"Call denied as '{denyReason.ToString()}'.";
                         if (error != null)
-                            completeErr = error.Message;
+                            resultMessage = error.Message;
 
                         reply(WebSocketResponse.WithSuccessAndMessage(request.requestId,
-                            error == null, completeErr, WebSocketResponseStatusCode.OK)
+                            error == null, resultMessage, WebSocketResponseStatusCode.OK)
                             .WithCodeIfError(error));
                     });
                 }

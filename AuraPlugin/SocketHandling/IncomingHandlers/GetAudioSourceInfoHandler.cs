@@ -15,11 +15,11 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         }
         public void HandleRequest(System.Action<WebSocketResponse> reply, WebSocketRequest request)
         {
-            var obj = sdkMediaFeature.GetMediaService();
-            if (obj != null)
+            var mediaService = sdkMediaFeature.GetMediaService();
+            if (mediaService != null)
             {
-                var list = sdkMediaFeature.AudioSourceInfo();
-                reply(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new { success = true, message = $"getAudioSourceInfo success", data = list }, WebSocketResponseStatusCode.OK));
+                var audioSourceInfo = sdkMediaFeature.AudioSourceInfo();
+                reply(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new { success = true, message = $"getAudioSourceInfo success", data = audioSourceInfo }, WebSocketResponseStatusCode.OK));
             }
             else
             {

@@ -16,8 +16,8 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
 
         public void HandleRequest(System.Action<WebSocketResponse> reply, WebSocketRequest request)
         {
-            var obj = sdkMediaFeature.GetMediaService();
-            if (obj != null)
+            var mediaService = sdkMediaFeature.GetMediaService();
+            if (mediaService != null)
             {
                 var volume = sdkMediaFeature.GetMicrophoneVolume();
                 reply(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new { success = true, message = $"getMicrophoneVolume: {volume}", data = volume }, WebSocketResponseStatusCode.OK));

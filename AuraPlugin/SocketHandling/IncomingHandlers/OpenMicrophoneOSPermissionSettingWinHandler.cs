@@ -20,7 +20,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         public void HandleRequest(System.Action<WebSocketResponse> reply, WebSocketRequest request)
         {
             bool isSuccess = false;
-            string script = @"ms-settings:privacy-microphone";
+            string settingsUri = @"ms-settings:privacy-microphone";
             WebSocketResponseStatusCode code = WebSocketResponseStatusCode.OK;
             try
             {
@@ -28,7 +28,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                 ProcessStartInfo start = new ProcessStartInfo();
                 // Start the settings URI through the shell
                 start.UseShellExecute = true;
-                start.FileName = script;
+                start.FileName = settingsUri;
 
                 Process.Start(start);
                 isSuccess = true;
@@ -36,7 +36,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             catch (Exception ex)
             {
                 code = WebSocketResponseStatusCode.InternalServerError;
-                logger.LogError($"Couldn't open the Microphone privacy setting via URI - [{script}] ", ex);
+                logger.LogError($"Couldn't open the Microphone privacy setting via URI - [{settingsUri}] ", ex);
             }
             var message = isSuccess ? "Opened 'Microphone Privacy Setting'." : "Not able to open 'Microphone Privacy Setting'.";
             reply(WebSocketResponse.WithSuccessAndMessage(request.requestId, isSuccess, message, WebSocketResponseStatusCode.OK).WithCode(code));

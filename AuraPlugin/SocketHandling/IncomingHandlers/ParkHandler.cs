@@ -27,13 +27,13 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         {
             callFeaturesService.ParkCall(error =>
             {
-                var completeErr = "Call parked.";
+                var resultMessage = "Call parked.";
 
                 if (error != null)
-                    completeErr = $"Park failed: {error.Reason}.";
+                    resultMessage = $"Park failed: {error.Reason}.";
 
                 reply(WebSocketResponse.WithSuccessAndMessage(request.requestId,
-                            error == null, completeErr, WebSocketResponseStatusCode.OK)
+                            error == null, resultMessage, WebSocketResponseStatusCode.OK)
                             .WithCodeIfError(error));
             });
         }

@@ -17,8 +17,8 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         public void HandleRequest(System.Action<WebSocketResponse> reply, WebSocketRequest request)
         {
             var volume = (int)request.data.volume;
-            var obj = sdkMediaFeature.GetMediaService();
-            if (obj != null)
+            var mediaService = sdkMediaFeature.GetMediaService();
+            if (mediaService != null)
             {
                 sdkMediaFeature.SetSpeakerVolume(volume);
                 reply(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new { success = true, message = $"setSpeakerVolume: {volume}" }, WebSocketResponseStatusCode.OK));

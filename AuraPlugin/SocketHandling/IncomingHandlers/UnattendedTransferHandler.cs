@@ -27,15 +27,15 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             {
                 call.Transfer(toNumber, (success, err) =>
                 {
-                    var completeErr = $"Transfer status: {success.ToString()} statusValue: {success}";
+                    var resultMessage = $"Transfer status: {success.ToString()} statusValue: {success}";
                     if (err != null)
-                        completeErr += $", error: {err.Message}";
+                        resultMessage += $", error: {err.Message}";
 
                     reply(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new
                         {
                             status = err == null,
                             success,
-                            message = completeErr
+                            message = resultMessage
                         }, WebSocketResponseStatusCode.OK)
                     .WithCodeIfError(err));
                 });

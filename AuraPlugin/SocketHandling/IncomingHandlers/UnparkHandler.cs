@@ -29,13 +29,13 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
 		{
         	callFeaturesService.UnparkCall(extension, error =>
             {
-                var completeErr = "Call unparked.";
+                var resultMessage = "Call unparked.";
 
                 if (error != null)
-                    completeErr = $"Unpark failed: {error.Reason}.";
+                    resultMessage = $"Unpark failed: {error.Reason}.";
 
                 reply(WebSocketResponse.WithSuccessAndMessage(request.requestId,
-                            error == null, completeErr, WebSocketResponseStatusCode.OK)
+                            error == null, resultMessage, WebSocketResponseStatusCode.OK)
                             .WithCodeIfError(error));
             });
 		}

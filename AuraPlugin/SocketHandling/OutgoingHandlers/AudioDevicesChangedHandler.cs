@@ -19,8 +19,8 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            object capabilities = sdkMediaFeature.AudioSourceInfo();
-            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { audioDevices = capabilities}, ResponseType));
+            object audioSourceInfo = sdkMediaFeature.AudioSourceInfo();
+            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { audioDevices = audioSourceInfo}, ResponseType));
         }
     }
 

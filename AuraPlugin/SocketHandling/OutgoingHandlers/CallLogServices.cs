@@ -20,8 +20,8 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            var callLogAddEventArgs = e as CallLogAddEventArgs;
-            var callLogs = callLogAddEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => (object)c.BasicCallLogDetail()).ToList();
+            var callLogEventArgs = e as CallLogEventArgs;
+            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => (object)c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {
                 success = true,
@@ -44,7 +44,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            var callLogEventArgs = e as CallLogAddEventArgs;
+            var callLogEventArgs = e as CallLogEventArgs;
             var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => (object)c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {
@@ -58,11 +58,11 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
     /// <summary>
     /// Event args carrying a list of call log items.
     /// </summary>
-    public class CallLogAddEventArgs : EventArgs
+    public class CallLogEventArgs : EventArgs
     {
         public List<AppCallLogItem> CallLogItems { get; private set; }
 
-        public CallLogAddEventArgs(List<AppCallLogItem> callLogs) 
+        public CallLogEventArgs(List<AppCallLogItem> callLogs) 
         { 
             CallLogItems = callLogs;
         }
@@ -83,7 +83,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            var callLogAddEventArgs = e as CallLogAddEventArgs;
+            var callLogAddEventArgs = e as CallLogEventArgs;
             var callLogs = callLogAddEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c =>(object) c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {
@@ -107,7 +107,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            var callLogEventArgs = e as CallLogAddEventArgs;
+            var callLogEventArgs = e as CallLogEventArgs;
             var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => (object)c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {

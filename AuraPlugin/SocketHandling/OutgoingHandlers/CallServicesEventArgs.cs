@@ -17,7 +17,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         }
     }
 
-    class CallServiceCapabilitiesChanged : Types.Interfaces.IResponseTypeHandler
+    class CallServiceCapabilitiesChangedHandler : Types.Interfaces.IResponseTypeHandler
     {
         public string ResponseType { get; } = Types.Cls.ResponseTypes.CallServiceCapabilitiesChanged;
 

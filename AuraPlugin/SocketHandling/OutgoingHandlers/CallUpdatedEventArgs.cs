@@ -16,7 +16,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         }
     }
 
-    class CallCapabilitiesChanged : Types.Interfaces.IResponseTypeHandler
+    class CallCapabilitiesChangedHandler : Types.Interfaces.IResponseTypeHandler
     {
         public string ResponseType { get; } = Types.Cls.ResponseTypes.CallCapabilitiesChanged;
 

@@ -16,8 +16,8 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<WebSocketResponse> reply, EventArgs e)
         {
-            var ce = e as IncomingCallEventArgs;
-            reply(WebSocketResponse.WithDynamicDataNoCode(null, new { data = ce.incomingCall.BasicCallDetail() }, ResponseType));
+            var incomingCallEventArgs = e as IncomingCallEventArgs;
+            reply(WebSocketResponse.WithDynamicDataNoCode(null, new { data = incomingCallEventArgs.incomingCall.BasicCallDetail() }, ResponseType));
         }
     }
 }

@@ -31,8 +31,8 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            var VoiceMessagingStatusChangedEventArgs = e as VoiceMessagingStatusChangedEventArgs;
-            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new {messageWaiting = VoiceMessagingStatusChangedEventArgs.messageWaiting, messageAccount = VoiceMessagingStatusChangedEventArgs.messageAccount }, ResponseType));
+            var statusEventArgs = e as VoiceMessagingStatusChangedEventArgs;
+            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new {messageWaiting = statusEventArgs.messageWaiting, messageAccount = statusEventArgs.messageAccount }, ResponseType));
         }
     }
 
@@ -72,8 +72,8 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            var request = e as Avaya.ClientServices.StringEventArgs;
-            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new {voicemail = request.Value }, ResponseType));
+            var voicemailNumberEventArgs = e as Avaya.ClientServices.StringEventArgs;
+            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new {voicemail = voicemailNumberEventArgs.Value }, ResponseType));
         }
     }
 

@@ -20,7 +20,7 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
     {
         #region TOP-LEVEL EVENTS... To be used by External-plugins
 
-        CancellationTokenSource sr = new CancellationTokenSource();
+        CancellationTokenSource deviceChangeDelay = new CancellationTokenSource();
         #endregion
 
 
@@ -170,36 +170,36 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
         {
             var callLogs = e.CallLogItems?.Select(AppCallLogItem.FromSDK).ToList();
 
-            DigestEvent(ResponseTypes.CallLogAdd, new CallLogAddEventArgs(callLogs));
+            DigestEvent(ResponseTypes.CallLogAdd, new CallLogEventArgs(callLogs));
         }
 
         private void CallLogManager_CallLogUpdate(object sender, CallLogServiceEventArgs e)
         {
             var callLogs = e.CallLogItems?.Select(AppCallLogItem.FromSDK).ToList();
 
-            DigestEvent(ResponseTypes.CallLogUpdate, new CallLogAddEventArgs(callLogs));
+            DigestEvent(ResponseTypes.CallLogUpdate, new CallLogEventArgs(callLogs));
         }
 
         private void CallLogManager_CallLogRemove(object sender, CallLogServiceEventArgs e)
         {
             var callLogs = e.CallLogItems?.Select(AppCallLogItem.FromSDK).ToList();
 
-            DigestEvent(ResponseTypes.CallLogRemove, new CallLogAddEventArgs(callLogs));
+            DigestEvent(ResponseTypes.CallLogRemove, new CallLogEventArgs(callLogs));
         }
 
         private void CallLogManager_CallLogLoaded(object sender, CallLogServiceEventArgs e)
         {
             var callLogs = e.CallLogItems?.Select(AppCallLogItem.FromSDK).ToList();
 
-            DigestEvent(ResponseTypes.CallLogLoad, new CallLogAddEventArgs(callLogs));
+            DigestEvent(ResponseTypes.CallLogLoad, new CallLogEventArgs(callLogs));
         }
 
         private void CalcAndSendSpeakerMicChangeEvent()
         {
-            sr?.Cancel();
-            sr = new CancellationTokenSource();
+            deviceChangeDelay?.Cancel();
+            deviceChangeDelay = new CancellationTokenSource();
 
-            Task.Delay(2500, sr.Token).ContinueWith(t =>
+            Task.Delay(2500, deviceChangeDelay.Token).ContinueWith(t =>
             {
                 SDKManager.GetInstance().GetSpeakerAndMicList();
                 DigestEvent(ResponseTypes.AudioDevicesChanged, EventArgs.Empty);
