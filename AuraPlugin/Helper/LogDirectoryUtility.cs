@@ -53,8 +53,8 @@ namespace AuraPlugin.Helper
             bool returnDefaultPath = false;
             if (System.IO.Directory.Exists(dirPath))
             {
-                bool isWritableIPathSeen = IsThisDirectoryWritable(dirPath);
-                if (!isWritableIPathSeen)
+                bool isWritable = IsThisDirectoryWritable(dirPath);
+                if (!isWritable)
                 {
                     dirPath = defaultPath;
                     returnDefaultPath = true;

@@ -198,8 +198,6 @@ namespace AuraPlugin
 
         private void OpenLogInEditor(object sender, ToolStripItemClickedEventArgs e)
         {
-            var s = sender as ToolStripItem;
-
             if(e.ClickedItem.Name == "ExportZIP")
             {
                 string path = logOperation.CreateZip();
@@ -298,7 +296,7 @@ namespace AuraPlugin
             }
         }
 
-        private void ShowConfig(object sender, EventArgs e)
+        private void ShowAbout(object sender, EventArgs e)
         {
             if (aboutUsForm.Visible)
             {

@@ -12,7 +12,7 @@ namespace AuraPlugin.Shared.Classes
     {
         public static CallLogService CallLogServiceInstance;
         public static CallLogOperationStatusArgs CallLogStatus;
-        public static IEnumerable<CallLogItem> CallLogItem;
+        public static IEnumerable<CallLogItem> CallLogItems;
         public static CallLogManager CallLogManagerInstance;
 
         public event EventHandler<CallLogServiceEventArgs> CallLogAdded;
@@ -54,8 +54,7 @@ namespace AuraPlugin.Shared.Classes
         {
             CallLogAdded?.Invoke(sender, e);
            
-              CallLogManager CLM = GetInstance();
-              CLM.GetCallLog();
+              GetInstance().GetCallLog();
 
 
         }
@@ -63,22 +62,19 @@ namespace AuraPlugin.Shared.Classes
         {
             CallLogLoaded?.Invoke(sender, e);
 
-            CallLogManager CLM = GetInstance();
-            CLM.GetCallLog();
+            GetInstance().GetCallLog();
         }
         public void CallLogsRemoved(object sender, CallLogServiceEventArgs e)
         {
             CallLogRemoved?.Invoke(sender, e);
 
-            CallLogManager CLM = GetInstance();
-            CLM.GetCallLog();
+            GetInstance().GetCallLog();
         }
         public void CallLogsUpdated(object sender, CallLogServiceEventArgs e)
         {
             CallLogUpdated?.Invoke(sender, e);
 
-            CallLogManager CLM = GetInstance();
-            CLM.GetCallLog();
+            GetInstance().GetCallLog();
         }
 
         private void CallLogservice_CallLogServiceCapabilitiesChanged(object sender, EventArgs e)
@@ -93,7 +89,7 @@ namespace AuraPlugin.Shared.Classes
             {
                 CallLogStatus = logStatus;
             });
-            CallLogItem = CallLogServiceInstance.CallLogs.Reverse();
+            CallLogItems = CallLogServiceInstance.CallLogs.Reverse();
         }
     }
 }

@@ -19,7 +19,7 @@ namespace AuraPlugin.Shared.Classes
 
         public static List<Contact> ContactList = new List<Contact>();
         public static List<Contact> ContactSearchList = new List<Contact>();
-        public static SearchContactsWatcher searchContactsWatcherRetrival;
+        public static SearchContactsWatcher searchContactsWatcherRetrieval;
 
         public static Contact SelectedContact;
         private static DateTime LastFetchedAt;
@@ -122,8 +122,7 @@ namespace AuraPlugin.Shared.Classes
         private void ContactDataRetrievalProgress(object sender, DataRetrievalEventArgs<Avaya.ClientServices.Contact> e)
         {
             // Contact Retrieval in progress
-            string message = "Contact Retrieval in progress";
-            SharedFactoryObject.logger.LogError($"{message}");
+            SharedFactoryObject.logger.LogError("Contact Retrieval in progress");
         }
 
         /**
@@ -132,8 +131,7 @@ namespace AuraPlugin.Shared.Classes
         */
         private void ContactDataRetrievalError(object sender, ContactErrorEventArgs e)
         {
-            string message = "Contact Retrieval Error";
-            SharedFactoryObject.logger.LogError($"{message}");
+            SharedFactoryObject.logger.LogError("Contact Retrieval Error");
         }
 
         /**
@@ -144,9 +142,7 @@ namespace AuraPlugin.Shared.Classes
         {
 
             ContactList = (sender as ContactRetrievalWatcher).GetSnapshot();
-            string message = string.Format("ContactDataRetrievalDone. Have found {0} contacts",
-                            ContactList.Count);
-            SharedFactoryObject.logger.LogInfo($"{message}");
+            SharedFactoryObject.logger.LogInfo(string.Format("ContactDataRetrievalDone. Have found {0} contacts", ContactList.Count));
             ContactRetrievalWatcherInstance.DataRetrievalCollectionChanged -= ContactDataRetrievalCollectionChanged;
             ContactRetrievalWatcherInstance.DataRetrievalCollectionChanged += ContactDataRetrievalCollectionChanged;
             GetContactDoneEvent?.Invoke(this, EventArgs.Empty);
@@ -194,8 +190,7 @@ namespace AuraPlugin.Shared.Classes
             {
                 contact.ContactChanged += Contact_ContactChanged;
             }
-            var msg = $"Started listening ContactChanged event on {ContactList.Count} contacts.";
-            SharedFactoryObject.logger.LogInfo($"{msg}");
+            SharedFactoryObject.logger.LogInfo($"Started listening ContactChanged event on {ContactList.Count} contacts.");
         }
 
         /**
@@ -208,8 +203,7 @@ namespace AuraPlugin.Shared.Classes
             {
                 contact.ContactChanged -= Contact_ContactChanged;
             }
-            var msg = $"Stopped listening ContactChanged event on {ContactList.Count} contacts.";
-            SharedFactoryObject.logger.LogInfo($"{msg}");
+            SharedFactoryObject.logger.LogInfo($"Stopped listening ContactChanged event on {ContactList.Count} contacts.");
         }
 
         /**
@@ -218,8 +212,7 @@ namespace AuraPlugin.Shared.Classes
         */
         private void Contact_ContactChanged(object sender, ContactChangedEventArgs e)
         {
-            var msg = $"Contact Event - 'ContactChanged'";
-            SharedFactoryObject.logger.LogInfo($"{msg}");
+            SharedFactoryObject.logger.LogInfo($"Contact Event - 'ContactChanged'");
             OnContactChangedEvent?.Invoke(sender, e);
         }
 
@@ -466,8 +459,7 @@ namespace AuraPlugin.Shared.Classes
                 contact.StartPresence(accessControlBehavior,
                    error =>
                    {
-                       var msg = "Contact presense changed - $" + contact.UniqueAddressForMatching;
-                       SharedFactoryObject.logger.LogInfo($"{msg}");
+                       SharedFactoryObject.logger.LogInfo("Contact presense changed - $" + contact.UniqueAddressForMatching);
                    });
             }
         }
@@ -509,21 +501,21 @@ namespace AuraPlugin.Shared.Classes
         {
             uint MaxResults = 300;
             uint ContinueFindAfterCount = 50;
-            SearchScopeType scress = SearchScopeType.Enterprise;
-            SearchSourceType li = SearchSourceType.AllDirectories;
+            SearchScopeType searchScope = SearchScopeType.Enterprise;
+            SearchSourceType searchSource = SearchSourceType.AllDirectories;
 
-            if (searchContactsWatcherRetrival == null)
+            if (searchContactsWatcherRetrieval == null)
             {
-                searchContactsWatcherRetrival = new SearchContactsWatcher();
+                searchContactsWatcherRetrieval = new SearchContactsWatcher();
             }
             RemoveSearchContactDataRetrieval();
-            AddSearchContactsWatcherRetrival();
+            AddSearchContactsWatcherRetrieval();
 
             ContactServiceInstance.SearchContacts(
-            searchContactsWatcherRetrival,
+            searchContactsWatcherRetrieval,
             contactinfo,
-            scress,
-            li,
+            searchScope,
+            searchSource,
             MaxResults,
             ContinueFindAfterCount);
         }
@@ -531,29 +523,29 @@ namespace AuraPlugin.Shared.Classes
         /// Stops the in-progress search
         public void StopSearchContact()
         {
-            if (searchContactsWatcherRetrival != null)
+            if (searchContactsWatcherRetrieval != null)
             {
-                searchContactsWatcherRetrival.Cancel();
+                searchContactsWatcherRetrieval.Cancel();
             }
         }
 
         /// Add event handler for search watcher dataretrieval event
-        public void AddSearchContactsWatcherRetrival()
+        public void AddSearchContactsWatcherRetrieval()
         {
             //Add event handler for search watcher dataretrieval event
-            searchContactsWatcherRetrival.DataRetrievalCollectionChanged += this.WatcherDataRetrievalCollectionChanged;
-            searchContactsWatcherRetrival.DataRetrievalDone += this.WatcherDataRetrievalDone;
-            searchContactsWatcherRetrival.DataRetrievalError += this.WatcherDataRetrievalError;
-            searchContactsWatcherRetrival.DataRetrievalProgress += this.WatcherDataRetrievalProgress;
+            searchContactsWatcherRetrieval.DataRetrievalCollectionChanged += this.WatcherDataRetrievalCollectionChanged;
+            searchContactsWatcherRetrieval.DataRetrievalDone += this.WatcherDataRetrievalDone;
+            searchContactsWatcherRetrieval.DataRetrievalError += this.WatcherDataRetrievalError;
+            searchContactsWatcherRetrieval.DataRetrievalProgress += this.WatcherDataRetrievalProgress;
         }
 
         /// Remove event handler for search watcher dataretrieval event
         public void RemoveSearchContactDataRetrieval()
         {
-            searchContactsWatcherRetrival.DataRetrievalCollectionChanged -= this.WatcherDataRetrievalCollectionChanged;
-            searchContactsWatcherRetrival.DataRetrievalDone -= this.WatcherDataRetrievalDone;
-            searchContactsWatcherRetrival.DataRetrievalError -= this.WatcherDataRetrievalError;
-            searchContactsWatcherRetrival.DataRetrievalProgress -= this.WatcherDataRetrievalProgress;
+            searchContactsWatcherRetrieval.DataRetrievalCollectionChanged -= this.WatcherDataRetrievalCollectionChanged;
+            searchContactsWatcherRetrieval.DataRetrievalDone -= this.WatcherDataRetrievalDone;
+            searchContactsWatcherRetrieval.DataRetrievalError -= this.WatcherDataRetrievalError;
+            searchContactsWatcherRetrieval.DataRetrievalProgress -= this.WatcherDataRetrievalProgress;
         }
 
         /// Handles the Contact retrieval change event.

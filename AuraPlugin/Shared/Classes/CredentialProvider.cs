@@ -37,7 +37,7 @@ namespace AuraPlugin.Shared.Classes
                 {
                     credential = new UserCredential(Username, PasswordOrKey, Domain, "");
                 }
-                credentialCallback((UserCredential)credential);
+                credentialCallback(credential);
             }
 
         }

@@ -307,8 +307,7 @@ namespace AuraPlugin.Shared.Classes
             //Add this registration group to a signaling server group for the connection policy.
             var sipServerGroup = new SignalingServerGroup(new RegistrationGroup[] { registrationGroup });
 
-            ConnectionPolicy connectionPolicy = new ConnectionPolicy(sipServerGroup);
-            return connectionPolicy;
+            return new ConnectionPolicy(sipServerGroup);
         }
 
 
@@ -503,8 +502,7 @@ namespace AuraPlugin.Shared.Classes
         {
             SharedFactoryObject.logger.LogSuccess("User all registration 'successful'.");
             Configuration.Isloginsuccess = true;
-            ContactManager contactManager = ContactManager.GetInstance();
-            contactManager.GetContacts();
+            ContactManager.GetInstance().GetContacts();
         }
 
         public void UnregistrationSuccessful(object sender, EventArgs e)

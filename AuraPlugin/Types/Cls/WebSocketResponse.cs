@@ -85,7 +85,7 @@ namespace AuraPlugin.Types.Cls
         {
             if (ex != null)
             {
-                data["code"] = 0;
+                data["code"] = (int)WebSocketResponseStatusCode.ErrorNormal;
             }
 
             return this;
@@ -95,7 +95,7 @@ namespace AuraPlugin.Types.Cls
         {
             if (ex != null)
             {
-                data["code"] = 0;
+                data["code"] = (int)WebSocketResponseStatusCode.ErrorNormal;
             }
 
             return this;
@@ -105,7 +105,7 @@ namespace AuraPlugin.Types.Cls
         {
             if (status.OperationStatus == CallLogOperationStatus.Failed)
             {
-                data["code"] = 0;
+                data["code"] = (int)WebSocketResponseStatusCode.ErrorNormal;
             }
 
             return this;

@@ -240,10 +240,10 @@ namespace AuraPlugin.Types.Cls.sdk_classes
         {
             if (_call != null)
             {
-                var sdkManager = CallManager.GetInstance();
-                sdkManager.IncomingCall = _call;
+                var callManager = CallManager.GetInstance();
+                callManager.IncomingCall = _call;
 
-                sdkManager.AcceptCall();
+                callManager.AcceptCall();
             }
         }
 

@@ -17,10 +17,10 @@ namespace AuraPlugin.Types.Cls.sdk_classes
             _client = client;
         }
 
-        public static AppClient FromSDK(Client user)
+        public static AppClient FromSDK(Client client)
         {
-            if (user == null) { return null; };
-            return new AppClient(user);
+            if (client == null) { return null; };
+            return new AppClient(client);
         }
         public Client ToSdk() { return _client; }
 
