@@ -6,17 +6,16 @@ namespace AuraPlugin.UT.Helper
 {
     public static class AppMockFactory
     {
-        public static Mock<IAppStatus> GetAppStatusMock(Types.Enums.LoginStatus loginStats)
+        public static Mock<IAppStatus> GetAppStatusMock(Types.Enums.LoginStatus loginStatus)
         {
             Mock<IAppStatus> appStatus = new Mock<IAppStatus>();
-            appStatus.Setup(x => x.LoginStatus).Returns(loginStats);
+            appStatus.Setup(x => x.LoginStatus).Returns(loginStatus);
             return appStatus;
         }
 
         public static Mock<ISdkLoginFeature> GetSdkLoginFeature()
         {
-            var sdkLoginFeature = new Mock<ISdkLoginFeature>();           
-            return sdkLoginFeature;
+            return new Mock<ISdkLoginFeature>();
         }
 
         public static Mock<IRuntimeData> GetRuntimeData(Dictionary<string, string> dic = null)
@@ -32,21 +31,18 @@ namespace AuraPlugin.UT.Helper
 
         public static Mock<ISettingsHandler> GetSettingsHandler()
         {
-            var settings = new Mock<ISettingsHandler>();
-            return settings;
+            return new Mock<ISettingsHandler>();
         }
 
         public static Mock<ISdkBaseOperations> GetSDKBaseOperations()
         {
-            var socketOp = new Mock<ISdkBaseOperations>();
-            return socketOp;
+            return new Mock<ISdkBaseOperations>();
         }
 
 
         public static Mock<IAppSettingReader> GetAppSettingReader()
         {
-            var appSetting = new Mock<IAppSettingReader>();
-            return appSetting;
+            return new Mock<IAppSettingReader>();
         }
     }
 }

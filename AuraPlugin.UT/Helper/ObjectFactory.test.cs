@@ -69,26 +69,26 @@ namespace AuraPlugin.UT.Helper
         [TestMethod]
         public void VerifyAllRequestHandlers()
         {
-            var objectFactory = ObjectFactory.GetAll<IRequestTypeHandler>().ToList();
+            var handlers = ObjectFactory.GetAll<IRequestTypeHandler>().ToList();
 
             // Let also ensure that custom handler type should also be used too
             Assert.AreEqual(
                 typeof(PingHandler),
-                objectFactory.FirstOrDefault(c => c.RequestType == RequestTypes.Ping).GetType());
+                handlers.FirstOrDefault(c => c.RequestType == RequestTypes.Ping).GetType());
 
 
             // now verify each and every handlers
             foreach (var v in mapping)
             {
-                var handler = objectFactory.FirstOrDefault(c => c.RequestType == v.Key).GetType();
+                var handlerType = handlers.FirstOrDefault(c => c.RequestType == v.Key).GetType();
                 Assert.AreEqual(
                     v.Value,
-                    handler,
-                    $"We expected request handler for '{v.Key}' should be of type '{v.Value}', but found '{handler}'");
+                    handlerType,
+                    $"We expected request handler for '{v.Key}' should be of type '{v.Value}', but found '{handlerType}'");
             }
 
             // ensure count also
-            Assert.AreEqual(mapping.Count, objectFactory.Count, $"Count mismatch. All the RequestTypeHandler should be regitered in UT disctionary");
+            Assert.AreEqual(mapping.Count, handlers.Count, $"Count mismatch. All the RequestTypeHandler should be regitered in UT disctionary");
         }
     }
 }

@@ -55,9 +55,7 @@ namespace AuraPlugin.UT.Helper
         {
 
             string serobj = JsonConvert.SerializeObject(obj);
-            T d = JsonConvert.DeserializeObject<T>(serobj);          
-
-            return d;
+            return JsonConvert.DeserializeObject<T>(serobj);
         }
 
     }

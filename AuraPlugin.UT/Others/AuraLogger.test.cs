@@ -209,18 +209,18 @@ namespace AuraPlugin.UT.Others
             ZipFile.ExtractToDirectory(zipFilePath, extractedDirectory);
 
             // now we have actual files and extracted files
-            var extractedFileNames = Directory.GetFiles(logDirName, "*.log", SearchOption.TopDirectoryOnly).Select(Path.GetFileName).ToList();
-            var nonExtractedFileNames = Directory.GetFiles(extractedDirectory, "*.log", SearchOption.TopDirectoryOnly).Select(Path.GetFileName).ToList();
+            var originalFileNames = Directory.GetFiles(logDirName, "*.log", SearchOption.TopDirectoryOnly).Select(Path.GetFileName).ToList();
+            var extractedFileNames = Directory.GetFiles(extractedDirectory, "*.log", SearchOption.TopDirectoryOnly).Select(Path.GetFileName).ToList();
 
             // verify file names are same
-            CollectionAssert.AreEqual(extractedFileNames, nonExtractedFileNames);
+            CollectionAssert.AreEqual(originalFileNames, extractedFileNames);
 
             // verify line by line that files are created from original content
-            foreach (var fileName in extractedFileNames)
+            foreach (var fileName in originalFileNames)
             {
-                var extractedFileContent = File.ReadAllLines(Path.Combine(logDirName, fileName));
-                var nonExtractedFileContent = File.ReadAllLines(Path.Combine(extractedDirectory, fileName));
-                CollectionAssert.AreEqual(extractedFileContent, nonExtractedFileContent);
+                var originalFileContent = File.ReadAllLines(Path.Combine(logDirName, fileName));
+                var extractedFileContent = File.ReadAllLines(Path.Combine(extractedDirectory, fileName));
+                CollectionAssert.AreEqual(originalFileContent, extractedFileContent);
             }
         }
     }

@@ -50,9 +50,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             var reqId = "not-found";
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -82,9 +82,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call answered.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call answered.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
                 appCallMock.Verify(c => c.Accept(), Times.Once);
             };

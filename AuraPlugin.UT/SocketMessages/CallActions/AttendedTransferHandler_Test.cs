@@ -51,9 +51,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             string reqId = "not-found";
             Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual("No call found with id: 0", (res.data as JToken).Value<string>("message"));
-                Assert.AreEqual(404, (res.data as JToken).Value<int>("code"));
-                Assert.IsFalse((res.data as JToken).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 0", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>
@@ -102,9 +102,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             });
             Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual($"Transfer is not allowed: {nameof(CapabilityDenialReason.PendingResponse)}.", (res.data as JToken).Value<string>("message"));
-                Assert.AreEqual(403, (res.data as JToken).Value<int>("code"));
-                Assert.IsFalse((res.data as JToken).Value<bool>("success"));
+                Assert.AreEqual($"Transfer is not allowed: {nameof(CapabilityDenialReason.PendingResponse)}.", res.data.Value<string>("message"));
+                Assert.AreEqual(403, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>
@@ -151,9 +151,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             });
             Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual("Transfer status: " + TransferStatus.Successful + " statusValue: Successful, error: mocked exception", (res.data as JToken).Value<string>("message"));
-                Assert.AreEqual(0, (res.data as JToken).Value<int>("code"));
-                Assert.IsFalse((res.data as JToken).Value<bool>("status"));
+                Assert.AreEqual("Transfer status: " + TransferStatus.Successful + " statusValue: Successful, error: mocked exception", res.data.Value<string>("message"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("status"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>
@@ -198,9 +198,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             });
             Action<WebSocketResponse> verification = (WebSocketResponse res) =>
             {
-                Assert.AreEqual("Transfer status: " + TransferStatus.Successful + " statusValue: Successful", (res.data as JToken).Value<string>("message"));
-                Assert.AreEqual(200, (res.data as JToken).Value<int>("code"));
-                Assert.IsTrue((res.data as JToken).Value<bool>("status"));
+                Assert.AreEqual("Transfer status: " + TransferStatus.Successful + " statusValue: Successful", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("status"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest((WebSocketResponse res) =>

@@ -71,9 +71,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // prepare verification method
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -248,9 +248,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         }
         #endregion
 
-        #region No phone number attached to the call
+        #region Found and denied
         [TestMethod("Found and Denied")]
-        public void NoNumberToCall()
+        public void FoundAndDenied()
         {
             // arrange
             string reqId = "found-and-denied";

@@ -62,7 +62,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // Setup Verification method
             Action<WebSocketResponse> verification = ( res ) =>
             {
-                Assert.AreEqual( "No call found with id: 1", ((JToken)res.data).Value<string>( "message" ) );
+                Assert.AreEqual( "No call found with id: 1", res.data.Value<string>( "message" ) );
                 Assert.AreEqual( 404, ((JToken) res.data).Value<int>( "code" ));
                 Assert.IsFalse( ((JToken) res.data).Value<bool>( "success" ));
                 Assert.AreEqual( reqId, res.responseId );
@@ -88,7 +88,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = ( res ) =>
             {
                 Assert.AreEqual( "Hold is not allowed: InsufficientPermission", ((JToken) res.data).Value<string>( "message" ) );
-                Assert.AreEqual( 403, ((JToken)res.data).Value<int>( "code" ) );
+                Assert.AreEqual( 403, res.data.Value<int>( "code" ) );
                 Assert.IsFalse( ((JToken) res.data).Value<bool>( "success" ));
                 Assert.AreEqual( reqId, res.responseId );
             };
@@ -112,9 +112,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // Setup Verification method
             Action<WebSocketResponse> verification = ( res ) =>
             {
-                Assert.AreEqual( "Call Hold Failed", ((JToken)res.data).Value<string>( "message" ) );
-                Assert.AreEqual( 0, ((JToken)res.data).Value<int>( "code" ) );
-                Assert.IsFalse( ((JToken)res.data).Value<bool>( "success" ) );
+                Assert.AreEqual( "Call Hold Failed", res.data.Value<string>( "message" ) );
+                Assert.AreEqual( 0, res.data.Value<int>( "code" ) );
+                Assert.IsFalse( res.data.Value<bool>( "success" ) );
                 Assert.AreEqual( reqId, res.responseId );
             };
 
@@ -137,9 +137,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // Setup Verification method
             Action<WebSocketResponse> verification = ( res ) =>
             {
-                Assert.AreEqual( "Call holded.", ((JToken)res.data).Value<string>( "message" ) );
-                Assert.AreEqual( 200, ((JToken)res.data).Value<int>( "code" ) );
-                Assert.IsTrue( ((JToken)res.data).Value<bool>( "success" ) );
+                Assert.AreEqual( "Call holded.", res.data.Value<string>( "message" ) );
+                Assert.AreEqual( 200, res.data.Value<int>( "code" ) );
+                Assert.IsTrue( res.data.Value<bool>( "success" ) );
                 Assert.AreEqual( reqId, res.responseId );
             };
 

@@ -45,9 +45,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             this.sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns(callMock.Object);
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call already ignored.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call already ignored.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -68,9 +68,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             this.sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns(callMock.Object);
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call ignored.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call ignored.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
                 callMock.Verify(c => c.Ignore(), Times.Once);
             };

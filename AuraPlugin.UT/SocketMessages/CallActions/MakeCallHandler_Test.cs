@@ -45,9 +45,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = res =>
             {
                 
-                Assert.AreEqual("Call service not enabled.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call service not enabled.", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest(res=> verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(this.request, r =>
@@ -65,9 +65,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = res =>
             {
                 
-                Assert.AreEqual("Number not provided.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(400, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Number not provided.", res.data.Value<string>("message"));
+                Assert.AreEqual(400, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             this.instance.HandleRequest(res=> verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(this.request, r =>
@@ -99,11 +99,11 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call started.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call started.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
-                Assert.AreEqual(callObj.CallId, ((JToken)res.data)["call"].Value<int>("callId"));
+                Assert.AreEqual(callObj.CallId, res.data["call"].Value<int>("callId"));
             };
             this.instance.HandleRequest(res=> verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(this.request, r =>
             {

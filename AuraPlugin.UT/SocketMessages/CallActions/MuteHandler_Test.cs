@@ -60,7 +60,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             request = new WebSocketRequest()
             {
                 type = RequestTypes.Mute,
-                data = new { callId = (int)1 }
+                data = new { callId = 1 }
             };
         }
 
@@ -71,14 +71,14 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         }
 
         [TestMethod("Call not found with ID")]
-        public void ProcessRequest()
+        public void CallNotFound()
         {
             string reqId = "id-for-no-call-found";
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -97,9 +97,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             string reqId = "id-for-call-found-but-muted";
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Call already muted.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call already muted.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -118,9 +118,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             string reqId = "id-for-call-found-not-allowed";
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Mute is not allowed: NotSupported.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Mute is not allowed: NotSupported.", res.data.Value<string>("message"));
+                Assert.AreEqual(403, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -139,9 +139,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             string reqId = "try-failed";
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("test failure for id = 4", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("test failure for id = 4", res.data.Value<string>("message"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
@@ -160,9 +160,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             string reqId = "muted-succes";
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Call muted.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call muted.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>

@@ -51,9 +51,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Call feature service is not available.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call feature service is not available.", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -83,9 +83,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Park is not allowed: RejectedByServer.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Park is not allowed: RejectedByServer.", res.data.Value<string>("message"));
+                Assert.AreEqual(403, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -99,15 +99,15 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     }));
         }
 
-        public void TitleUpdateHandlerFail()
+        public void ParkFailed()
         {
             string reqId = "12345";
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Park failed: None.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Park failed: None.", res.data.Value<string>("message"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -121,15 +121,15 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     }));
         }
 
-        public void TitleUpdateHandlerSuccess()
+        public void ParkSucceeded()
         {
             string reqId = "12345";
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Call parked.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call parked.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

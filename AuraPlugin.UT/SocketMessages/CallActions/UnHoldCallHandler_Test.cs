@@ -57,9 +57,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             string reqId = "not-found";
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -78,9 +78,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Unhold is not allowed: InsufficientPermission", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Unhold is not allowed: InsufficientPermission", res.data.Value<string>("message"));
+                Assert.AreEqual(403, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -99,9 +99,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call Unhold Failed", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call Unhold Failed", res.data.Value<string>("message"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -120,9 +120,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call unholded.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call unholded.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

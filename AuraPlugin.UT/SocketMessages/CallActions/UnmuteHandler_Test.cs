@@ -92,9 +92,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             void verification(WebSocketResponse res)
             {
-                Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -112,9 +112,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             void verification(WebSocketResponse res)
             {
-                Assert.AreEqual("Call already unmuted.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call already unmuted.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -132,9 +132,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             void verification(WebSocketResponse res)
             {
-                Assert.AreEqual("Unmute is not allowed: NotSupported.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(403, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Unmute is not allowed: NotSupported.", res.data.Value<string>("message"));
+                Assert.AreEqual(403, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -152,9 +152,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             void verification(WebSocketResponse res)
             {
-                Assert.AreEqual("test failure for id = 4", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(0, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("test failure for id = 4", res.data.Value<string>("message"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 
@@ -172,9 +172,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
             void verification(WebSocketResponse res)
             {
-                Assert.AreEqual("Call unmuted.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call unmuted.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             }
 

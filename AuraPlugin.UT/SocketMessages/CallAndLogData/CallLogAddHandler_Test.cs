@@ -117,7 +117,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         }
 
         [TestMethod("Log added with X records and in-order")]
-        public void LogLoadedAndOrdered()
+        public void LogAddedAndOrdered()
         {
             var callback = new Action<WebSocketResponse>(res =>
             {

@@ -29,7 +29,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         }
 
         [TestMethod("Log Remove event with 1 entry")]
-        public void LogAdded()
+        public void LogRemoved()
         {
             var callback = new Action<WebSocketResponse>(res =>
             {
@@ -98,7 +98,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         }
 
         [TestMethod("Log Removed event with X records and in-order")]
-        public void LogLoadedAndOrdered()
+        public void LogRemovedAndOrdered()
         {
             var callback = new Action<WebSocketResponse>(res =>
             {

@@ -34,7 +34,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         }
 
         [TestMethod("Log Updated event with 1 entry")]
-        public void LogAdded()
+        public void LogUpdated()
         {
             Action<WebSocketResponse> verification = res =>
             {
@@ -68,7 +68,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     actual: callLog_0.Count
                 );
 
-                var callLOgProperties = new List<string>
+                var callLogProperties = new List<string>
                 {
                      "remoteNumber",
                      "localUserName",
@@ -98,10 +98,10 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
                 Assert.AreEqual(
                     expected: 24,
-                    actual: callLOgProperties.Count
+                    actual: callLogProperties.Count
                 );
 
-                callLOgProperties.ForEach(key =>
+                callLogProperties.ForEach(key =>
                 {
                     Assert.IsTrue(callLog_0.ContainsKey(key));
                 });
@@ -126,7 +126,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         }
 
         [TestMethod("Log Updated event with X records and in-order")]
-        public void LogLoadedAndOrdered()
+        public void LogUpdatedAndOrdered()
         {
             Action<WebSocketResponse> verification = res =>
             {

@@ -41,9 +41,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Call log service is not available.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("Call log service is not available.", res.data.Value <string>("message"));
+                Assert.AreEqual(404, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -66,9 +66,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Delete call log is not allowed: InsufficientPermission.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(403, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("Delete call log is not allowed: InsufficientPermission.", res.data.Value <string>("message"));
+                Assert.AreEqual(403, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -76,7 +76,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         }
         
         [TestMethod ("have permission, user cancel delete")]
-        public void NothingToDelete()
+        public void UserCancelDelete()
         {
             var reqId = "all-user-cancel-delete";
             
@@ -102,9 +102,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("All call logs deleted successfully.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(200, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("All call logs deleted successfully.", res.data.Value <string>("message"));
+                Assert.AreEqual(200, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -135,9 +135,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Something went wrong, couldn't delete all call logs.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(0, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("Something went wrong, couldn't delete all call logs.", res.data.Value <string>("message"));
+                Assert.AreEqual(0, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

@@ -41,9 +41,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Call log service is not available.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("Call log service is not available.", res.data.Value <string>("message"));
+                Assert.AreEqual(404, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -66,9 +66,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Delete call log is not allowed: InsufficientPermission.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(403, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("Delete call log is not allowed: InsufficientPermission.", res.data.Value <string>("message"));
+                Assert.AreEqual(403, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             
@@ -91,9 +91,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("No call logs found to delete.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(404, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("No call logs found to delete.", res.data.Value <string>("message"));
+                Assert.AreEqual(404, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -131,9 +131,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Call logs deleted successfully.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(200, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("Call logs deleted successfully.", res.data.Value <string>("message"));
+                Assert.AreEqual(200, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -170,9 +170,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             
             Action < WebSocketResponse > verification = res =>
             {
-                Assert.AreEqual("Something went wrong, couldn't delete the call logs.", ((JObject)res.data).Value <string>("message"));
-                Assert.AreEqual(0, ((JObject)res.data).Value <int>("code"));
-                Assert.IsFalse(((JObject)res.data).Value <bool>("success"));
+                Assert.AreEqual("Something went wrong, couldn't delete the call logs.", res.data.Value <string>("message"));
+                Assert.AreEqual(0, res.data.Value <int>("code"));
+                Assert.IsFalse(res.data.Value <bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

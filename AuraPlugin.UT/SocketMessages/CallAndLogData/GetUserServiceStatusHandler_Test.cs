@@ -13,17 +13,17 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
     [TestClass]
     public class GetUserServiceStatusHandler_Test
     {
-        private static Mock<ISdkWrapper> sdkCallServicesMock;
+        private static Mock<ISdkWrapper> sdkWrapperMock;
         private static IRequestTypeHandler instance;
         private static WebSocketRequest request;
 
         [TestInitialize]
         public void Setup()
         {
-            sdkCallServicesMock = new Mock<ISdkWrapper>();
+            sdkWrapperMock = new Mock<ISdkWrapper>();
             instance = new GetUserServiceStatusHandler
             {
-                sdkWrapper = sdkCallServicesMock.Object
+                sdkWrapper = sdkWrapperMock.Object
             };
             request = new WebSocketRequest
             {
@@ -47,7 +47,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         {
             string reqId = "12345";
 
-            sdkCallServicesMock.Setup(c => c.GetUserInstance())
+            sdkWrapperMock.Setup(c => c.GetUserInstance())
             .Returns((AppUser)null);
 
             void verification(WebSocketResponse res)
@@ -95,7 +95,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                 CallLogService = moqCallLogService.Object
             };
 
-            sdkCallServicesMock.Setup(c => c.GetUserInstance())
+            sdkWrapperMock.Setup(c => c.GetUserInstance())
                 .Returns(user);
 
             void verification(WebSocketResponse res)

@@ -11,17 +11,17 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
     [TestClass]
     public class VoiceMessagingServiceStatusChangedHandler_Test
     {
-        static  Mock<ISdkWrapper> sdkWapperMock;
+        static  Mock<ISdkWrapper> sdkWrapperMock;
         static IResponseTypeHandler instance;
         static WebSocketRequest request;
 
         [TestInitialize]
         public void Setup()
         {
-            sdkWapperMock = new Mock<ISdkWrapper>();
+            sdkWrapperMock = new Mock<ISdkWrapper>();
             instance = new VoiceMessagingServiceStatusChangedHandler
             {
-                sdkWrapper = sdkWapperMock.Object
+                sdkWrapper = sdkWrapperMock.Object
             };
         }
 
@@ -31,7 +31,7 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
         [TestMethod("No user found, no event dispatch.")]
         public void NoUserNoCall()
         {
-            sdkWapperMock.Setup(sdk => sdk.GetUserInstance()).Returns((AppUser)null);
+            sdkWrapperMock.Setup(sdk => sdk.GetUserInstance()).Returns((AppUser)null);
 
             bool called = false;
             Action<WebSocketResponse> sendMessage = (WebSocketResponse res) =>
@@ -53,7 +53,7 @@ namespace AuraPlugin.UT.SocketMessages.CallHandle
                 IsEnabled = true
             };
 
-            sdkWapperMock.Setup(sdk => sdk.GetUserInstance()).Returns(fakeUser.Object);
+            sdkWrapperMock.Setup(sdk => sdk.GetUserInstance()).Returns(fakeUser.Object);
 
             bool called = false;
             Action<WebSocketResponse, bool> verification = (WebSocketResponse res, bool expectedValue) =>

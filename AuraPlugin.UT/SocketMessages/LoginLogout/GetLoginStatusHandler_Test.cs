@@ -57,7 +57,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
 
 
         [TestMethod("Logged-In should be returned")]
-        public void MoackLoggedIn()
+        public void LoggedIn()
         {
             var reqId = "req-id-loggedIn";
             appStatusMock.Setup((c) => c.LoginStatus).Returns(LoginStatus.LoggedIn);

@@ -73,7 +73,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         }
 
         [TestMethod("Check Invalid Request")]
-        public void Invalid_NotPort()
+        public void Invalid_NoPort()
         {
             string reqId = "test-req-id-99";
             var messageReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => { o.requestId = reqId; o.data.sipProxyPort = ""; });

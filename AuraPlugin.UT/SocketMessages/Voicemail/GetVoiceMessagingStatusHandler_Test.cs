@@ -13,15 +13,15 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
     [TestClass]
     public class GetVoiceMessagingStatusHandler_Test
     {
-        private static Mock<ISdkVoicemailFeature> sdkVoimailFeature;
+        private static Mock<ISdkVoicemailFeature> sdkVoicemailFeatureMock;
         private static IRequestTypeHandler instance = null;
         private static WebSocketRequest request;
 
         [TestInitialize]
         public void Setup()
         {
-            sdkVoimailFeature = new Mock<ISdkVoicemailFeature>();
-            instance = new GetVoiceMessagingStatusHandler() { sdkVmFeature = sdkVoimailFeature.Object };
+            sdkVoicemailFeatureMock = new Mock<ISdkVoicemailFeature>();
+            instance = new GetVoiceMessagingStatusHandler() { sdkVmFeature = sdkVoicemailFeatureMock.Object };
             request = new WebSocketRequest() { type = RequestTypes.GetVoiceMessagingStatus, data = new { } };
         }
 
@@ -34,7 +34,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
         [TestMethod("no voice service found")]
         public void NoVMService()
         {
-            sdkVoimailFeature.Setup(c => c.GetVoiceMessagingStatus()).Returns((object)null);
+            sdkVoicemailFeatureMock.Setup(c => c.GetVoiceMessagingStatus()).Returns((object)null);
             string reqId = "no-service";
             Action<WebSocketResponse> verification = (res) =>
             {
@@ -42,7 +42,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
                 Assert.AreEqual(404, res.data.Value<int>("code"));
                 Assert.AreEqual(false, res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
-                sdkVoimailFeature.Verify(c => c.GetVoiceMessagingStatus(), Times.Once);
+                sdkVoicemailFeatureMock.Verify(c => c.GetVoiceMessagingStatus(), Times.Once);
             };
 
             instance.HandleRequest((res) =>
@@ -56,7 +56,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
         public void VMServiceFound()
         {
             object returnObj = new { prop1 = "value1", prop2 = "value2" };
-            sdkVoimailFeature.Setup(c => c.GetVoiceMessagingStatus()).Returns(() => { return returnObj; });
+            sdkVoicemailFeatureMock.Setup(c => c.GetVoiceMessagingStatus()).Returns(() => { return returnObj; });
             string reqId = "get-vm-service";
             Action<WebSocketResponse> verification = (res) =>
             {
@@ -73,7 +73,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
                 Assert.AreEqual(2, res.data.Value<JObject>("vmCallsStatus").Count);
                 Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("prop1"));
                 Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("prop2"));
-                sdkVoimailFeature.Verify(c => c.GetVoiceMessagingStatus(), Times.Once);
+                sdkVoicemailFeatureMock.Verify(c => c.GetVoiceMessagingStatus(), Times.Once);
             }, TestUtility.ConvertObjectToTypeAgain(request, (r) => { r.requestId = reqId; }));
 
             returnObj = new { newProp1 = "newValue1", newProp2 = "newValue2", newProp3 = "newValue3" };
@@ -85,7 +85,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
                 Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("newProp1"));
                 Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("newProp2"));
                 Assert.IsTrue(res.data.Value<JObject>("vmCallsStatus").ContainsKey("newProp3"));
-                sdkVoimailFeature.Verify(c => c.GetVoiceMessagingStatus(), Times.Exactly(2));
+                sdkVoicemailFeatureMock.Verify(c => c.GetVoiceMessagingStatus(), Times.Exactly(2));
             }, TestUtility.ConvertObjectToTypeAgain(request, (r) => { r.requestId = reqId; }));
 
         }

@@ -13,15 +13,15 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
     [TestClass]
     public class GetVoicemailNumberHandler_Test
     {
-        private static Mock<ISdkVoicemailFeature> sdkVoimailFeature;
+        private static Mock<ISdkVoicemailFeature> sdkVoicemailFeatureMock;
         private static IRequestTypeHandler instance = null;
         private static WebSocketRequest request;
 
         [TestInitialize]
         public void Setup()
         {
-            sdkVoimailFeature = new Mock<ISdkVoicemailFeature>();
-            instance = new GetVoicemailNumberHandler() { sdkVmFeature = sdkVoimailFeature.Object };
+            sdkVoicemailFeatureMock = new Mock<ISdkVoicemailFeature>();
+            instance = new GetVoicemailNumberHandler() { sdkVmFeature = sdkVoicemailFeatureMock.Object };
             request = new WebSocketRequest() { type = RequestTypes.GetVoicemailNumber, data = new { } };
         }
 
@@ -33,10 +33,10 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
         }
 
         [TestMethod("no voicemail number from service")]
-        public void NoVMNumner()
+        public void NoVMNumber()
         {
             string number = null;
-            sdkVoimailFeature.Setup(c => c.GetVoicemailNumber()).Returns(number);
+            sdkVoicemailFeatureMock.Setup(c => c.GetVoicemailNumber()).Returns(number);
             string reqId = "no-number-from-service";
             Action<WebSocketResponse> verification = (res) =>
             {
@@ -49,7 +49,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             instance.HandleRequest((res) =>
             {
                 verification(res);
-                sdkVoimailFeature.Verify(c => c.GetVoicemailNumber(), Times.Once);
+                sdkVoicemailFeatureMock.Verify(c => c.GetVoicemailNumber(), Times.Once);
             }, TestUtility.ConvertObjectToTypeAgain(request, (r) => { r.requestId = reqId; }));
 
 
@@ -57,18 +57,18 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
             instance.HandleRequest((res) =>
             {
                 verification(res);
-                sdkVoimailFeature.Verify(c => c.GetVoicemailNumber(), Times.Exactly(2));
+                sdkVoicemailFeatureMock.Verify(c => c.GetVoicemailNumber(), Times.Exactly(2));
             }, TestUtility.ConvertObjectToTypeAgain(request, (r) => { r.requestId = reqId; }));
 
         }
 
 
         [TestMethod("no voicemail found and returned")]
-        public void VMNumner()
+        public void VMNumber()
         {
             string vmNumber = Guid.NewGuid().ToString();
 
-            sdkVoimailFeature.Setup(c => c.GetVoicemailNumber()).Returns(vmNumber);
+            sdkVoicemailFeatureMock.Setup(c => c.GetVoicemailNumber()).Returns(vmNumber);
             string reqId = "req-get-vm";
             Action<WebSocketResponse> verification = (res) =>
             {
@@ -76,7 +76,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
                 Assert.AreEqual(200, res.data.Value<int>("code"));
                 Assert.AreEqual(true, res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
-                sdkVoimailFeature.Verify(c => c.GetVoicemailNumber(), Times.Once);
+                sdkVoicemailFeatureMock.Verify(c => c.GetVoicemailNumber(), Times.Once);
             };
 
             instance.HandleRequest((res) =>

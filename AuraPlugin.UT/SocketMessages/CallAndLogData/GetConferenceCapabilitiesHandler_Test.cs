@@ -50,9 +50,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("No call found with id: 1", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
 
             };
@@ -81,9 +81,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("No conference found, but call found: 1", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken)res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("No conference found, but call found: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -168,9 +168,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Call conference capabilities.", ((JToken)res.data).Value<string>("message"));
-                Assert.AreEqual(200, ((JToken)res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken)res.data).Value<bool>("success"));
+                Assert.AreEqual("Call conference capabilities.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -181,7 +181,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             instance.HandleRequest((res) =>
             {
                 verification(res);
-                var data = ((JToken)res.data).Value<JObject>("capabilities");
+                var data = res.data.Value<JObject>("capabilities");
                 Assert.AreEqual(36, data.Count);
                 Assert.IsFalse(data.ContainsKey("addParticipantFromCallCapability"));
 
@@ -200,7 +200,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             instance.HandleRequest((res) =>
             {
                 verification(res);
-                var data = ((JToken)res.data).Value<JObject>("capabilities");
+                var data = res.data.Value<JObject>("capabilities");
                 Assert.AreEqual(37, data.Count);
                 Assert.IsTrue(data.ContainsKey("addParticipantFromCallCapability"));
 

@@ -59,8 +59,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
             {
                 r.requestId = reqId;
-                dynamic d = r.data;
-                d.callId = 1;
+                r.data.callId = 1;
             }));
 
 
@@ -68,11 +67,10 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
 
 
         [TestMethod("Call found but not Capabilty")]
-        public void FoundButCapability()
+        public void FoundButNoCapability()
         {
             string reqId = "found-but-no-capability";
 
-            var mockAppCall = new Mock<AppCall>();
             sdkCallFeatureMock.Setup(c => c.GetCallToRecover(It.IsAny<int>())).Returns((int callId) =>
             {
                 return new AppCall()
@@ -99,8 +97,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
             {
                 r.requestId = reqId;
-                dynamic d = r.data;
-                d.callId = 1;
+                r.data.callId = 1;
             }));
 
         }
@@ -138,8 +135,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
             {
                 r.requestId = reqId;
-                dynamic d = r.data;
-                d.callId = 1;
+                r.data.callId = 1;
             }));
 
         }
@@ -178,8 +174,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
             {
                 r.requestId = reqId;
-                dynamic d = r.data;
-                d.callId = 1;
+                r.data.callId = 1;
             }));
 
         }
