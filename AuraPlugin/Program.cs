@@ -21,8 +21,8 @@ namespace AuraPlugin
             logger.LogStarting();
 
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            var uIThreadExecutor = ObjectFactory.Get<IUIThreadExecutor>();
-            uIThreadExecutor.Init(Dispatcher.CurrentDispatcher);
+            var uiThreadExecutor = ObjectFactory.Get<IUIThreadExecutor>();
+            uiThreadExecutor.Init(Dispatcher.CurrentDispatcher);
 
             var requestHandler = ObjectFactory.Get<IRequestHandler>();
             requestHandler.Init();
@@ -32,7 +32,7 @@ namespace AuraPlugin
             trayApp.onCloseRequest += (sender, e) =>
             {
                 token.Cancel();
-                requestHandler.onClientShutdownCompleted += (s, a) => uIThreadExecutor.RunInMainThread(trayApp.ExitThread);
+                requestHandler.onClientShutdownCompleted += (s, a) => uiThreadExecutor.RunInMainThread(trayApp.ExitThread);
                 requestHandler.Dispose();
             };
 

@@ -48,7 +48,7 @@ namespace AuraPlugin.Helper
             {
                 remoteAdress = participant.RemoteAddress ?? string.Empty,
                 remoteNumber = participant.RemoteNumber ?? string.Empty,
-                displayName = participant?.DisplayName ?? string.Empty,
+                displayName = participant.DisplayName ?? string.Empty,
                 sourceType = participant.SourceType.ToString(),
                 enterTime = participant.EnterTime.ToUnixTimeSeconds(),
                 leaveTime = participant.LeaveTime.ToUnixTimeSeconds(),
@@ -216,10 +216,10 @@ namespace AuraPlugin.Helper
         /// </remarks>
         public static dynamic GetCallCapabilities(this AppCall call, AppCall toCall = null)
         {
-            string tf = null;
+            string transferToCapability = null;
             if (toCall != null)
             {
-                tf = call.GetTransferToCapability(toCall).CapabilityToAllowedDenied();
+                transferToCapability = call.GetTransferToCapability(toCall).CapabilityToAllowedDenied();
             }
 
             dynamic caps = new ExpandoObject();
@@ -238,9 +238,9 @@ namespace AuraPlugin.Helper
             caps.updateVideoModeCapability = call.UpdateVideoModeCapability.CapabilityToAllowedDenied();
             caps.multiVideoChannelsCapability = call.MultiVideoChannelsCapability.CapabilityToAllowedDenied();
             caps.addCollaborationCapability = call.AddCollaborationCapability.CapabilityToAllowedDenied();
-            if (!string.IsNullOrEmpty(tf))
+            if (!string.IsNullOrEmpty(transferToCapability))
             {
-                caps.transferToTheCall = tf;
+                caps.transferToTheCall = transferToCapability;
             }
             return caps;
         }
@@ -293,10 +293,10 @@ namespace AuraPlugin.Helper
         /// </remarks>
         public static dynamic GetConferenceCapabilities(this AppConference conference, AppCall toCall)
         {
-            string pf = null;
+            string addParticipantFromCallCapability = null;
             if (toCall != null)
             {
-                pf = conference.GetAddParticipantFromCallCapability(toCall)
+                addParticipantFromCallCapability = conference.GetAddParticipantFromCallCapability(toCall)
                                .CapabilityToAllowedDenied();
             }
 
@@ -338,9 +338,9 @@ namespace AuraPlugin.Helper
             caps.removeParticipantCapability = conference.RemoveParticipantCapability.CapabilityToAllowedDenied();
             caps.removeLastParticipantCapability = conference.RemoveLastParticipantCapability.CapabilityToAllowedDenied();
             caps.acceptDenyPendingParticipantCapability = conference.AcceptDenyPendingParticipantCapability.CapabilityToAllowedDenied();
-            if (!string.IsNullOrEmpty(pf))
+            if (!string.IsNullOrEmpty(addParticipantFromCallCapability))
             {
-                caps.addParticipantFromCallCapability = pf;
+                caps.addParticipantFromCallCapability = addParticipantFromCallCapability;
             }
 
             return caps;

@@ -44,7 +44,7 @@ namespace AuraPlugin.Helper
 
         /// <summary>
         /// Check if 'Directory' exists at given path and then check if its a valid 'log' directory.
-        /// If not above condition not satisfied return a default valid log directory.
+        /// If not, use the default 'log' directory; returns true when it is used.
         /// </summary>
         /// <param name="dirPath">Directory path from Avaya Client</param>
         /// <param name="defaultPath">Default 'log' directory, called by caller.</param>

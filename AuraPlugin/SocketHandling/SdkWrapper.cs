@@ -16,7 +16,7 @@ namespace AuraPlugin.SocketHandling
     public class SdkWrapper : ISdkWrapper
     {
         public IAuraLogger logger { get; set; }
-        public IUIThreadExecutor uIThreadExecutor { get; set; }
+        public IUIThreadExecutor uiThreadExecutor { get; set; }
         public DeviceChangeNotifier DeviceChangeNotifier { get; private set; }
         private MMDeviceEnumerator deviceEnumerator;
 
@@ -249,7 +249,7 @@ namespace AuraPlugin.SocketHandling
 
                 try
                 {
-                    uIThreadExecutor.RunInMainThread(() =>
+                    uiThreadExecutor.RunInMainThread(() =>
                     {
                         SDKManager.GetInstance().RestartClient();
                     });
@@ -268,7 +268,7 @@ namespace AuraPlugin.SocketHandling
         public void StartClient()
         {
             lastSelectedMic = lastSelectedSpeaker = null;
-            uIThreadExecutor.RunInMainThread(() =>
+            uiThreadExecutor.RunInMainThread(() =>
             {
                 SDKManager.GetInstance().StartClient();
                 SDKManager.GetInstance().SetUserConfiguration();

@@ -25,7 +25,7 @@ namespace AuraPlugin
         private ToolStripMenuItem DebugLoginData;
         private ToolStripMenuItem DebugCallLogs;
         private ToolStripMenuItem DebugConnectedClients;
-        private ToolStripMenuItem Debug_DebugLogs;
+        private ToolStripMenuItem DebugLogs;
         public IAuraLogOperation logOperation { get; set; }
 
         private List<ToolStripItem> debugItems = new List<ToolStripItem>();
@@ -43,20 +43,20 @@ namespace AuraPlugin
         private About aboutUsForm = new About();
 
         private IAppStatus appStatus;
-        private IUIThreadExecutor uIThreadExecutor;
+        private IUIThreadExecutor uiThreadExecutor;
         private ISettingsHandler settingsHandler;
         private IAppSettingReader appSettingReader;
         private bool showDebugMenu;
 
-        public TrayApp(IAppStatus _appStatus, IUIThreadExecutor _uIThreadExecutor, ISettingsHandler _settingsHandler, IAppSettingReader _appSettingReader, IRuntimeData runtimeData)
+        public TrayApp(IAppStatus _appStatus, IUIThreadExecutor _uiThreadExecutor, ISettingsHandler _settingsHandler, IAppSettingReader _appSettingReader, IRuntimeData runtimeData)
         {
             appStatus = _appStatus;
-            uIThreadExecutor = _uIThreadExecutor;
+            uiThreadExecutor = _uiThreadExecutor;
             settingsHandler = _settingsHandler;
             appSettingReader = _appSettingReader;
             showDebugMenu = _appSettingReader.EnableDebugMenus();
 
-            appStatus.OnPropertyChanged += (sender, e) => uIThreadExecutor.RunInMainThread(() => Status_PropertyChanged(sender, e));
+            appStatus.OnPropertyChanged += (sender, e) => uiThreadExecutor.RunInMainThread(() => Status_PropertyChanged(sender, e));
 
             loginStatusItem.Text = Enum.GetName(typeof(LoginStatus), appStatus.LoginStatus);
 
@@ -115,17 +115,17 @@ namespace AuraPlugin
             DebugConnectedClients = new ToolStripMenuItem(MenuItemNames.ConnectedClients);
             debugItems.Add(DebugConnectedClients);
 
-            Debug_DebugLogs = new ToolStripMenuItem(MenuItemNames.DebugLogs);
-            Debug_DebugLogs.DropDownItems.Add("Loading...");
-            Debug_DebugLogs.MouseHover += GetCurrentLogFiles;
-            Debug_DebugLogs.DropDownItemClicked += OpenLogInEditor;
-            debugItems.Add(Debug_DebugLogs);
+            DebugLogs = new ToolStripMenuItem(MenuItemNames.DebugLogs);
+            DebugLogs.DropDownItems.Add("Loading...");
+            DebugLogs.MouseHover += GetCurrentLogFiles;
+            DebugLogs.DropDownItemClicked += OpenLogInEditor;
+            debugItems.Add(DebugLogs);
 
             debugItems.Add(new ToolStripSeparator());
 
             settingsHandler.onConfigurationChanged += SettingsHandler_onConfigurationChanged;
 
-            appStatus.OnClientCountChanged += (sender, e) => uIThreadExecutor.RunInMainThread(() => Status_OnClientCountChanged(sender, e));
+            appStatus.OnClientCountChanged += (sender, e) => uiThreadExecutor.RunInMainThread(() => Status_OnClientCountChanged(sender, e));
 
             LoadConfigurationData(new SipConfigChangedData());
 
@@ -183,15 +183,15 @@ namespace AuraPlugin
 
         private void GetCurrentLogFiles(object sender, EventArgs e)
         {
-            Debug_DebugLogs.DropDownItems.Clear();
+            DebugLogs.DropDownItems.Clear();
 
-            Debug_DebugLogs.DropDownItems.Add("Export All as ZIP");
-            Debug_DebugLogs.DropDownItems[0].ForeColor = System.Drawing.Color.Blue;
-            Debug_DebugLogs.DropDownItems[0].Name = "ExportZIP";
+            DebugLogs.DropDownItems.Add("Export All as ZIP");
+            DebugLogs.DropDownItems[0].ForeColor = System.Drawing.Color.Blue;
+            DebugLogs.DropDownItems[0].Name = "ExportZIP";
 
             logOperation.GetAllLogFileNames().ForEach (
                 file => {
-                    Debug_DebugLogs.DropDownItems.Add(file);
+                    DebugLogs.DropDownItems.Add(file);
                 }
             );
         }
@@ -216,7 +216,7 @@ namespace AuraPlugin
 
         private void SettingsHandler_onConfigurationChanged(object sender, SipConfigChangedData e)
         {
-            uIThreadExecutor.RunInMainThread(() => LoadConfigurationData(e));
+            uiThreadExecutor.RunInMainThread(() => LoadConfigurationData(e));
         }
 
         private void LoadConfigurationData(SipConfigChangedData data)
@@ -241,11 +241,11 @@ namespace AuraPlugin
 
         private void Status_OnClientCountChanged(object sender, EventArgs e)
         {
-            var sdr = sender as AppStatus;
+            var status = sender as AppStatus;
 
             DebugConnectedClients.DropDownItems.Clear();
            
-            sdr.GetConnectedClients().ForEach(
+            status.GetConnectedClients().ForEach(
                 c => {
                     DebugConnectedClients.DropDownItems.Add(
                         string.Format( 
@@ -261,7 +261,7 @@ namespace AuraPlugin
 
         private void Status_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "LoginStatus")
+            if (e.PropertyName == nameof(IAppStatus.LoginStatus))
             {
                 switch (appStatus.LoginStatus)
                 {

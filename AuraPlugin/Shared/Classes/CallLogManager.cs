@@ -31,22 +31,22 @@ namespace AuraPlugin.Shared.Classes
             return CallLogManagerInstance;
         }
 
-        public void AddCallLogServiceEvents(CallLogService callLogservice)
+        public void AddCallLogServiceEvents(CallLogService callLogService)
         {
-            callLogservice.CallLogsAdded += new EventHandler<CallLogServiceEventArgs>(CallLogsAdded);
-            callLogservice.CallLogsLoaded += new EventHandler<CallLogServiceEventArgs>(CallLogsLoaded);
-            callLogservice.CallLogsRemoved += new EventHandler<CallLogServiceEventArgs>(CallLogsRemoved);
-            callLogservice.CallLogsUpdated += new EventHandler<CallLogServiceEventArgs>(CallLogsUpdated);
-            callLogservice.CallLogServiceCapabilitiesChanged += new EventHandler(CallLogservice_CallLogServiceCapabilitiesChanged);
+            callLogService.CallLogsAdded += new EventHandler<CallLogServiceEventArgs>(CallLogsAdded);
+            callLogService.CallLogsLoaded += new EventHandler<CallLogServiceEventArgs>(CallLogsLoaded);
+            callLogService.CallLogsRemoved += new EventHandler<CallLogServiceEventArgs>(CallLogsRemoved);
+            callLogService.CallLogsUpdated += new EventHandler<CallLogServiceEventArgs>(CallLogsUpdated);
+            callLogService.CallLogServiceCapabilitiesChanged += new EventHandler(CallLogService_CallLogServiceCapabilitiesChanged);
         }
 
-        public void RemoveCallLogServiceEvents(CallLogService callLogservice)
+        public void RemoveCallLogServiceEvents(CallLogService callLogService)
         {
-            callLogservice.CallLogsAdded -= new EventHandler<CallLogServiceEventArgs>(CallLogsAdded);
-            callLogservice.CallLogsLoaded -= new EventHandler<CallLogServiceEventArgs>(CallLogsLoaded);
-            callLogservice.CallLogsRemoved -= new EventHandler<CallLogServiceEventArgs>(CallLogsRemoved);
-            callLogservice.CallLogsUpdated -= new EventHandler<CallLogServiceEventArgs>(CallLogsUpdated);
-            callLogservice.CallLogServiceCapabilitiesChanged -= new EventHandler(CallLogservice_CallLogServiceCapabilitiesChanged);
+            callLogService.CallLogsAdded -= new EventHandler<CallLogServiceEventArgs>(CallLogsAdded);
+            callLogService.CallLogsLoaded -= new EventHandler<CallLogServiceEventArgs>(CallLogsLoaded);
+            callLogService.CallLogsRemoved -= new EventHandler<CallLogServiceEventArgs>(CallLogsRemoved);
+            callLogService.CallLogsUpdated -= new EventHandler<CallLogServiceEventArgs>(CallLogsUpdated);
+            callLogService.CallLogServiceCapabilitiesChanged -= new EventHandler(CallLogService_CallLogServiceCapabilitiesChanged);
 
         }
 
@@ -77,7 +77,7 @@ namespace AuraPlugin.Shared.Classes
             GetInstance().GetCallLog();
         }
 
-        private void CallLogservice_CallLogServiceCapabilitiesChanged(object sender, EventArgs e)
+        private void CallLogService_CallLogServiceCapabilitiesChanged(object sender, EventArgs e)
         {
             CallLogServiceCapabilitiesChanged?.Invoke(sender, e);
         }

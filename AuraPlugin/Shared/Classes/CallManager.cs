@@ -244,63 +244,63 @@ namespace AuraPlugin.Shared.Classes
 
         public void SendDTMF(char tone)
         {
-            DtmfTone type = DtmfTone.zero;
+            DtmfTone dtmfTone = DtmfTone.zero;
             switch (tone)
             {
                 case '0':
-                    type = DtmfTone.zero;
+                    dtmfTone = DtmfTone.zero;
                     break;
                 case '1':
-                    type = DtmfTone.one;
+                    dtmfTone = DtmfTone.one;
                     break;
 
                 case '2':
-                    type = DtmfTone.two;
+                    dtmfTone = DtmfTone.two;
                     break;
                 case '3':
-                    type = DtmfTone.three;
+                    dtmfTone = DtmfTone.three;
                     break;
                 case '4':
-                    type = DtmfTone.four;
+                    dtmfTone = DtmfTone.four;
                     break;
                 case '5':
-                    type = DtmfTone.five;
+                    dtmfTone = DtmfTone.five;
                     break;
                 case '6':
-                    type = DtmfTone.six;
+                    dtmfTone = DtmfTone.six;
                     break;
                 case '7':
-                    type = DtmfTone.seven;
+                    dtmfTone = DtmfTone.seven;
                     break;
                 case '8':
-                    type = DtmfTone.eight;
+                    dtmfTone = DtmfTone.eight;
                     break;
                 case '9':
-                    type = DtmfTone.nine;
+                    dtmfTone = DtmfTone.nine;
                     break;
                 case '*':
-                    type = DtmfTone.star;
+                    dtmfTone = DtmfTone.star;
                     break;
                 case 'A':
-                    type = DtmfTone.A;
+                    dtmfTone = DtmfTone.A;
                     break;
                 case 'B':
-                    type = DtmfTone.B;
+                    dtmfTone = DtmfTone.B;
                     break;
                 case 'C':
-                    type = DtmfTone.C;
+                    dtmfTone = DtmfTone.C;
                     break;
                 case 'D':
-                    type = DtmfTone.D;
+                    dtmfTone = DtmfTone.D;
                     break;
                 case '#':
-                    type = DtmfTone.pound;
+                    dtmfTone = DtmfTone.pound;
                     break;
                 default:
                     SharedFactoryObject.logger.LogWarning("Enter Valid Character");
                     break;
             }
-            SDKManager.GetUser().CallService.ActiveCall.SendDtmf(type);
+            SDKManager.GetUser().CallService.ActiveCall.SendDtmf(dtmfTone);
         }
 
         public void StartRinging()
@@ -443,7 +443,7 @@ namespace AuraPlugin.Shared.Classes
                 {
                     if (e.VideoChannels[0].IsEnabled)
                     {
-                        VideoChannel channel = (VideoChannel)e.VideoChannels[0];
+                        VideoChannel channel = e.VideoChannels[0];
                         StartVideoTransmission(channel.ChannelId);
                         StartRemoteVideoRendering(channel.ChannelId);
                     }

@@ -18,7 +18,7 @@ namespace AuraPlugin.Shared.Classes
         public static string SipSecretKey;
         public static bool IsSecure = true;
         public static LoginCredentialSecretKeyType SipSecretKeyType;
-        public static bool Isloginsuccess = false;
+        public static bool IsLoginSuccess = false;
 
         public static string DataDirectory = "DataDirectory";
         public static string CallLogDirectoryPath = "CallLogFolder";

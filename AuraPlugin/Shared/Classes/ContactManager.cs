@@ -19,7 +19,7 @@ namespace AuraPlugin.Shared.Classes
 
         public static List<Contact> ContactList = new List<Contact>();
         public static List<Contact> ContactSearchList = new List<Contact>();
-        public static SearchContactsWatcher searchContactsWatcherRetrieval;
+        public static SearchContactsWatcher searchContactsWatcher;
 
         public static Contact SelectedContact;
         private static DateTime LastFetchedAt;
@@ -96,7 +96,7 @@ namespace AuraPlugin.Shared.Classes
         * Function to add Contact Event
         * @return    : void
         */
-        public void AddcontactRetrievalWatcherEvent()
+        public void AddContactRetrievalWatcherEvents()
         {
             ContactRetrievalWatcherInstance.DataRetrievalDone += ContactDataRetrievalDone;
             ContactRetrievalWatcherInstance.DataRetrievalError += ContactDataRetrievalError;
@@ -107,7 +107,7 @@ namespace AuraPlugin.Shared.Classes
         * Function to RemoveContact Event handler
         * @return    : void
         */
-        public void RemovecontactRetrievalWatcherEvent()
+        public void RemoveContactRetrievalWatcherEvents()
         {
             ContactRetrievalWatcherInstance.DataRetrievalDone -= ContactDataRetrievalDone;
             ContactRetrievalWatcherInstance.DataRetrievalError -= ContactDataRetrievalError;
@@ -229,11 +229,11 @@ namespace AuraPlugin.Shared.Classes
 
             if (ContactRetrievalWatcherInstance != null)
             {
-                RemovecontactRetrievalWatcherEvent();
+                RemoveContactRetrievalWatcherEvents();
                 ContactRetrievalWatcherInstance = null;
             }
             ContactRetrievalWatcherInstance = new ContactRetrievalWatcher();
-            AddcontactRetrievalWatcherEvent();
+            AddContactRetrievalWatcherEvents();
         }
 
         /**
@@ -308,21 +308,21 @@ namespace AuraPlugin.Shared.Classes
             //Set contact email address
             if (contact.EmailAddresses.WriteCapability.Allowed)
             {
-                EditableContactEmailAddressField email_field = new EditableContactEmailAddressField();
-                email_field.Address = email;
-                email_field.Type = ContactEmailAddressType.Work;
-                email_field.Label = "";
-                contact.EmailAddresses.Values.Add(email_field);
+                EditableContactEmailAddressField emailField = new EditableContactEmailAddressField();
+                emailField.Address = email;
+                emailField.Type = ContactEmailAddressType.Work;
+                emailField.Label = "";
+                contact.EmailAddresses.Values.Add(emailField);
             }
 
             //Set contact number
             if (contact.PhoneNumbers.WriteCapability.Allowed)
             {
-                EditableContactPhoneField contact_phone_field_number = new EditableContactPhoneField();
-                contact_phone_field_number.IsDefault = true;
-                contact_phone_field_number.Type = ContactPhoneNumberType.Work;
-                contact_phone_field_number.PhoneNumber = number;
-                contact.PhoneNumbers.Values.Add(contact_phone_field_number);
+                EditableContactPhoneField phoneField = new EditableContactPhoneField();
+                phoneField.IsDefault = true;
+                phoneField.Type = ContactPhoneNumberType.Work;
+                phoneField.PhoneNumber = number;
+                contact.PhoneNumbers.Values.Add(phoneField);
             }
 
             //Call ContactService to add the contact
@@ -373,10 +373,10 @@ namespace AuraPlugin.Shared.Classes
                                     if (!field.Address.Equals(email))
                                     {
                                         contact.EmailAddresses.Values.Remove(field as EditableContactEmailAddressField);
-                                        EditableContactEmailAddressField fld = new EditableContactEmailAddressField();
-                                        fld.Address = email;
-                                        fld.Type = ContactEmailAddressType.Work;
-                                        contact.EmailAddresses.Values.Add(fld);
+                                        EditableContactEmailAddressField emailField = new EditableContactEmailAddressField();
+                                        emailField.Address = email;
+                                        emailField.Type = ContactEmailAddressType.Work;
+                                        contact.EmailAddresses.Values.Add(emailField);
                                     }
                                     break;
                                 }
@@ -392,11 +392,11 @@ namespace AuraPlugin.Shared.Classes
                                     if (!field.PhoneNumber.Equals(number))
                                     {
                                         contact.PhoneNumbers.Values.Remove(field);
-                                        EditableContactPhoneField ecpf = new EditableContactPhoneField();
-                                        ecpf.IsDefault = true;
-                                        ecpf.Type = ContactPhoneNumberType.Work;
-                                        ecpf.PhoneNumber = number;
-                                        contact.PhoneNumbers.Values.Add(ecpf);
+                                        EditableContactPhoneField phoneField = new EditableContactPhoneField();
+                                        phoneField.IsDefault = true;
+                                        phoneField.Type = ContactPhoneNumberType.Work;
+                                        phoneField.PhoneNumber = number;
+                                        contact.PhoneNumbers.Values.Add(phoneField);
                                     }
 
                                     break;
@@ -454,9 +454,8 @@ namespace AuraPlugin.Shared.Classes
         {
             foreach (var contact in ContactList)
             {
-                AccessControlBehavior accessControlBehavior = AccessControlBehavior.AutomaticallyAllow;
                 contact.PresenceChanged += OnContactPresenceChanged;
-                contact.StartPresence(accessControlBehavior,
+                contact.StartPresence(AccessControlBehavior.AutomaticallyAllow,
                    error =>
                    {
                        SharedFactoryObject.logger.LogInfo("Contact presense changed - $" + contact.UniqueAddressForMatching);
@@ -497,23 +496,23 @@ namespace AuraPlugin.Shared.Classes
 
         // Searching Contact
 
-        public void SearchContactWithSearchString(string contactinfo)
+        public void SearchContactWithSearchString(string searchString)
         {
             uint MaxResults = 300;
             uint ContinueFindAfterCount = 50;
             SearchScopeType searchScope = SearchScopeType.Enterprise;
             SearchSourceType searchSource = SearchSourceType.AllDirectories;
 
-            if (searchContactsWatcherRetrieval == null)
+            if (searchContactsWatcher == null)
             {
-                searchContactsWatcherRetrieval = new SearchContactsWatcher();
+                searchContactsWatcher = new SearchContactsWatcher();
             }
-            RemoveSearchContactDataRetrieval();
-            AddSearchContactsWatcherRetrieval();
+            RemoveSearchContactsWatcherEvents();
+            AddSearchContactsWatcherEvents();
 
             ContactServiceInstance.SearchContacts(
-            searchContactsWatcherRetrieval,
-            contactinfo,
+            searchContactsWatcher,
+            searchString,
             searchScope,
             searchSource,
             MaxResults,
@@ -523,29 +522,29 @@ namespace AuraPlugin.Shared.Classes
         /// Stops the in-progress search
         public void StopSearchContact()
         {
-            if (searchContactsWatcherRetrieval != null)
+            if (searchContactsWatcher != null)
             {
-                searchContactsWatcherRetrieval.Cancel();
+                searchContactsWatcher.Cancel();
             }
         }
 
         /// Add event handler for search watcher dataretrieval event
-        public void AddSearchContactsWatcherRetrieval()
+        public void AddSearchContactsWatcherEvents()
         {
             //Add event handler for search watcher dataretrieval event
-            searchContactsWatcherRetrieval.DataRetrievalCollectionChanged += this.WatcherDataRetrievalCollectionChanged;
-            searchContactsWatcherRetrieval.DataRetrievalDone += this.WatcherDataRetrievalDone;
-            searchContactsWatcherRetrieval.DataRetrievalError += this.WatcherDataRetrievalError;
-            searchContactsWatcherRetrieval.DataRetrievalProgress += this.WatcherDataRetrievalProgress;
+            searchContactsWatcher.DataRetrievalCollectionChanged += this.WatcherDataRetrievalCollectionChanged;
+            searchContactsWatcher.DataRetrievalDone += this.WatcherDataRetrievalDone;
+            searchContactsWatcher.DataRetrievalError += this.WatcherDataRetrievalError;
+            searchContactsWatcher.DataRetrievalProgress += this.WatcherDataRetrievalProgress;
         }
 
         /// Remove event handler for search watcher dataretrieval event
-        public void RemoveSearchContactDataRetrieval()
+        public void RemoveSearchContactsWatcherEvents()
         {
-            searchContactsWatcherRetrieval.DataRetrievalCollectionChanged -= this.WatcherDataRetrievalCollectionChanged;
-            searchContactsWatcherRetrieval.DataRetrievalDone -= this.WatcherDataRetrievalDone;
-            searchContactsWatcherRetrieval.DataRetrievalError -= this.WatcherDataRetrievalError;
-            searchContactsWatcherRetrieval.DataRetrievalProgress -= this.WatcherDataRetrievalProgress;
+            searchContactsWatcher.DataRetrievalCollectionChanged -= this.WatcherDataRetrievalCollectionChanged;
+            searchContactsWatcher.DataRetrievalDone -= this.WatcherDataRetrievalDone;
+            searchContactsWatcher.DataRetrievalError -= this.WatcherDataRetrievalError;
+            searchContactsWatcher.DataRetrievalProgress -= this.WatcherDataRetrievalProgress;
         }
 
         /// Handles the Contact retrieval change event.
@@ -567,7 +566,7 @@ namespace AuraPlugin.Shared.Classes
         {
             SharedFactoryObject.logger.LogError("Contact search failed : " + e.Error.ToString());
             SearchContactFailedEvent?.Invoke(this, EventArgs.Empty);
-            RemoveSearchContactDataRetrieval();
+            RemoveSearchContactsWatcherEvents();
         }
 
         /// Handles the Contact retrieval progress event.
@@ -581,10 +580,9 @@ namespace AuraPlugin.Shared.Classes
         {
             foreach (var contact in ContactSearchList)
             {
-                AccessControlBehavior accessControlBehavior = AccessControlBehavior.AutomaticallyAllow;
                 contact.PresenceChanged -= OnContactSearchPresenceChanged;
                 contact.PresenceChanged += OnContactSearchPresenceChanged;
-                contact.StartPresence(accessControlBehavior,
+                contact.StartPresence(AccessControlBehavior.AutomaticallyAllow,
                    presenceFailureEventArgs =>
                    {
                    });

@@ -268,7 +268,7 @@ namespace AuraPlugin.Shared.Classes
         }
 
         /// <summary>
-        /// Performs procedure to reStart client by softly shutting the Client.
+        /// Shuts the Client down softly.
         /// </summary>
         public void ShutdownClient()
         {
@@ -290,11 +290,11 @@ namespace AuraPlugin.Shared.Classes
             SharedFactoryObject.logger.LogInfo("Transport type for Connection: " + connectionMode.ToString());
 
             //Create a SignalingServer list from SMGR and other configured SipServers.
-            List<string> smgr_ipolist = Configuration.SipServerAddress.ToLower().Split(',').Select(s => s.Trim()).ToList();
+            List<string> sipServerAddresses = Configuration.SipServerAddress.ToLower().Split(',').Select(s => s.Trim()).ToList();
             List<SignalingServer> signalingServerList = new List<SignalingServer>();
 
             //Create each SignalingServer object, for appropriate server.
-            foreach (string sipServerAddress in smgr_ipolist)
+            foreach (string sipServerAddress in sipServerAddresses)
             {
                 signalingServerList.Add(new SignalingServer(connectionMode, sipServerAddress, Configuration.SipPort, FailbackPolicy.auto));
             }
@@ -317,7 +317,7 @@ namespace AuraPlugin.Shared.Classes
         private void setUpIPOSpecificConfiguration()
         {
             //Creating IPO Specific Configurations
-            var ipOConfiguration = userConfiguration.IPOfficeConfiguration;
+            var ipOfficeConfiguration = userConfiguration.IPOfficeConfiguration;
 
             //Explicitly disabling Other Providers, if not in use.
             userConfiguration.PpmConfiguration.Enabled = false;
@@ -325,17 +325,17 @@ namespace AuraPlugin.Shared.Classes
             userConfiguration.PresenceConfiguration.Enabled = false;
 
             //Enabling needed provider.
-            ipOConfiguration.Enabled = true;
+            ipOfficeConfiguration.Enabled = true;
 
             //Enabling needed Features.
-            ipOConfiguration.ContactsEnabled = true;
-            ipOConfiguration.PresenceEnabled = true;
+            ipOfficeConfiguration.ContactsEnabled = true;
+            ipOfficeConfiguration.PresenceEnabled = true;
 
             //Setting required 'CredentialProvider'
-            ipOConfiguration.CredentialProvider = sipUserConfig.CredentialProvider;
+            ipOfficeConfiguration.CredentialProvider = sipUserConfig.CredentialProvider;
 
             //Setting required new USER configuration.
-            userConfiguration.IPOfficeConfiguration = ipOConfiguration;
+            userConfiguration.IPOfficeConfiguration = ipOfficeConfiguration;
         }
 
         /// <summary>
@@ -501,14 +501,14 @@ namespace AuraPlugin.Shared.Classes
         public void AllRegistrationsSuccessful(object sender, EventArgs e)
         {
             SharedFactoryObject.logger.LogSuccess("User all registration 'successful'.");
-            Configuration.Isloginsuccess = true;
+            Configuration.IsLoginSuccess = true;
             ContactManager.GetInstance().GetContacts();
         }
 
         public void UnregistrationSuccessful(object sender, EventArgs e)
         {
             SharedFactoryObject.logger.LogSuccess("User unregistration 'successful'");
-            Configuration.Isloginsuccess = false;
+            Configuration.IsLoginSuccess = false;
             UserUnRegistrationSuccessfulEvent?.Invoke(this, EventArgs.Empty);
         }
 

@@ -39,23 +39,23 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         /// <param name="request">Request</param>
         public void HandleRequest(Action<WebSocketResponse> reply, WebSocketRequest request)
         {
-            var callLogservice = sdkCallServices.GetCallLogService();
-            if (callLogservice != null)
+            var callLogService = sdkCallServices.GetCallLogService();
+            if (callLogService != null)
             {
-                if (callLogservice.RemoveCallLogsCapability.Allowed)
+                if (callLogService.RemoveCallLogsCapability.Allowed)
                 {
                     // Here we will receive callLogIds that have come from the client.
                     string[] callLogIds = JsonConvert.DeserializeObject<string[]>(request.data.callLogIds.ToString());
                     var callLogDic = callLogIds.ToDictionary(id => id, x => true);
 
                     // Now go though all the call logs
-                    var logsList = callLogservice.CallLogs
+                    var logsList = callLogService.CallLogs
                         .Where(c => callLogDic.ContainsKey(c.GenerateUniqueIdForCallLog()))
                         .ToList();
 
                     if (logsList.Any())
                     {
-                        callLogservice.RemoveCallLogItem(logsList, (AppCallLogOperationStatusArgs operationResult) =>
+                        callLogService.RemoveCallLogItem(logsList, (AppCallLogOperationStatusArgs operationResult) =>
                         {
                             string msg = "Call logs deleted successfully.";
                             if (operationResult.OperationStatus ==
@@ -86,7 +86,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                 {
                     reply(
                         WebSocketResponse.WithSuccessAndMessage(
-                            request.requestId, false, $"Delete call log is not allowed: {callLogservice.RemoveCallLogsCapability.DenialReason}.",
+                            request.requestId, false, $"Delete call log is not allowed: {callLogService.RemoveCallLogsCapability.DenialReason}.",
                             Enums.WebSocketResponseStatusCode.OK
                         ).WithCode(Enums.WebSocketResponseStatusCode.Forbidden)
                     );
