@@ -93,7 +93,7 @@ namespace AuraPlugin.SocketHandling
                     }
                     else
                     {
-                        context.Response.StatusCode = 400; // Bad Request
+                        context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
                         context.Response.Close();
                     }
                 }

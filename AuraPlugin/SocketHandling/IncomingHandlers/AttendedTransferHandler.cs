@@ -27,9 +27,9 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         {
             if (call.TransferCapability.Allowed)
             {
-                call.Transfer(toCall, (success, err) =>
+                call.Transfer(toCall, (transferStatus, err) =>
                 {
-                    var resultMessage = $"Transfer status: {success.ToString()} statusValue: {success}";
+                    var resultMessage = $"Transfer status: {transferStatus} statusValue: {transferStatus}";
                     if (err != null)
                         resultMessage += $", error: {err.Message}";
 
@@ -37,7 +37,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                             WebSocketResponse.WithDynamicDataAndOK(request.requestId, new
                             {
                                 status = err == null,
-                                success,
+                                success = transferStatus,
                                 message = resultMessage
                             }, WebSocketResponseStatusCode.OK).WithCodeIfError(err)
                     );

@@ -32,7 +32,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                 {
                     success = true,
                     message = "All Calls.",
-                    data = calls.Select<AppCall, object>(c => c.BasicCallDetail()).ToList(),
+                    data = calls.Select(c => c.BasicCallDetail()).ToList(),
                 }, WebSocketResponseStatusCode.OK);
             }
             else

@@ -24,10 +24,10 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         }
         public void HandleRequest(Action<WebSocketResponse> reply, WebSocketRequest request)
         {
-            AppCallLogService callLog = sdkCallService.GetCallLogService();
-            if (callLog != null)
+            AppCallLogService callLogService = sdkCallService.GetCallLogService();
+            if (callLogService != null)
             {
-                List<object> logs = (from c in callLog.CallLogs
+                List<object> logs = (from c in callLogService.CallLogs
                                      orderby c.StartTime descending
                                      select c.BasicCallLogDetail()).ToList();
 

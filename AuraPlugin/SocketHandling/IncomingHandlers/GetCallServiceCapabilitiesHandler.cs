@@ -38,15 +38,15 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         /// <param name="request">Request</param>
         public void HandleRequest(Action<WebSocketResponse> reply, WebSocketRequest request)
         {
-            var userInst = sdkWrapper.GetUserInstance();
-            if (userInst != null && userInst.CallService != null)
+            var user = sdkWrapper.GetUserInstance();
+            if (user != null && user.CallService != null)
             {
                 reply(WebSocketResponse.WithDynamicDataAndOK(
                     request.requestId,
                     new {
                         success = true,
                         message = "'Call Service' capabilities.",
-                        capabilities = userInst.CallService.GetCallServiceCapabilities()
+                        capabilities = user.CallService.GetCallServiceCapabilities()
                     }
                 ));
             }

@@ -34,18 +34,18 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         /// <param name="request"></param>
         public void HandleRequest(Action<WebSocketResponse> reply, WebSocketRequest request)
         { 
-            int callIdRef = (int)request.data.callId;
-            int? toCallIdRef = (int?)request.data.toCallId;
+            int callId = (int)request.data.callId;
+            int? toCallId = (int?)request.data.toCallId;
 
             // Get the call object based on the call id from request
-            var callObj = sdkCallHandling.GetCallFromCallId(callIdRef);
-            if(callObj != null)
+            var call = sdkCallHandling.GetCallFromCallId(callId);
+            if(call != null)
             {
-                if(callObj.Conference != null)
+                if(call.Conference != null)
                 {
                     var confCapabilities = 
-                        callObj.Conference.GetConferenceCapabilities(
-                            sdkCallHandling.GetCallFromCallId(toCallIdRef));
+                        call.Conference.GetConferenceCapabilities(
+                            sdkCallHandling.GetCallFromCallId(toCallId));
 
                     reply(WebSocketResponse.WithDynamicDataAndOK(
                         request.requestId,
@@ -60,7 +60,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                 {
                     reply(
                         WebSocketResponse.WithSuccessAndMessage(
-                            request.requestId, false, $"No conference found, but call found: {callIdRef}",
+                            request.requestId, false, $"No conference found, but call found: {callId}",
                             Enums.WebSocketResponseStatusCode.OK
                         ).WithCode(Enums.WebSocketResponseStatusCode.NotFound)
                     );
@@ -70,7 +70,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             {
                 reply(
                     WebSocketResponse.WithSuccessAndMessage(
-                        request.requestId, false, $"No call found with id: {callIdRef}",
+                        request.requestId, false, $"No call found with id: {callId}",
                         Enums.WebSocketResponseStatusCode.OK
                     ).WithCode(Enums.WebSocketResponseStatusCode.NotFound)
                 );

@@ -25,13 +25,11 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         {
             LoginStatus loginStatus = appStatus.LoginStatus;
 
-            WebSocketResponse socketResponse = WebSocketResponse.WithDynamicDataAndOK(request.requestId, new
+            reply.Invoke(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new
             {
                 loginStatus,
                 loginUserName = Configuration.SipUserName
-            }, WebSocketResponseStatusCode.OK);
-
-            reply.Invoke(socketResponse);
+            }, WebSocketResponseStatusCode.OK));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                 } else
                 {
                     var call = callManager.CreateAndStartAudioCall(number);
-                    WebSocketResponse resp = WebSocketResponse.WithDynamicDataAndOK(
+                    reply(WebSocketResponse.WithDynamicDataAndOK(
                         request.requestId,
                         new
                         {
@@ -35,8 +35,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
                             message = "Call started.",
                             call = call.BasicCallDetail()
                         },
-                        WebSocketResponseStatusCode.OK);
-                    reply(resp);
+                        WebSocketResponseStatusCode.OK));
                 }
             } else
             {

@@ -25,16 +25,16 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
         {
             if (call.TransferCapability.Allowed)
             {
-                call.Transfer(toNumber, (success, err) =>
+                call.Transfer(toNumber, (transferStatus, err) =>
                 {
-                    var resultMessage = $"Transfer status: {success.ToString()} statusValue: {success}";
+                    var resultMessage = $"Transfer status: {transferStatus} statusValue: {transferStatus}";
                     if (err != null)
                         resultMessage += $", error: {err.Message}";
 
                     reply(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new
                         {
                             status = err == null,
-                            success,
+                            success = transferStatus,
                             message = resultMessage
                         }, WebSocketResponseStatusCode.OK)
                     .WithCodeIfError(err));

@@ -15,9 +15,9 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
             Contacts = contacts;
         }
 
-        public List<object> BasicContact_Sorted()
+        public List<object> SortedBasicContactDetails()
         {
-            return Contacts.OrderBy(c => c.FirstName).ThenBy(c => c.LastName).Select(c => (object)c.BasicContactDetail()).ToList();
+            return Contacts.OrderBy(c => c.FirstName).ThenBy(c => c.LastName).Select(c => c.BasicContactDetail()).ToList();
         }
     }
 
@@ -36,7 +36,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
             var contactEventArgs = e as AppContactEventArgs;
-            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.BasicContact_Sorted()}, ResponseType));
+            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.SortedBasicContactDetails()}, ResponseType));
         }
     }
 
@@ -55,7 +55,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
             var contactEventArgs = e as AppContactEventArgs;
-            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.BasicContact_Sorted() }, ResponseType));
+            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.SortedBasicContactDetails() }, ResponseType));
         }
     }
 
@@ -74,7 +74,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
             var contactEventArgs = e as AppContactEventArgs;
-            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.BasicContact_Sorted() }, ResponseType));
+            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.SortedBasicContactDetails() }, ResponseType));
         }
     }
 
@@ -93,7 +93,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
             var contactEventArgs = e as AppContactEventArgs;
-            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.BasicContact_Sorted() },ResponseType));
+            reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new { success = true, contacts = contactEventArgs.SortedBasicContactDetails() },ResponseType));
         }
 
 

@@ -21,7 +21,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
             var callLogEventArgs = e as CallLogEventArgs;
-            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => (object)c.BasicCallLogDetail()).ToList();
+            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {
                 success = true,
@@ -45,7 +45,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
             var callLogEventArgs = e as CallLogEventArgs;
-            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => (object)c.BasicCallLogDetail()).ToList();
+            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {
                 success = true,
@@ -83,8 +83,8 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
 
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
-            var callLogAddEventArgs = e as CallLogEventArgs;
-            var callLogs = callLogAddEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c =>(object) c.BasicCallLogDetail()).ToList();
+            var callLogEventArgs = e as CallLogEventArgs;
+            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {
                 success = true,
@@ -108,7 +108,7 @@ namespace AuraPlugin.SocketHandling.OutgoingHandlers
         public void HandleEvent(Action<Types.Cls.WebSocketResponse> reply, EventArgs e)
         {
             var callLogEventArgs = e as CallLogEventArgs;
-            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => (object)c.BasicCallLogDetail()).ToList();
+            var callLogs = callLogEventArgs.CallLogItems.OrderByDescending(c => c.StartTime).Select(c => c.BasicCallLogDetail()).ToList();
             reply(Types.Cls.WebSocketResponse.WithDynamicDataNoCode(null, new
             {
                 success = true,

@@ -18,10 +18,7 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
 {
     public partial class RequestHandler
     {
-        #region TOP-LEVEL EVENTS... To be used by External-plugins
-
         CancellationTokenSource deviceChangeDelay = new CancellationTokenSource();
-        #endregion
 
 
         #region Event Registration
@@ -29,11 +26,11 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
         public void Init_RequestHandlerEvents()
         {
             var sdkManager = SDKManager.GetInstance();
-            sdkManager.UserRegistrationSuccessfulEvent += Sdkmanager_UserRegistrationSuccessfulEvent;
-            sdkManager.UserRegistrationInProgressEvent += Sdkmanager_UserRegistrationInProgressEvent;
-            sdkManager.UserUnRegistrationSuccessfulEvent += Sdkmanager_UserUnRegistrationSuccessfulEvent;
-            sdkManager.ClientRestartCompletedEvent += Sdkmanager_ClientRestartCompletedEvent;
-            sdkManager.ClientShutdownCompletedEvent += Sdkmanager_ClientShutdownCompletedEvent;
+            sdkManager.UserRegistrationSuccessfulEvent += SdkManager_UserRegistrationSuccessfulEvent;
+            sdkManager.UserRegistrationInProgressEvent += SdkManager_UserRegistrationInProgressEvent;
+            sdkManager.UserUnRegistrationSuccessfulEvent += SdkManager_UserUnRegistrationSuccessfulEvent;
+            sdkManager.ClientRestartCompletedEvent += SdkManager_ClientRestartCompletedEvent;
+            sdkManager.ClientShutdownCompletedEvent += SdkManager_ClientShutdownCompletedEvent;
             sdkManager.RegistrationFailed += SdkManager_RegistrationFailed;
             sdkManager.AllRegistrationsFailed += SdkManager_AllRegistrationsFailed;
 
@@ -49,8 +46,8 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
 
             var callLogManager = CallLogManager.GetInstance();
             callLogManager.CallLogAdded += CallLogManager_CallLogAdded;
-            callLogManager.CallLogUpdated += CallLogManager_CallLogUpdate;
-            callLogManager.CallLogRemoved += CallLogManager_CallLogRemove;
+            callLogManager.CallLogUpdated += CallLogManager_CallLogUpdated;
+            callLogManager.CallLogRemoved += CallLogManager_CallLogRemoved;
             callLogManager.CallLogLoaded += CallLogManager_CallLogLoaded;
             callLogManager.CallLogServiceCapabilitiesChanged += CallLogManager_CallLogServiceCapabilitiesChanged;
 
@@ -70,9 +67,9 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
             if (SDKManager.UserInstance != null)
                 sdkManager.RemoveUser(SDKManager.UserInstance);
 
-            sdkManager.UserRegistrationSuccessfulEvent -= Sdkmanager_UserRegistrationSuccessfulEvent;
-            sdkManager.UserRegistrationInProgressEvent -= Sdkmanager_UserRegistrationInProgressEvent;
-            sdkManager.UserUnRegistrationSuccessfulEvent -= Sdkmanager_UserUnRegistrationSuccessfulEvent;
+            sdkManager.UserRegistrationSuccessfulEvent -= SdkManager_UserRegistrationSuccessfulEvent;
+            sdkManager.UserRegistrationInProgressEvent -= SdkManager_UserRegistrationInProgressEvent;
+            sdkManager.UserUnRegistrationSuccessfulEvent -= SdkManager_UserUnRegistrationSuccessfulEvent;
             sdkManager.RegistrationFailed -= SdkManager_RegistrationFailed;
             sdkManager.AllRegistrationsFailed -= SdkManager_AllRegistrationsFailed;
 
@@ -86,13 +83,13 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
             callManager.CallCapabilitiesChanged -= CallManager_CapabilitiesChanged;
             callManager.CallServiceCapabilitiesChanged -= CallManager_CallServiceCapabilitiesChanged;
 
-            sdkManager.ClientRestartCompletedEvent -= Sdkmanager_ClientRestartCompletedEvent;
-            sdkManager.ClientShutdownCompletedEvent -= Sdkmanager_ClientShutdownCompletedEvent;
+            sdkManager.ClientRestartCompletedEvent -= SdkManager_ClientRestartCompletedEvent;
+            sdkManager.ClientShutdownCompletedEvent -= SdkManager_ClientShutdownCompletedEvent;
 
             var callLogManager = CallLogManager.GetInstance();
             callLogManager.CallLogAdded -= CallLogManager_CallLogAdded;
-            callLogManager.CallLogUpdated -= CallLogManager_CallLogUpdate;
-            callLogManager.CallLogRemoved -= CallLogManager_CallLogRemove;
+            callLogManager.CallLogUpdated -= CallLogManager_CallLogUpdated;
+            callLogManager.CallLogRemoved -= CallLogManager_CallLogRemoved;
             callLogManager.CallLogLoaded -= CallLogManager_CallLogLoaded;
             callLogManager.CallLogServiceCapabilitiesChanged -= CallLogManager_CallLogServiceCapabilitiesChanged;
 
@@ -173,14 +170,14 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
             DigestEvent(ResponseTypes.CallLogAdd, new CallLogEventArgs(callLogs));
         }
 
-        private void CallLogManager_CallLogUpdate(object sender, CallLogServiceEventArgs e)
+        private void CallLogManager_CallLogUpdated(object sender, CallLogServiceEventArgs e)
         {
             var callLogs = e.CallLogItems?.Select(AppCallLogItem.FromSDK).ToList();
 
             DigestEvent(ResponseTypes.CallLogUpdate, new CallLogEventArgs(callLogs));
         }
 
-        private void CallLogManager_CallLogRemove(object sender, CallLogServiceEventArgs e)
+        private void CallLogManager_CallLogRemoved(object sender, CallLogServiceEventArgs e)
         {
             var callLogs = e.CallLogItems?.Select(AppCallLogItem.FromSDK).ToList();
 
@@ -237,10 +234,7 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
 
         private void CallManager_IncomingCallEvent(object sender, EventArgs e)
         {
-            var callMgr = CallManager.GetInstance();
-
-            Call incomingCall = callMgr.IncomingCall;
-            DigestEvent(ResponseTypes.ReceiveIncomingCall, new IncomingCallEventArgs(AppCall.FromSDK(incomingCall)));
+            DigestEvent(ResponseTypes.ReceiveIncomingCall, new IncomingCallEventArgs(AppCall.FromSDK(CallManager.GetInstance().IncomingCall)));
 
             onIncomingCall?.Invoke(sender, e);
         }
@@ -285,29 +279,29 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
             onCallStateChanged?.Invoke(sender, EventArgs.Empty);
         }
 
-        private void Sdkmanager_ClientRestartCompletedEvent(object sender, EventArgs e)
+        private void SdkManager_ClientRestartCompletedEvent(object sender, EventArgs e)
         {
             logger.LogInfo("Client restart 'completed'");
 
             sdkWrapper.StartClient();
 
-            Sdkmanager_UserUnRegistrationSuccessfulEvent(sender, e);
+            SdkManager_UserUnRegistrationSuccessfulEvent(sender, e);
 
             onClientRestartCompleted?.Invoke(sender, e);
         }
 
-        private void Sdkmanager_ClientShutdownCompletedEvent(object sender, EventArgs e)
+        private void SdkManager_ClientShutdownCompletedEvent(object sender, EventArgs e)
         {
             logger.LogInfo("Client shutdown 'completed'");
 
             sdkWrapper.ClearClientAndUserInstance();
 
-            Sdkmanager_UserUnRegistrationSuccessfulEvent(sender, e);
+            SdkManager_UserUnRegistrationSuccessfulEvent(sender, e);
 
             onClientShutdownCompleted?.Invoke(sender, e);
         }
 
-        private void Sdkmanager_UserUnRegistrationSuccessfulEvent(object sender, EventArgs e)
+        private void SdkManager_UserUnRegistrationSuccessfulEvent(object sender, EventArgs e)
         {
             UnregisterEventOnLogout();
 
@@ -316,14 +310,14 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
             onLoginStatusChange?.Invoke(sender, LoginStatus.NotLoggedIn);
         }
 
-        private void Sdkmanager_UserRegistrationInProgressEvent(object sender, EventArgs e)
+        private void SdkManager_UserRegistrationInProgressEvent(object sender, EventArgs e)
         {
             DigestEvent(ResponseTypes.LoginStatusUpdate, new LoginStatusEventArgs(LoginStatus.LoggingIn));
 
             onLoginStatusChange?.Invoke(sender, LoginStatus.LoggingIn);
         }
 
-        private void Sdkmanager_UserRegistrationSuccessfulEvent(object sender, EventArgs e)
+        private void SdkManager_UserRegistrationSuccessfulEvent(object sender, EventArgs e)
         {
             RegisterEventOnLogin();
 
