@@ -51,10 +51,10 @@ namespace SharedSoftphoneInfo
                 streamWriter.WriteLine(pair.Value.Values.Count);
 
                 // and dictionary
-                foreach (KeyValuePair<string, string> dico in pair.Value.Values)
+                foreach (KeyValuePair<string, string> entry in pair.Value.Values)
                 {
-                    streamWriter.WriteLine(dico.Key.ToString());
-                    streamWriter.WriteLine(dico.Value.ToString());
+                    streamWriter.WriteLine(entry.Key);
+                    streamWriter.WriteLine(entry.Value.ToString());
                 }
             }
             streamWriter.Flush();
@@ -106,8 +106,8 @@ namespace SharedSoftphoneInfo
                 curData.ReferenceCount = Convert.ToInt32(curStr);
 
                 // and values dictionary
-                int dicoLength = Convert.ToInt32(streamReader.ReadLine());
-                for (int j = 0; j < dicoLength; j++)
+                int valueCount = Convert.ToInt32(streamReader.ReadLine());
+                for (int j = 0; j < valueCount; j++)
                 {
                     string curKey = streamReader.ReadLine();
                     string curValue = streamReader.ReadLine();

@@ -130,7 +130,7 @@ namespace SharedSoftphoneInfo
         /// If it is a subsequent open instance, the previous data is loaded and the local ReferenceCount updated.
         /// </summary>
         /// <param name="clientId">Unique client session id</param>
-        /// <returns>False tif the maximum number of clients is reached, True otherwise</returns>
+        /// <returns>False if the maximum number of clients is reached, True otherwise</returns>
         /// <exception cref="System.ArgumentException">Invalid client id</exception>
         /// <exception cref="System.InvalidOperationException">Already Client id is not Empty, this session is already associated with this session</exception>
         public bool RegisterClient(Guid clientId)
@@ -156,7 +156,7 @@ namespace SharedSoftphoneInfo
                 }
                 catch (AbandonedMutexException)
                 {
-                    // Ignore AbandonmentException. Happens when application is killed while holding mutex
+                    // Ignore AbandonedMutexException. Happens when application is killed while holding mutex
                 }
                 using (MemoryMappedViewStream mmfStream = mmf.CreateViewStream())
                 {
@@ -247,7 +247,7 @@ namespace SharedSoftphoneInfo
                 }
                 catch (AbandonedMutexException)
                 {
-                    // Ignore AbandonmentException. Happens when application is killed while holding mutex
+                    // Ignore AbandonedMutexException. Happens when application is killed while holding mutex
                 }
 
                 using (MemoryMappedViewStream mmfStream = mmf.CreateViewStream())
@@ -456,7 +456,7 @@ namespace SharedSoftphoneInfo
                 }
                 catch (AbandonedMutexException)
                 {
-                    // Ignore AbandonmentException. Happens when application is killed while holding mutex
+                    // Ignore AbandonedMutexException. Happens when application is killed while holding mutex
                 }
                 using (MemoryMappedViewStream mmfStream = mmf.CreateViewStream())
                 {
@@ -512,7 +512,7 @@ namespace SharedSoftphoneInfo
                     }
                     catch (AbandonedMutexException)
                     {
-                        // Ignore AbandonmentException. Happens when application is killed while holding mutex
+                        // Ignore AbandonedMutexException. Happens when application is killed while holding mutex
                     }
                     using (MemoryMappedViewStream mmfStream = mmf.CreateViewStream())
                     {
@@ -586,7 +586,7 @@ namespace SharedSoftphoneInfo
         /// <summary>
         /// Prefix of the expected wait event procotol.
         /// Once the instance is registered to the MMF all other registered client will receive the same wait event.
-        /// See also TriggerUpdateIvent()
+        /// See also TriggerUpdateEvent()
         /// </summary>
         private string UpdateEventNamePrefix
         {
@@ -651,7 +651,7 @@ namespace SharedSoftphoneInfo
                 }
                 catch (AbandonedMutexException)
                 {
-                    // Ignore AbandonmentException. Happens when application is killed while holding mutex
+                    // Ignore AbandonedMutexException. Happens when application is killed while holding mutex
                 }
                 using (MemoryMappedViewStream mmfStream = mmf.CreateViewStream())
                 {

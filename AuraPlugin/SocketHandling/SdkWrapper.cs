@@ -70,14 +70,14 @@ namespace AuraPlugin.SocketHandling
                 speaker_mute = SDKManager.audioInterface.getSpeakerMute(),
                 microphone_device_details = currentMicrophone.BasicAudioDeviceDetails(),
                 speaker_device_details = currentSpeaker.BasicAudioDeviceDetails(),
-                microphone_devices = GetAllMicrophone(),
+                microphone_devices = GetAllMicrophones(),
                 speaker_devices = GetAllSpeakers()
             };
         }
         #endregion MEDIA_FEATURE
 
         #region MEDIA_FEATURE_MICROPHONE
-        public object GetAllMicrophone()
+        public object GetAllMicrophones()
         {
             SDKManager instance = SDKManager.GetInstance();
             return instance.lastMicrophoneList.Select(c => c.BasicAudioDeviceDetails()).ToList();

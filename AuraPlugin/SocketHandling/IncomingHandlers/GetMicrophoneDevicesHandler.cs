@@ -23,7 +23,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             var mediaService = sdkMediaFeature.GetMediaService();
             if (mediaService != null)
             {
-                object microphones = sdkMediaFeature.GetAllMicrophone();
+                object microphones = sdkMediaFeature.GetAllMicrophones();
 
                 reply.Invoke(WebSocketResponse.WithDynamicDataAndOK(request.requestId, new
                 {

@@ -15,8 +15,6 @@ namespace AuraPlugin.Types.Cls
         public String responseId { get; set; }
         public String requestId { get; set; }
 
-        private static ResponseTypes types = new ResponseTypes();
-
 
         public static WebSocketResponse WithOnlyRequestId(String requestId)
         {
@@ -36,9 +34,9 @@ namespace AuraPlugin.Types.Cls
         }
 
 
-        public static WebSocketResponse WithSuccessAndMessage(String requestId, bool isSucc, String msg, WebSocketResponseStatusCode code = WebSocketResponseStatusCode.OK)
+        public static WebSocketResponse WithSuccessAndMessage(String requestId, bool success, String message, WebSocketResponseStatusCode code = WebSocketResponseStatusCode.OK)
         {
-            return Instance(ResponseTypes.Reply, requestId, new { success = isSucc, message = msg }, code);
+            return Instance(ResponseTypes.Reply, requestId, new { success, message }, code);
         }
 
 

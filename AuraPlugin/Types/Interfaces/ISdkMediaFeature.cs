@@ -10,7 +10,7 @@ namespace AuraPlugin.Types.Interfaces
         MediaServicesInstance GetMediaService();
         object AudioSourceInfo();
 
-        object GetAllMicrophone();
+        object GetAllMicrophones();
         void SetMicrophone(MediaServicesInstance mediaService, MicrophoneDevice microphoneDevice);
         int GetMicrophoneVolume();
         bool SetMicrophoneVolume(int volumeMax255);

@@ -116,7 +116,7 @@ namespace AuraPlugin.Types.Cls.sdk_classes
         /// <summary>
         /// Mutes or unmutes the local audio.
         /// </summary>
-        /// <param name="mute">Of true function will mute incoming and outgoing audio. If false function will play it.</param>
+        /// <param name="mute">If true function will mute incoming and outgoing audio. If false function will play it.</param>
         /// <param name="callback">Callback that is called when audio status changed.</param>
         public virtual void MuteAudio(bool mute, Action<CallFailureException> callback)
         {

@@ -7,9 +7,9 @@ namespace AuraPlugin.Types.Cls.sdk_classes
     {
         public AppCall CreateAndStartAudioCall(string toNumber)
         {
-            CallManager c = CallManager.GetInstance();
-            c.CreateAudioCall(toNumber);
-            c.StartCall(CallManager.OutgoingCall);
+            CallManager callManager = CallManager.GetInstance();
+            callManager.CreateAudioCall(toNumber);
+            callManager.StartCall(CallManager.OutgoingCall);
             return AppCall.FromSDK(CallManager.CurrentCall);
         }
     }

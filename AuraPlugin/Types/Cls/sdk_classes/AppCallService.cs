@@ -37,10 +37,7 @@ namespace AuraPlugin.Types.Cls.sdk_classes
         #region Methods
         public virtual object GetCallServiceCapabilities()
         {
-            var voice = VoIPCallingCapability.CapabilityToAllowedDenied();
-            var video = VideoCapability.CapabilityToAllowedDenied();
-
-            return new { voice = voice, video = video };
+            return new { voice = VoIPCallingCapability.CapabilityToAllowedDenied(), video = VideoCapability.CapabilityToAllowedDenied() };
         }
         #endregion
     }
