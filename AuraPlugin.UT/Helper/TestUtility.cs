@@ -40,22 +40,22 @@ namespace AuraPlugin.UT.Helper
         public static T ConvertObjectToTypeAgain<T>(T obj, Action<T> action = null)
         {
 
-            string serobj = JsonConvert.SerializeObject(obj);
-            T d = JsonConvert.DeserializeObject<T>(serobj);
+            string json = JsonConvert.SerializeObject(obj);
+            T copy = JsonConvert.DeserializeObject<T>(json);
 
             if (action != null)
             {
-                action(d);
+                action(copy);
             }
 
-            return d;
+            return copy;
         }
 
         public static T ConvertDynamicToType<T>(Object obj)
         {
 
-            string serobj = JsonConvert.SerializeObject(obj);
-            return JsonConvert.DeserializeObject<T>(serobj);
+            string json = JsonConvert.SerializeObject(obj);
+            return JsonConvert.DeserializeObject<T>(json);
         }
 
     }

@@ -91,7 +91,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         }
         #endregion
 
-        #region Call Denied with any reason TEMPLATE
+        #region Call found but deny not allowed
         [TestMethod("Call found but not allowed")]
         public void NotAllowed()
         {
@@ -108,7 +108,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                         DenialCapability = new AppCapability
                         {
                             Allowed = false,
-                            DenialReason = (CapabilityDenialReason)4
+                            DenialReason = CapabilityDenialReason.NotLicensed
                         }
                     };
                 });
@@ -137,7 +137,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
         }
         #endregion
 
-        #region Call Denied with response TEMPLATE
+        #region Deny allowed but failed
         [TestMethod("Allowed but failed")]
         public void ButFailed()
         {
@@ -181,7 +181,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // act
             instance.HandleRequest(
               // response
-              (res) => verification(res, (DenialReason)486),
+              (res) => verification(res, DenialReason.Busy),
               // request
               TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
               {
@@ -192,7 +192,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // deny all known implemented reasons
             instance.HandleRequest(
               // response
-              (res) => verification(res, (DenialReason)403),
+              (res) => verification(res, DenialReason.Forbidden),
               // request
               TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
               {
@@ -203,7 +203,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             );
             instance.HandleRequest(
               // response
-              (res) => verification(res, (DenialReason)480),
+              (res) => verification(res, DenialReason.TemporarilyUnavailable),
               // request
               TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
               {
@@ -214,7 +214,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             );
             instance.HandleRequest(
               // response
-              (res) => verification(res, (DenialReason)486),
+              (res) => verification(res, DenialReason.Busy),
               // request
               TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
               {
@@ -225,7 +225,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             );
             instance.HandleRequest(
               // response
-              (res) => verification(res, (DenialReason)603),
+              (res) => verification(res, DenialReason.Declined),
               // request
               TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
               {
@@ -236,7 +236,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             );
             instance.HandleRequest(
               // response
-              (res) => verification(res, (DenialReason)486),
+              (res) => verification(res, DenialReason.Busy),
               // request -- an unknown reason
               TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
               {
@@ -287,7 +287,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // act
             instance.HandleRequest(
                // response
-               (res) => verification(res, (DenialReason)486),
+               (res) => verification(res, DenialReason.Busy),
                // request
                TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, (r) =>
                {

@@ -63,8 +63,8 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             Action<WebSocketResponse> verification = ( res ) =>
             {
                 Assert.AreEqual( "No call found with id: 1", res.data.Value<string>( "message" ) );
-                Assert.AreEqual( 404, ((JToken) res.data).Value<int>( "code" ));
-                Assert.IsFalse( ((JToken) res.data).Value<bool>( "success" ));
+                Assert.AreEqual( 404, res.data.Value<int>( "code" ));
+                Assert.IsFalse( res.data.Value<bool>( "success" ));
                 Assert.AreEqual( reqId, res.responseId );
             };
 
@@ -87,9 +87,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
             // Setup Verification method
             Action<WebSocketResponse> verification = ( res ) =>
             {
-                Assert.AreEqual( "Hold is not allowed: InsufficientPermission", ((JToken) res.data).Value<string>( "message" ) );
+                Assert.AreEqual( "Hold is not allowed: InsufficientPermission", res.data.Value<string>( "message" ) );
                 Assert.AreEqual( 403, res.data.Value<int>( "code" ) );
-                Assert.IsFalse( ((JToken) res.data).Value<bool>( "success" ));
+                Assert.IsFalse( res.data.Value<bool>( "success" ));
                 Assert.AreEqual( reqId, res.responseId );
             };
 

@@ -28,7 +28,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                 mock.Object.MuteCapability = new AppCapability { Allowed = i != 3, DenialReason = Avaya.ClientServices.CapabilityDenialReason.NotSupported };
                 mock.Setup(c => c.MuteAudio(It.IsAny<bool>(), It.IsAny<Action<Avaya.ClientServices.CallFailureException>>())).Callback<bool, Action<Avaya.ClientServices.CallFailureException>>
                 (
-                    (a, callback) => {
+                    (mute, callback) => {
                         Mock<Avaya.ClientServices.CallFailureException> mockException = new Mock<Avaya.ClientServices.CallFailureException>();
                         mockException.Setup(c => c.Message).Returns("test failure for id = 4");
                         callback(mockException.Object);
@@ -44,7 +44,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                 {
                     mock.Setup(c => c.MuteAudio(It.IsAny<bool>(), It.IsAny<Action<Avaya.ClientServices.CallFailureException>>())).Callback<bool, Action<Avaya.ClientServices.CallFailureException>>
                     (
-                         (a, callback) => {
+                         (mute, callback) => {
                              callback(null);
                          }
                     );

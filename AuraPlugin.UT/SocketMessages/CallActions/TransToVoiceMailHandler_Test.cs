@@ -47,9 +47,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
         public void CallNotFound() {
             string reqId = "not-found";
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("No call found with id: 1", ((JToken) res.data).Value<string>("message"));
-                Assert.AreEqual(404, ((JToken) res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken) res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -63,9 +63,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
         public void NotAllowed() {
             string reqId = "request-number";
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("Transfer to voicemail is not allowed: NotSupported.", ((JToken) res.data).Value<string>("message"));
-                Assert.AreEqual(403, ((JToken) res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken) res.data).Value<bool>("success"));
+                Assert.AreEqual("Transfer to voicemail is not allowed: NotSupported.", res.data.Value<string>("message"));
+                Assert.AreEqual(403, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -79,9 +79,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
         public void ButFailed() {
             string reqId = "req-56";
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("Failed", ((JToken) res.data).Value<string>("transferStatusString"));
-                Assert.AreEqual(0, ((JToken) res.data).Value<int>("code"));
-                Assert.IsFalse(((JToken) res.data).Value<bool>("success"));
+                Assert.AreEqual("Failed", res.data.Value<string>("transferStatusString"));
+                Assert.AreEqual(0, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 
@@ -95,9 +95,9 @@ namespace AuraPlugin.UT.SocketMessages.CallActions {
         public void Success() {
             string reqId = "unmuted-succes";
             Action<WebSocketResponse> verification = res => {
-                Assert.AreEqual("Successful", ((JToken) res.data).Value<string>("transferStatusString"));
-                Assert.AreEqual(200, ((JToken) res.data).Value<int>("code"));
-                Assert.IsTrue(((JToken) res.data).Value<bool>("success"));
+                Assert.AreEqual("Successful", res.data.Value<string>("transferStatusString"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
 

@@ -39,7 +39,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                                       case 4:
                                           Mock<Call> failingCallMock = new Mock<Call>();
                                           failingCallMock.Setup(c => c.MuteAudio(It.IsAny<bool>(), It.IsAny<Action<CallFailureException>>()))
-                                                         .Callback<bool, Action<CallFailureException>>((a, callback) =>
+                                                         .Callback<bool, Action<CallFailureException>>((mute, callback) =>
                                                          {
                                                              Mock<CallFailureException> exception = new Mock<CallFailureException>();
                                                              exception.Setup(c => c.Message).Returns("test failure for id = 4");
@@ -54,7 +54,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                                       case 5:
                                           Mock<Call> succeedingCallMock = new Mock<Call>();
                                           succeedingCallMock.Setup(c => c.MuteAudio(It.IsAny<bool>(), It.IsAny<Action<CallFailureException>>()))
-                                                            .Callback<bool, Action<CallFailureException>>((a, callback) =>
+                                                            .Callback<bool, Action<CallFailureException>>((mute, callback) =>
                                                             {
                                                                 callback(null);
                                                             });

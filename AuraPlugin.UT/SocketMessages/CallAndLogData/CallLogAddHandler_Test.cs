@@ -35,9 +35,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual(2, res.data.Count);                                 // Expected 'data' should contain 2 entries in json object
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));                    // Expected 'data' should have the entry 'callLogs'
-                Assert.IsTrue(res.data.ContainsKey("success"));                   // Expected 'data' should have the entry 'succeeded'
+                Assert.IsTrue(res.data.ContainsKey("success"));                   // Expected 'data' should have the entry 'success'
                 Assert.AreEqual(null, res.responseId);                              // Expected responseId to be null
-                Assert.IsTrue(res.data.Value<bool>("success"));                   // Expected 'succeeded' to be true
+                Assert.IsTrue(res.data.Value<bool>("success"));                   // Expected 'success' to be true
                 Assert.AreEqual(0, res.data.Value<Newtonsoft.Json.Linq.JArray>("callLogs").Count);              // Expect there to be 0 call logs
             });
 
@@ -54,9 +54,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual(2, res.data.Count);                                 // Expected 'data' should contain 2 entries in json object
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));                    // Expected 'data' should have the entry 'callLogs'
-                Assert.IsTrue(res.data.ContainsKey("success"));                   // Expected 'data' should have the entry 'succeeded'
+                Assert.IsTrue(res.data.ContainsKey("success"));                   // Expected 'data' should have the entry 'success'
                 Assert.AreEqual(null, res.responseId);                              // Expected responseId to be null
-                Assert.IsTrue(res.data.Value<bool>("success"));                   // Expected 'succeeded' to be true
+                Assert.IsTrue(res.data.Value<bool>("success"));                   // Expected 'success' to be true
                 
                 var callLogs = res.data.Value<Newtonsoft.Json.Linq.JArray>("callLogs"); 
                 Assert.AreEqual(1, callLogs.Count);                                                         // Expect there to be 1 call log
@@ -123,9 +123,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             {
                 Assert.AreEqual(2, res.data.Count);                             // Expected 'data' should contain 2 entries in json object
                 Assert.IsTrue(res.data.ContainsKey("callLogs"));                // Expected 'data' should have the entry 'callLogs'
-                Assert.IsTrue(res.data.ContainsKey("success"));               // Expected 'data' should have the entry 'succeeded'
+                Assert.IsTrue(res.data.ContainsKey("success"));               // Expected 'data' should have the entry 'success'
                 Assert.AreEqual(null, res.responseId);                          // Expected responseId to be null
-                Assert.IsTrue(res.data.Value<bool>("success"));               // Expected 'succeeded' to be true
+                Assert.IsTrue(res.data.Value<bool>("success"));               // Expected 'success' to be true
 
                 var callLogs = res.data.Value<Newtonsoft.Json.Linq.JArray>("callLogs");
                 Assert.AreEqual(3, callLogs.Count);                             // Expect to all 3 call logs are preserved

@@ -47,9 +47,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             sdkCallFeatureMock.Setup(c => c.GetCallFromCallId(It.IsAny<int>())).Returns((AppCall)null);
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("No call found with id: 1", (res.data).Value<string>("message"));
-                Assert.AreEqual(404, (res.data).Value<int>("code"));
-                Assert.IsFalse((res.data).Value<bool>("success"));
+                Assert.AreEqual("No call found with id: 1", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
@@ -96,15 +96,15 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             });
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call capabilities.", (res.data).Value<string>("message"));
-                Assert.AreEqual(200, (res.data).Value<int>("code"));
-                Assert.IsTrue((res.data).Value<bool>("success"));
+                Assert.AreEqual("Call capabilities.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res =>
             {
                 verification(res);
-                JObject capabilities = (res.data).Value<JObject>("capabilities");
+                JObject capabilities = res.data.Value<JObject>("capabilities");
                 Assert.AreEqual(14, capabilities.Count);
                 Assert.IsFalse(capabilities.ContainsKey("transferToTheCall"));
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
@@ -116,7 +116,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             instance.HandleRequest(res =>
             {
                 verification(res);
-                JObject capabilities = (res.data).Value<JObject>("capabilities");
+                JObject capabilities = res.data.Value<JObject>("capabilities");
                 Assert.AreEqual(15, capabilities.Count);
                 Assert.IsTrue(capabilities.ContainsKey("transferToTheCall"));
             }, TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>

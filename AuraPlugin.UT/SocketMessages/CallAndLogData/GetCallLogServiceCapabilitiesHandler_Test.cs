@@ -47,9 +47,9 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             sdkCallServicesMock.Setup(c => c.GetCallLogService()).Returns((AppCallLogService)null);
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("Call log service is not available.", (res.data).Value<string>("message"));
-                Assert.AreEqual(404, (res.data).Value<int>("code"));
-                Assert.IsFalse((res.data).Value<bool>("success"));
+                Assert.AreEqual("Call log service is not available.", res.data.Value<string>("message"));
+                Assert.AreEqual(404, res.data.Value<int>("code"));
+                Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
             };
             instance.HandleRequest(res => verification(res), TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r =>
@@ -72,11 +72,11 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             sdkCallServicesMock.Setup(c => c.GetCallLogService()).Returns(callLogService);
             Action<WebSocketResponse> verification = res =>
             {
-                Assert.AreEqual("'Call Log Service' capabilities.", (res.data).Value<string>("message"));
-                Assert.AreEqual(200, (res.data).Value<int>("code"));
-                Assert.IsTrue((res.data).Value<bool>("success"));
+                Assert.AreEqual("'Call Log Service' capabilities.", res.data.Value<string>("message"));
+                Assert.AreEqual(200, res.data.Value<int>("code"));
+                Assert.IsTrue(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
-                JObject capabilities = (res.data).Value<JObject>("capabilities");
+                JObject capabilities = res.data.Value<JObject>("capabilities");
                 Assert.IsTrue(capabilities.ContainsKey("networkCallLogsCapability"));
                 Assert.IsTrue(capabilities.ContainsKey("addCallLogsCapability"));
                 Assert.IsTrue(capabilities.ContainsKey("removeCallLogsCapability"));

@@ -47,7 +47,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             Assert.IsTrue(instance.IsMatchingHandler(request));
         }
 
-        [TestMethod("Call Feature Service not found")]
+        [TestMethod("Call Log Service not found")]
         public void ServiceNotFound()
         {
             var reqId = "12345";

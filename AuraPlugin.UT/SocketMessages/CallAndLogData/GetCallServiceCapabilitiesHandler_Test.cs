@@ -80,7 +80,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
 
         }
 
-        [TestMethod("Call found and Capabilties returned")]
+        [TestMethod("Call Service found and capabilities returned")]
         public void FoundAndReturn()
         {
 

@@ -69,7 +69,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             }));
         }
 
-        [TestMethod("Call found, but conference")]
+        [TestMethod("Call found, but no conference")]
         public void ConferenceNotFoundOnCall()
         {
 

@@ -72,12 +72,12 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
         public void Found()
         {
             string reqId = "get-user-service";
-            Mock<AppCallService> moqCallService = new Mock<AppCallService>();
-            moqCallService.Setup(c => c.GetCallServiceCapabilities())
+            Mock<AppCallService> callServiceMock = new Mock<AppCallService>();
+            callServiceMock.Setup(c => c.GetCallServiceCapabilities())
                 .Returns(new object());
 
-            Mock<AppCallLogService> moqCallLogService = new Mock<AppCallLogService>();
-            moqCallLogService.Setup(c => c.GetCallLogServiceCurrentCapabilities())
+            Mock<AppCallLogService> callLogServiceMock = new Mock<AppCallLogService>();
+            callLogServiceMock.Setup(c => c.GetCallLogServiceCurrentCapabilities())
                 .Returns(new object());
 
             AppUser user = new AppUser
@@ -91,8 +91,8 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
                     IsEnabled = false,
                     DisabledReason = Avaya.ClientServices.ServiceStatus.DisabledReasons.ServiceDisableByAdmin
                 },
-                CallService = moqCallService.Object,
-                CallLogService = moqCallLogService.Object
+                CallService = callServiceMock.Object,
+                CallLogService = callLogServiceMock.Object
             };
 
             sdkWrapperMock.Setup(c => c.GetUserInstance())

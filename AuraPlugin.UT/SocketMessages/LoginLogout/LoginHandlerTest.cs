@@ -58,12 +58,12 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         [TestMethod("Validate TLS is Secure, otherwise not")]
         public void TestIsSecure()
         {
-            var verifyModel = new LoginRequestData(TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request));
-            Assert.IsTrue(verifyModel.IsSecure());
+            var loginData = new LoginRequestData(TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request));
+            Assert.IsTrue(loginData.IsSecure());
 
-            verifyModel = new LoginRequestData(TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request
+            loginData = new LoginRequestData(TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request
                                                               , o => o.data.sipTransport = "other than TLS"));
-            Assert.IsFalse(verifyModel.IsSecure());
+            Assert.IsFalse(loginData.IsSecure());
         }
 
         [TestMethod("Is Matching Request Type")]

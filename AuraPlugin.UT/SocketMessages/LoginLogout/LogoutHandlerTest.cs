@@ -16,7 +16,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
     public class LogoutHandlerTest
     {
         static Mock<ISdkBaseOperations> sdkBaseOpMock;
-        static Mock<ISettingsHandler> settingHandlerMock;
+        static Mock<ISettingsHandler> settingsHandlerMock;
         static IRequestTypeHandler instance;
         static WebSocketRequest request;
 
@@ -24,11 +24,11 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         public static void Setup(TestContext context)
         {
             sdkBaseOpMock = GetSDKBaseOperations();
-            settingHandlerMock = GetSettingsHandler();
+            settingsHandlerMock = GetSettingsHandler();
             instance = new LogoutHandler
             {
                 sdkBaseOperations = sdkBaseOpMock.Object,
-                settingsHandler = settingHandlerMock.Object,
+                settingsHandler = settingsHandlerMock.Object,
             };
 
             request = new WebSocketRequest
@@ -48,7 +48,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
         public void UserInstanceAndClientIsNotSet()
         {
             string reqId = "logout-request-456";
-            var messReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => o.requestId = reqId );
+            var messageReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => o.requestId = reqId );
             Func<WebSocketResponse, bool> verification = res =>
                                                 res.data.Value<string>("message") == null
                                                 && res.data.Value<int>("code") == 200
@@ -58,16 +58,16 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
                 Assert.IsTrue(verification(res));
 
                 //verify below called
-                settingHandlerMock.Verify(c => c.ClearLoginDetails(), Times.Once());
+                settingsHandlerMock.Verify(c => c.ClearLoginDetails(), Times.Once());
                 sdkBaseOpMock.Verify(c => c.RemoveUser(), Times.Never());   // none here because, we have not configured
                 sdkBaseOpMock.Verify(c => c.ShutdownClient(), Times.Never());   // none here because, we have not configured
 
-            }, messReq);
+            }, messageReq);
 
 
             // verify: when user instance and clients are also set..
             reqId = "logout-request-456";
-            messReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => o.requestId = reqId);
+            messageReq = TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, o => o.requestId = reqId);
 
             // mock preprequisite for this block..
             sdkBaseOpMock.Setup(c => c.GetUserInstance()).Returns(new Types.Cls.sdk_classes.AppUser());
@@ -82,12 +82,12 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
                 Assert.IsTrue(verification(res));
 
                 //verify below called
-                settingHandlerMock.Verify(c => c.ClearLoginDetails(), Times.Exactly(2));
+                settingsHandlerMock.Verify(c => c.ClearLoginDetails(), Times.Exactly(2));
                                                       //above has been called twice in this test class
                 sdkBaseOpMock.Verify(c => c.RemoveUser(), Times.Once());
                 sdkBaseOpMock.Verify(c => c.ShutdownClient(), Times.Once());
 
-            }, messReq);
+            }, messageReq);
 
         }
 

@@ -63,7 +63,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
         }
 
 
-        [TestMethod("no voicemail found and returned")]
+        [TestMethod("voicemail number found and returned")]
         public void VMNumber()
         {
             string vmNumber = Guid.NewGuid().ToString();
