@@ -53,16 +53,19 @@ namespace SharedSoftphoneInfo.Tests
         {
             Guid session = Guid.NewGuid();
             using (var updated = new AutoResetEvent(false))
+            using (var alsoUpdated = new AutoResetEvent(false))
             using (var writer = new SharedSoftphoneInfoManager())
             using (var reader = new SharedSoftphoneInfoManager())
             {
                 writer.RegisterClient(session);
                 reader.RegisterClient(session);
                 reader.SharedInfoUpdated += (sender, e) => updated.Set();
+                reader.SharedInfoUpdated += (sender, e) => alsoUpdated.Set();
 
                 writer.SoftphoneName = "Aura";
 
                 Assert.IsTrue(updated.WaitOne(TimeSpan.FromSeconds(5)));
+                Assert.IsTrue(alsoUpdated.WaitOne(TimeSpan.FromSeconds(5)));
                 Assert.AreEqual("Aura", reader.SoftphoneName);
             }
         }

@@ -37,10 +37,9 @@ namespace SharedSoftphoneInfo
                 {
                     throw new InvalidOperationException("Client not registered");
                 }
+                sharedInfoUpdatedDelegate += value;
                 if (updateEventHandle == null)
                 {
-                    sharedInfoUpdatedDelegate += value;
-
                     // register for SharedInfoUpdated event if there is not one yet
                     RegisterForUpdateEvents();
                 }
@@ -116,7 +115,7 @@ namespace SharedSoftphoneInfo
             }
 
             // no need to merge the ifs as we need to catch the exception for the 1st instance and not the others
-            if (!createdNew)
+            if (!createdNew && sharedMemoryMutex == null)
             {
                 sharedMemoryMutex = Mutex.OpenExisting(mutexName);
             }
