@@ -156,7 +156,7 @@ namespace Avaya.ClientServices
 
     public class FeatureException : Exception
     {
-        internal FeatureException(FeatureExceptionReason reason, string message) : base(message)
+        public FeatureException(FeatureExceptionReason reason, string message) : base(message)
         {
             Reason = reason;
         }

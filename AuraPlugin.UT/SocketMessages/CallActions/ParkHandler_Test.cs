@@ -99,13 +99,18 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     }));
         }
 
+        [TestMethod("Service found and allowed, but the park fails")]
         public void ParkFailed()
         {
             string reqId = "12345";
+            var callFeatureServiceMock = new Mock<AppCallFeatureService>();
+            callFeatureServiceMock.Object.ParkCallCapability = new AppCapability { Allowed = true };
+            callFeatureServiceMock.Setup(s => s.ParkCall(It.IsAny<Action<FeatureException>>())).Callback<Action<FeatureException>>(callback => callback(new FeatureException(FeatureExceptionReason.NoActiveCall, "no call")));
+            sdkCallServicesMock.Setup(c => c.GetCallFeatureService()).Returns(callFeatureServiceMock.Object);
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Park failed: None.", res.data.Value<string>("message"));
+                Assert.AreEqual("Park failed: NoActiveCall.", res.data.Value<string>("message"));
                 Assert.AreEqual(0, res.data.Value<int>("code"));
                 Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
@@ -119,11 +124,17 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     {
                         r.requestId = reqId;
                     }));
+            callFeatureServiceMock.VerifyAll();
         }
 
+        [TestMethod("Service found and allowed, the park succeeds")]
         public void ParkSucceeded()
         {
             string reqId = "12345";
+            var callFeatureServiceMock = new Mock<AppCallFeatureService>();
+            callFeatureServiceMock.Object.ParkCallCapability = new AppCapability { Allowed = true };
+            callFeatureServiceMock.Setup(s => s.ParkCall(It.IsAny<Action<FeatureException>>())).Callback<Action<FeatureException>>(callback => callback(null));
+            sdkCallServicesMock.Setup(c => c.GetCallFeatureService()).Returns(callFeatureServiceMock.Object);
 
             Action<WebSocketResponse> verification = (res) =>
             {
@@ -141,6 +152,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     {
                         r.requestId = reqId;
                     }));
+            callFeatureServiceMock.VerifyAll();
         }
     }
 }

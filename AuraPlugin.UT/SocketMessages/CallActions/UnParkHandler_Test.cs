@@ -101,13 +101,18 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                     }));
         }
 
+        [TestMethod("Service found and allowed, but the unpark fails")]
         public void UnparkFailed()
         {
             string reqId = "12345";
+            var callFeatureServiceMock = new Mock<AppCallFeatureService>();
+            callFeatureServiceMock.Object.UnparkCallCapability = new AppCapability { Allowed = true };
+            callFeatureServiceMock.Setup(s => s.UnparkCall("8989898", It.IsAny<Action<FeatureException>>())).Callback<string, Action<FeatureException>>((extension, callback) => callback(new FeatureException(FeatureExceptionReason.NoParkedCall, "no parked call")));
+            sdkCallServicesMock.Setup(c => c.GetCallFeatureService()).Returns(callFeatureServiceMock.Object);
 
             Action<WebSocketResponse> verification = (res) =>
             {
-                Assert.AreEqual("Unpark failed: None.", res.data.Value<string>("message"));
+                Assert.AreEqual("Unpark failed: NoParkedCall.", res.data.Value<string>("message"));
                 Assert.AreEqual(0, res.data.Value<int>("code"));
                 Assert.IsFalse(res.data.Value<bool>("success"));
                 Assert.AreEqual(reqId, res.responseId);
@@ -122,11 +127,17 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                         r.data.extension = "8989898";
                         r.requestId = reqId;
                     }));
+            callFeatureServiceMock.VerifyAll();
         }
 
+        [TestMethod("Service found and allowed, the unpark succeeds")]
         public void UnparkSucceeded()
         {
             string reqId = "12345";
+            var callFeatureServiceMock = new Mock<AppCallFeatureService>();
+            callFeatureServiceMock.Object.UnparkCallCapability = new AppCapability { Allowed = true };
+            callFeatureServiceMock.Setup(s => s.UnparkCall("8989898", It.IsAny<Action<FeatureException>>())).Callback<string, Action<FeatureException>>((extension, callback) => callback(null));
+            sdkCallServicesMock.Setup(c => c.GetCallFeatureService()).Returns(callFeatureServiceMock.Object);
 
             Action<WebSocketResponse> verification = (res) =>
             {
@@ -145,6 +156,7 @@ namespace AuraPlugin.UT.SocketMessages.CallActions
                         r.data.extension = "8989898";
                         r.requestId = reqId;
                     }));
+            callFeatureServiceMock.VerifyAll();
         }
     }
 }

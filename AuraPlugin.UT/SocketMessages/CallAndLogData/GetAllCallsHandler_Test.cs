@@ -126,7 +126,7 @@ namespace AuraPlugin.UT.SocketMessages.CallAndLogData
             );
 
             // when call Count = 0
-            calls = new List<AppCall>().AsReadOnly();
+            callServiceMock.Object.Calls = new List<AppCall>().AsReadOnly();
             instance.HandleRequest(
                 reply: res => verification(res),
                 request: TestUtility.ConvertObjectToTypeAgain<WebSocketRequest>(request, r => r.requestId = reqId)

@@ -36,7 +36,7 @@ namespace AuraPlugin.UT.SocketMessages.Voicemail
         public void NoVMNumber()
         {
             string number = null;
-            sdkVoicemailFeatureMock.Setup(c => c.GetVoicemailNumber()).Returns(number);
+            sdkVoicemailFeatureMock.Setup(c => c.GetVoicemailNumber()).Returns(() => number);
             string reqId = "no-number-from-service";
             Action<WebSocketResponse> verification = (res) =>
             {
