@@ -11,6 +11,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace AuraPlugin.UT.Program
 {
@@ -49,7 +50,7 @@ namespace AuraPlugin.UT.Program
             return text;
         }
 
-        [TestMethod("Call logs: an ended call is added, loaded at login, listed newest first with unique ids; deleted by id (else 404), then all")]
+        [TestMethod("Call logs: an ended call is added, loaded at login, listed newest first with unique ids; deleted by id among many (else 404), then all")]
         public void CallLogs()
         {
             string id = CallLogOfCall("3001");
@@ -65,7 +66,8 @@ namespace AuraPlugin.UT.Program
             Assert.AreEqual(logs.Count, logs.Select(c => (string)c["callLogUniqueId"]).Distinct().Count());
             CollectionAssert.AreEqual(logs.Select(c => (long)c["startTime"]).OrderByDescending(c => c).ToList(), logs.Select(c => (long)c["startTime"]).ToList());
 
-            Assert.AreEqual(200, (int)client.Request(RequestTypes.DeleteCallLogs, new { callLogIds = new[] { id } })["code"]);
+            var manyIds = Enumerable.Range(0, 300).Select(i => "deleted-before-" + i).Append(id).ToArray();
+            Assert.AreEqual(200, (int)client.Request(RequestTypes.DeleteCallLogs, new { callLogIds = manyIds })["code"]);
             client.WaitFor(ResponseTypes.CallLogRemove, c => (string)c["callLogs"].Single()["callLogUniqueId"] == id);
             var none = client.Request(RequestTypes.DeleteCallLogs, new { callLogIds = new[] { id } });
             Assert.AreEqual(404, (int)none["code"]);
@@ -209,7 +211,9 @@ namespace AuraPlugin.UT.Program
             Directory.CreateDirectory(path);
             try
             {
-                Assert.AreEqual(500, (int)client.Request(RequestTypes.ExportDebugLog)["code"]);
+                var failed = client.Request(RequestTypes.ExportDebugLog);
+                Assert.AreEqual(500, (int)failed["code"]);
+                StringAssert.Matches((string)failed["message"], new Regex(@"^Couldn't create archive\.  Error - [^$]"));
             }
             finally
             {

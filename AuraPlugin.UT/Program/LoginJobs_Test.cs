@@ -1,6 +1,9 @@
 using AuraPlugin.Types.Cls;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Newtonsoft.Json.Linq;
+using System;
 using System.Configuration;
+using System.Linq;
 
 namespace AuraPlugin.UT.Program
 {
@@ -15,13 +18,25 @@ namespace AuraPlugin.UT.Program
             client = RunningProgram.Connect();
         }
 
-        [TestMethod("Ping is answered with pong")]
+        [TestMethod("Ping is answered with pong; pings sent together are each answered")]
         public void Ping()
         {
             var pong = client.Request(RequestTypes.Ping, null, ResponseTypes.Pong);
 
             Assert.AreEqual(200, (int)pong["code"]);
             Assert.IsTrue((bool)pong["success"]);
+
+            client.SendDelay = 10;
+            try
+            {
+                var requestIds = Enumerable.Range(0, 20).Select(i => Guid.NewGuid().ToString()).ToList();
+                requestIds.ForEach(id => client.Send(new JObject { ["type"] = RequestTypes.Ping, ["requestId"] = id }.ToString()));
+                requestIds.ForEach(id => client.WaitFor(ResponseTypes.Pong, c => true, id));
+            }
+            finally
+            {
+                client.SendDelay = 0;
+            }
         }
 
         [TestMethod("Login registers the user, saves the details, and loads the contacts; status and logout follow")]
@@ -60,6 +75,7 @@ namespace AuraPlugin.UT.Program
 
             Assert.AreEqual(400, (int)reply["code"]);
             Assert.AreEqual("Invalid parameters.", (string)reply["message"]);
+            Assert.IsFalse((bool)reply["success"]);
 
             client.Request(RequestTypes.Logout);
             client.Clear();

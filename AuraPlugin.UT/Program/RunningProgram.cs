@@ -98,15 +98,21 @@ namespace AuraPlugin.UT.Program
 
     /// <summary>
     /// A web client's end of a WebSocket: requests go to the program, and everything the program sends to its
-    /// clients is kept in order.
+    /// clients is kept in order. As a real WebSocket, it hands a message over in pieces of the receive buffer's
+    /// size, and completes a send later, with one send at a time.
     /// </summary>
     public class TestWebSocket : WebSocket
     {
         private readonly BlockingCollection<string> toProgram = new BlockingCollection<string>();
         private readonly List<JObject> received = new List<JObject>();
         private WebSocketState state = WebSocketState.Open;
+        private byte[] unread = new byte[0];
+        private int sending;
 
         public Task Handling { get; set; }
+
+        /// <summary>How long a send takes, in milliseconds, as over a network.</summary>
+        public int SendDelay { get; set; }
 
         public override WebSocketCloseStatus? CloseStatus => state == WebSocketState.Closed ? WebSocketCloseStatus.NormalClosure : (WebSocketCloseStatus?)null;
         public override string CloseStatusDescription => null;
@@ -171,26 +177,40 @@ namespace AuraPlugin.UT.Program
         {
             return Task.Run(() =>
             {
-                string message = toProgram.Take();
-                if (message == null)
+                if (unread.Length == 0)
                 {
-                    state = WebSocketState.CloseReceived;
-                    return new WebSocketReceiveResult(0, WebSocketMessageType.Close, true, WebSocketCloseStatus.NormalClosure, "closed");
+                    string message = toProgram.Take();
+                    if (message == null)
+                    {
+                        state = WebSocketState.CloseReceived;
+                        return new WebSocketReceiveResult(0, WebSocketMessageType.Close, true, WebSocketCloseStatus.NormalClosure, "closed");
+                    }
+                    unread = Encoding.UTF8.GetBytes(message);
                 }
-                int count = Encoding.UTF8.GetBytes(message, 0, message.Length, buffer.Array, buffer.Offset);
-                return new WebSocketReceiveResult(count, WebSocketMessageType.Text, true);
+                int count = Math.Min(unread.Length, buffer.Count);
+                Array.Copy(unread, 0, buffer.Array, buffer.Offset, count);
+                unread = unread.Skip(count).ToArray();
+                return new WebSocketReceiveResult(count, WebSocketMessageType.Text, unread.Length == 0);
             });
         }
 
         public override Task SendAsync(ArraySegment<byte> buffer, WebSocketMessageType messageType, bool endOfMessage, CancellationToken cancellationToken)
         {
-            var message = JObject.Parse(Encoding.UTF8.GetString(buffer.Array, buffer.Offset, buffer.Count));
-            lock (received)
+            if (Interlocked.Exchange(ref sending, 1) == 1)
             {
-                received.Add(message);
-                Monitor.PulseAll(received);
+                return Task.FromException(new InvalidOperationException("There is already one outstanding 'SendAsync' call for this WebSocket instance."));
             }
-            return Task.CompletedTask;
+            var message = JObject.Parse(Encoding.UTF8.GetString(buffer.Array, buffer.Offset, buffer.Count));
+            return Task.Run(() =>
+            {
+                Thread.Sleep(SendDelay);
+                lock (received)
+                {
+                    received.Add(message);
+                    Monitor.PulseAll(received);
+                }
+                sending = 0;
+            });
         }
 
         public override Task CloseAsync(WebSocketCloseStatus closeStatus, string statusDescription, CancellationToken cancellationToken)

@@ -35,7 +35,7 @@ namespace AuraPlugin.SocketHandling
             catch (Exception ex)
             {
                 logger.LogError($"Error occurred in Request Handler, when handling WebSocket", ex);
-                if (webSocketClientData != null)
+                if (webSocketClientData != null && webSocketClientData.WebSocket.State == WebSocketState.Open)
                 {
                     string msg = $"Internal Server Error. Client: {webSocketClientData.HeaderOrigin} disconnected.";
                     webSocketClientData.WebSocket.CloseAsync(WebSocketCloseStatus.InternalServerError, msg, CancellationToken.None).Wait();
@@ -78,14 +78,24 @@ namespace AuraPlugin.SocketHandling
                 catch (Exception ex)
                 {
                     logger.LogError($"Failed to start Server to listen WebSocket incoming connection on Port: {port}", ex);
+                    listener.Close();
                 }
             }
 
             if (listener != null && serverStarted)
             {
+                token.Token.Register(listener.Close);
                 while (!token.IsCancellationRequested)
                 {
-                    HttpListenerContext context = await listener.GetContextAsync();
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = await listener.GetContextAsync();
+                    }
+                    catch (Exception) when (token.IsCancellationRequested)
+                    {
+                        break;
+                    }
 
                     if (context.Request.IsWebSocketRequest)
                     {

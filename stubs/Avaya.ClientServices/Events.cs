@@ -54,7 +54,7 @@ namespace Avaya.ClientServices
 
     public class AllRegistrationsFailureEventArgs : EventArgs
     {
-        internal AllRegistrationsFailureEventArgs(bool willRetry)
+        public AllRegistrationsFailureEventArgs(bool willRetry)
         {
             WillRetry = willRetry;
         }

@@ -80,7 +80,7 @@ namespace AuraPlugin.UT.SocketMessages.LoginLogout
             Func<WebSocketResponse, bool> verification = (res) =>
                                                 res.data.Value<string>("message") == "Invalid parameters."
                                                 && res.data.Value<int>("code") == 400
-                                                && res.data.Value<bool>("success") == true
+                                                && res.data.Value<bool>("success") == false
                                                 && res.responseId == reqId;
 
 

@@ -298,7 +298,7 @@ namespace AuraPlugin.Shared.Classes
                     break;
                 default:
                     SharedFactoryObject.logger.LogWarning("Enter Valid Character");
-                    break;
+                    return;
             }
             SDKManager.GetUser().CallService.ActiveCall.SendDtmf(dtmfTone);
         }

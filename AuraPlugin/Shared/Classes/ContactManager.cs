@@ -444,8 +444,15 @@ namespace AuraPlugin.Shared.Classes
             ContactServiceInstance.DeleteContact(SelectedContact,
                 contactErrorEventArgs =>
                     {
-                        // notify the UI to refresh contact list
-                        UpdateContactUIEvent?.Invoke(this, EventArgs.Empty);
+                        if (contactErrorEventArgs.Error == null)
+                        {
+                            // notify the UI to refresh contact list
+                            UpdateContactUIEvent?.Invoke(this, EventArgs.Empty);
+                        }
+                        else
+                        {
+                            SharedFactoryObject.logger.LogError($"Delete contact failed :{contactErrorEventArgs.Error.ToString()}");
+                        }
                     });
         }
 

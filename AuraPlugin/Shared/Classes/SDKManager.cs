@@ -214,6 +214,9 @@ namespace AuraPlugin.Shared.Classes
             catch (System.Exception e)
             {
                 SharedFactoryObject.logger.LogError("Error occurred while creating new 'Client' instance.", e);
+                ClientInstance = null;
+                AllRegistrationsFailed?.Invoke(this, new AllRegistrationsFailureEventArgs(false));
+                return;
             }
 
             // Subscribe to the Client's Shutdown event
@@ -224,6 +227,7 @@ namespace AuraPlugin.Shared.Classes
             if (settingStatus)
             {
                 Client.LogLevel = (LogLevel)logLevel;
+                Client.LogMessage -= LogMessage;
                 Client.LogMessage += LogMessage;
             }
 
@@ -394,7 +398,7 @@ namespace AuraPlugin.Shared.Classes
                 setUpAuraSpecificConfiguration();
             }
 
-            ClientInstance.CreateUser(userConfiguration, OnUserCreated);
+            ClientInstance?.CreateUser(userConfiguration, OnUserCreated);
         }
 
         /// <summary>
@@ -528,6 +532,7 @@ namespace AuraPlugin.Shared.Classes
             if (userEx != null)
             {
                 SharedFactoryObject.logger.LogError("Error while creating the user with given config.", userEx);
+                AllRegistrationsFailed?.Invoke(this, new AllRegistrationsFailureEventArgs(false));
                 return;
             }
             UserInstance = userCreated;

@@ -24,7 +24,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             }
             catch (Exception ex)
             {
-                reply(WebSocketResponse.WithSuccessAndMessage(request.requestId, false, $"Couldn't create archive.  Error - ${ex.Message}", WebSocketResponseStatusCode.OK)
+                reply(WebSocketResponse.WithSuccessAndMessage(request.requestId, false, $"Couldn't create archive.  Error - {ex.Message}", WebSocketResponseStatusCode.OK)
                         .WithCode(WebSocketResponseStatusCode.InternalServerError));
             }
         }

@@ -103,7 +103,7 @@ namespace AuraPlugin.SocketHandling.IncomingHandlers
             }
             reply(WebSocketResponse.WithSuccessAndMessage(
                                 request.requestId,
-                                true,
+                                code != WebSocketResponseStatusCode.BadRequest,
                                 message,
                                 WebSocketResponseStatusCode.OK
                                 ).WithCode(code));

@@ -103,7 +103,13 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
 
             if (SDKManager.ClientInstance != null)
             {
-                sdkManager.ClientShutdownCompletedEvent += (s, args) => onClientShutdownCompleted?.Invoke(s, args);
+                EventHandler shutdownCompleted = null;
+                shutdownCompleted = (s, args) =>
+                {
+                    sdkManager.ClientShutdownCompletedEvent -= shutdownCompleted;
+                    onClientShutdownCompleted?.Invoke(s, args);
+                };
+                sdkManager.ClientShutdownCompletedEvent += shutdownCompleted;
                 sdkManager.ShutdownClient();
             }
             else

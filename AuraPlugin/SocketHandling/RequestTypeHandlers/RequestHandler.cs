@@ -72,6 +72,7 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
         public async Task Handle(WebSocket webSocket)
         {
             var buffer = new byte[1024 * 4];
+            var received = new List<byte>();
             WebSocketReceiveResult result;
 
             while (true)
@@ -81,7 +82,12 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
                 if (result.CloseStatus.HasValue)
                     break;
 
-                string message = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                received.AddRange(new ArraySegment<byte>(buffer, 0, result.Count));
+                if (!result.EndOfMessage)
+                    continue;
+
+                string message = Encoding.UTF8.GetString(received.ToArray());
+                received.Clear();
 
                 _ = Task.Run(() => ProcessMessage(message));
             }
@@ -98,7 +104,14 @@ namespace AuraPlugin.SocketHandling.RequestTypeHandlers
             {
                 lock (socket)
                 {
-                    socket.SendAsync(new ArraySegment<byte>(sendBuffer), WebSocketMessageType.Text, true, CancellationToken.None);
+                    try
+                    {
+                        socket.SendAsync(new ArraySegment<byte>(sendBuffer), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.LogError("couldn't send the message to a web socket client", ex);
+                    }
                 }
             });
         }

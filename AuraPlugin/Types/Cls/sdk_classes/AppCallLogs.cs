@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Avaya.ClientServices;
 using AuraPlugin.Helper;
 
@@ -91,7 +93,10 @@ namespace AuraPlugin.Types.Cls.sdk_classes
         public virtual String GenerateUniqueIdForCallLog()
         {
             var source = String.Join("-", new object[] { StartTime.ToUnixTimeSeconds(), EndTime.ToUnixTimeSeconds(), RemoteNumber ?? String.Empty, LocalUserName ?? String.Empty, InstanceId, ActionType.ToString() });
-            return ((ulong)source.GetHashCode()).ToString();
+            using (var sha256 = SHA256.Create())
+            {
+                return BitConverter.ToUInt64(sha256.ComputeHash(Encoding.UTF8.GetBytes(source)), 0).ToString();
+            }
         }
     }
 
